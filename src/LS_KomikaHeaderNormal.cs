@@ -1,0 +1,37 @@
+using UnityEngine;
+
+[RequireComponent(typeof(UILabel))]
+public class LS_KomikaHeaderNormal : ElementStyle
+{
+#region Variables
+	private string				m_LabelFont 		= "UI/Fonts/Cleanvertising";
+	/// <summary>
+	/// A pale yellow colour with no drop-shadow. The 70% black, four-unit effect values take effect
+	/// only if the effect is changed from None.
+	/// </summary>
+	private Color				m_LabelColor 		= new Color(1.0f, 1.0f, 0.85f, 1.0f);
+	protected Vector3			m_LabelScale 		= new Vector3(40, 40, 1);
+	private UILabel.Effect		m_LabelEffect 		= UILabel.Effect.None;
+	private Color				m_LabelEffectColor 	= new Color(0.0f, 0.0f, 0.0f, 0.7f);
+	private Vector2				m_LabelEffectSize	= new Vector2(4, 4);	
+#endregion
+	public override void ApplyStyle()
+	{
+		// All six label properties are written together. If the label is missing, only an error is
+		// logged.
+		UILabel LabelComponent = gameObject.GetComponent<UILabel>();
+		if (LabelComponent != null) 
+		{
+			LabelComponent.font 				= StyleFunctions.GetFontAtPath(m_LabelFont);
+			LabelComponent.color 				= m_LabelColor;
+			LabelComponent.transform.localScale = m_LabelScale;
+			LabelComponent.effectStyle 			= m_LabelEffect;
+			LabelComponent.effectColor 			= m_LabelEffectColor;
+			LabelComponent.effectDistance 		= m_LabelEffectSize;
+		}
+		else
+		{
+			Debug.LogError("Unable to find the Label child on LabelStyle", this);
+		}
+	}	
+}

@@ -1,0 +1,9 @@
+using ChartboostSDK;
+using UnityEngine;
+
+/// <summary>
+/// This component has no members yet.
+/// </summary>
+public class ShowBanner : MonoBehaviour {
+
+}
