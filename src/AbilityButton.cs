@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using TalroDor.Utils;
 
 /// <summary>
 /// HUD button for one ability, switching visuals between selected, unselected, charging, shielded,

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GameData;
+using static GameData;
 
 /// <summary>
 /// Shows the enemy unit's hint for how effective the player unit's attack type is against its

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GameData;
+using static GameData;
 using UnityEngine;
 
 public class BaseRouteController : MonoBehaviour

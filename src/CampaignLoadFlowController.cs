@@ -1,4 +1,3 @@
-using VELVADOR.Game.Missions.Flow;
 
 /// <summary>
 /// Starts a campaign mission. The energy cost and mission type come from the mission definition's

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using VELVADOR.Game.Missions.Flow;
 
 /// <summary>
 /// Starts a boss-event stage, optionally with an ally. Its energy cost is that stage's required

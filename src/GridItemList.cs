@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using TalroDor.Utils;
-using TalroDor.TD;
 
 /// <summary>
 /// Base for grids that rebuild all their items from scratch; subclasses add them through AddItem

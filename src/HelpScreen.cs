@@ -1,6 +1,4 @@
 using UnityEngine;
-using TalroDor.TD;
-using TalroDor.Utils;
 
 public class HelpElement : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TalroDor.TD;
 
 /// <summary>
 /// In-match menu that starts on the HUD and moves to the score screen when the squad's game ends.

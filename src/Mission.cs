@@ -1,8 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using GameData;
-using VG;
+using static GameData;
 using UnityEngine;
 
 /// <summary>

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using VG;
 using UnityEngine;
-using GameData;
+using static GameData;
 
 /// <summary>
 /// Shared pre-mission flow: checks energy, offers an energy purchase when it is short, warns about

@@ -52,9 +52,9 @@ public class PackedRaidSquad
 		for (int i = 0; i < 3; i++)
 		{
 			long num2 = 0L;
-			num2 = BitwiseHelpers.SetBitPackValueInBitRange(num2, 0, 4, (long)a_Classes[i]);
-			num2 = BitwiseHelpers.SetBitPackValueInBitRange(num2, 4, 4, (long)a_Rarities[i]);
-			num2 = BitwiseHelpers.SetBitPackValueInBitRange(num2, 8, 8, (long)a_Levels[i]);
+			num2 = BitwiseHelpers.SetBitPackValueInBitRange(num2, 0, 4, a_Classes[i]);
+			num2 = BitwiseHelpers.SetBitPackValueInBitRange(num2, 4, 4, a_Rarities[i]);
+			num2 = BitwiseHelpers.SetBitPackValueInBitRange(num2, 8, 8, a_Levels[i]);
 			// Masking the shift with 63 keeps the amount within a long's range; for i = 0..2 it
 			// gives 0, 16 and 32.
 			num |= num2 << (i * 16 & 63);

@@ -1,4 +1,3 @@
-using PlayerRaidServerCommon;
 
 public sealed class RecentRaidResult
 {

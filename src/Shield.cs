@@ -1,5 +1,4 @@
 using System;
-using AudioUtilities;
 using UnityEngine;
  
 [RequireComponent(typeof(AudioPlayer))]

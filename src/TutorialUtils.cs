@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using UnityEngine;
-using GameData;
+using static GameData;
 
 /// <summary>
 /// Static helpers for the tutorial flow, the guide hint queue and the scripted tutorial PvP

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TalroDor.TD;
 
 /// <summary>
 /// Popup that shows one unit's stats and runs a caller-supplied callback once when dismissed by OK

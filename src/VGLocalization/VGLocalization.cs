@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.XPath;
 using System.Xml.Schema;
-using Games.LordOfTheRings.CommonPreload;
 
 namespace VGLocalization
 {
