@@ -51,7 +51,7 @@ public sealed class AllyPopup : Popup
 	/// Callbacks are stored after Show and cleared in Deactivate, so each activation needs fresh
 	/// callbacks.
 	/// </summary>
-	public void Activate( Ally a_Ally, Action<Ally> a_OnAction1Clicked, Action<Ally> a_OnAction2Clicked )
+	public void Activate( Ally a_Ally, Action<Ally> a_OnAction1Clicked, Action<Ally> a_OnAction2Clicked = null )
 	{
 		if ( m_PlopAnimation != null ){
 			m_PlopAnimation.Play();	

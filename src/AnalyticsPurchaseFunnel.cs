@@ -22,7 +22,7 @@ public class AnalyticsPurchaseFunnel
     public bool IsCompleted { get { return m_Completed; } }
 
     // NOTE: Steel and Fuel values may be known AFTER the TryToSpend step has been sent, so they can't simply be passed in there.
-    public void SetItemID(string a_ItemID, int? a_SteelValue, int? a_FuelValue)
+    public void SetItemID(string a_ItemID, int? a_SteelValue = null, int? a_FuelValue = null)
     {
         m_ItemID = a_ItemID;
         m_SteelValue = a_SteelValue;

@@ -101,7 +101,7 @@ public static class AnalyticsUtils
     /// <param name="a_GoldAmount">Amount of gold used/gained in this economic event (if any) -- Optional (only add if >0)</param>
     /// <param name="a_TrophiesAmount">Amount of trophies used/gained in this economic event (if any) -- Optional (only add if >0)</param>
     public static Dictionary<string, string> CreateEconParameters(EAnalyticsEconType a_EconType, string a_EconTypeParam, string a_EconAct,
-        int a_SteelAmount, int a_GoldAmount, int a_TrophiesAmount)
+        int a_SteelAmount, int a_GoldAmount, int a_TrophiesAmount = 0)
     {
         // Amounts of zero or less are left out entirely, so a negative amount never shows up as a
         // parameter.

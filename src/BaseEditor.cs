@@ -1158,7 +1158,7 @@ public class BaseEditor : MonoBehaviour, IPlayerInfoBarController
             MoveStructure(m_SelectedStructure, stuctureGridPosition);
 
             bool isValid = district.IsStructureInValidPosition(m_SelectedStructure);
-            m_SelectedStructure.SetInteractionState(isValid ? InteractionAnimations.EInteractionState.MovingIsValid : InteractionAnimations.EInteractionState.MovingIsInvalid);
+            m_SelectedStructure.SetInteractionState(isValid ? InteractionAnimations.EInteractionState.Moving : InteractionAnimations.EInteractionState.Invalid);
 
             m_CameraController.KeepBoundsInView(m_SelectedStructure.Centre, m_SelectedStructure.WorldDimensions);
         }
@@ -1537,7 +1537,7 @@ public class BaseEditor : MonoBehaviour, IPlayerInfoBarController
     {
         SelectUnitScreen selectUnitScreen = m_BaseEditorMenu.GetScreen<SelectUnitScreen>();
         selectUnitScreen.OpenSelectUnitScreen(m_PlayerData.m_AvailableUnits, a_UnitSlotStructure.UnitSlot.SlotID, unitSlotID => OnUnitChosen(a_UnitSlotStructure, unitSlotID),
-          (AvailableUnit a_Unit, out string a_Reason) => GetUnitAvailability(a_Unit, a_UnitSlotStructure.UnitSlot, out a_Reason));
+          (AvailableUnit a_Unit, out string a_Reason) => GetUnitAvailability(a_Unit, a_UnitSlotStructure.UnitSlot, out a_Reason), string.Empty);
         m_BaseEditorMenu.GoToScreen(selectUnitScreen);
     }
 
@@ -2020,7 +2020,8 @@ public class BaseEditor : MonoBehaviour, IPlayerInfoBarController
                                                 BuyHCPopup,
                                                 cost, 
                                                 DestroySelectedDestructible,
-                                                onCancel: () =>
+                                                null,
+                                                a_OnCancel: () =>
                                                 {
                                                     m_DestructiblePurchaseFunnel.MarkCancel();
                                                 });

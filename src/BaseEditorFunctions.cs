@@ -8,6 +8,8 @@ using System.Collections.Generic;
 /// </summary>
 public static class BaseEditorFunctions
 {
+	public const int NumSquadSlots = Player.SquadSize;
+
 	public static bool IsMandatoryUnitSlot( int a_SlotID )
 	{
 		// Mandatory slots are the three IDs right after the player units; with 10 player units
@@ -196,7 +198,7 @@ public static class BaseEditorFunctions
 		}
 
 		bool isRoadblock = ( a_StructureType == GameData.EStructureType.Roadblock );
-		DistrictGrid.ETileType requiredType = isRoadblock ? DistrictGrid.ETileType.EXPLORED : DistrictGrid.ETileType.BUILDABLE;	// roadblock can be placed on explored tiles
+		DistrictGrid.ETileType requiredType = isRoadblock ? DistrictGrid.ETileType.RoadTile : DistrictGrid.ETileType.BlockTile;	// roadblock can be placed on road tiles
 
 		// Verify that our structure fit in the explored zone
 		IntVector2 pointToEvaluate = a_Position;

@@ -416,8 +416,8 @@ public class ChallengesScreen : ScreenBase
 			a_Rewards.RemoveAll(reward => reward.ItemType != ItemContent.EItemType.Unit);
 
 			// Tell the player the challenge they just claimed, if there are new rewards involved.
-			// We have to limit this to ClaimAndReplace because ChallengeCompletePopup isn't/shouldn't be capable of displaying units.
-			if (a_ClaimType == ChallengeList.EClaimType.ClaimAndReplace && a_ClaimedChallengeIndices.Length > 0)
+			// We have to limit this to Single claims because ChallengeCompletePopup isn't/shouldn't be capable of displaying units.
+			if (a_ClaimType == ChallengeList.EClaimType.Single && a_ClaimedChallengeIndices.Length > 0)
 			{
 				// Only the first claimed challenge is shown, even when several were claimed
 				// together.

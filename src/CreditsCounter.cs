@@ -68,8 +68,8 @@ public sealed class CreditsCounter : MonoBehaviour
 	private void Awake()
 	{
 		// The counter starts at zero, so only credits earned after Init are counted.
-		m_Credits = new TweenTickPair(m_Icon, m_UILabel, initialValue: 0, tickDuration: m_TickingTimeSinceLastAmount, initialLabel: string.Empty,
-		                              suffix: string.Empty, applyValueToLabel: ApplyValueToLabel, scaleAnims: m_ScaleAnims);
+		m_Credits = new TweenTickPair(m_Icon, m_UILabel, 0, m_TickingTimeSinceLastAmount, string.Empty,
+		                              string.Empty, ApplyValueToLabel, m_ScaleAnims);
 
 		// Cache references
 		m_CachedGameObject = gameObject;
@@ -139,7 +139,7 @@ public sealed class CreditsCounter : MonoBehaviour
 		// Figure out the new credit amount to use (we were assuming a decrease relative to the original credit amount up until now).
 		int creditsLeft = Mathf.RoundToInt(m_Credits.TargetValue * a_CreditsLeftFraction);
 		// Forced instant, so the deducted amount appears at once instead of ticking down.
-		m_Credits.SetValue(creditsLeft, forceInstant: true);
+		m_Credits.SetValue(creditsLeft, true);
 		m_UILabel.text = m_Credits.CurrentValue.ToString("N0");
 
 		// Show the percentage deductions

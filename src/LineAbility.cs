@@ -244,7 +244,7 @@ public sealed class LineAbility : Ability
             // parented to.
             a_ImpactTransform.position  = new Vector3(a_ImpactTransform.position.x, 0f, a_ImpactTransform.position.z);
              
-            Layers.LayerName    layerName   = m_Faction == Unit.EFaction.PLAYER ? Layers.LayerName.PLAYER : Layers.LayerName.ENEMY;
+            Layers.LayerName    layerName   = m_Faction == Unit.EFaction.PLAYER ? Layers.LayerName.enemyTouchCollision : Layers.LayerName.playerTouchCollision;
             if(hit.collider.gameObject.layer == Layers.GetLayer(layerName))
             {
                 var shielding = hit.collider.GetUnitShielding();

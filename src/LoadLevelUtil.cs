@@ -30,7 +30,7 @@ public static class LoadLevelUtil
 	/// Shows the loading screen first, so it covers the whole load. The caller must call
 	/// FinishedLoading to hide it.
 	/// </summary>
-	public static void LoadLevel(string a_SceneName, string a_AdditionalScene, EGamePhase a_GamePhase, LoadingScreen.ETipsType a_TipsType, Action a_OnCompleted)
+	public static void LoadLevel(string a_SceneName, string a_AdditionalScene, EGamePhase a_GamePhase, LoadingScreen.ETipsType a_TipsType, Action a_OnCompleted = null)
 	{
 		CurrentlyLoading = true;
 

@@ -213,7 +213,7 @@ public sealed class Mission : MonoBehaviour
 			string squadSplineName = m_RouteDescription.SquadSplineNames[route];
 
 			// A squad spline is required for normal, chapter end and tutorial missions
-			bool squadSplineRequired = a_MissionType == EMissionType.NORMAL ||
+			bool squadSplineRequired = a_MissionType == EMissionType.CAMPAIGN ||
 									 a_MissionType == EMissionType.CHAPTEREND ||
 									 a_MissionType == EMissionType.TUTORIAL;
 

@@ -45,6 +45,7 @@ public class Player
 	[Flags]
 	public enum EGuides
 	{
+		None				= 0,
 		MainTutorial   		= 1 << 0,
 		Evolution      		= 1 << 1,
 		EventBriefing    	= 1 << 2,

@@ -158,9 +158,8 @@ public class PlayerBase : MonoBehaviour
 			yield return StartCoroutine( district.AddStructure(destructiblePlacement, a_Usage, ((a_Structure) => { structure = a_Structure; })) );
 
 			StructureDestructible destructible = structure as StructureDestructible;
-			// Destructibles in unlocked districts are shown faded. In locked districts they are
-			// shown working.
-			destructible.SetVisuals(isDistrictUnlocked ? StructureDestructible.EVisuals.Faded : StructureDestructible.EVisuals.Working);
+			// Destructibles in locked districts show their locked prefab.
+			destructible.SetVisuals(isDistrictUnlocked ? StructureDestructible.EVisuals.Unlocked : StructureDestructible.EVisuals.Locked);
 		}
 
 		

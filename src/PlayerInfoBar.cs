@@ -174,7 +174,7 @@ public class PlayerInfoBar : IgnoreTimeScale
 		m_AnimatedTrophies.Update(deltaTime);
 	}
 
-	public void SetValuesFromPlayer(bool a_Snap)
+	public void SetValuesFromPlayer(bool a_Snap = false)
 	{
 		Player player = Player.Get();
 		SetValues(player.Name, player.Rank, player.Credits, player.Coins, player.Trophies, player.ProgressToNextRank, a_Snap);

@@ -127,7 +127,7 @@ public class SelectStructureScreen : ScreenBase
 			// while it is open is not seen until ChooseStructure runs again.
 			CurrencyHelpers.CalculatePaymentCurrency(Player.Get().Credits, Player.Get().Coins, cost, out hardCost, out softCost, out missingCredits);
 
-			StructureInfo.ESoftCurrencyStatus softCurrencyStatus = Player.Get().CanAffordWithCredits(cost) ? StructureInfo.ESoftCurrencyStatus.Affordable : StructureInfo.ESoftCurrencyStatus.Unaffordable;
+			StructureInfo.ESoftCurrencyStatus softCurrencyStatus = Player.Get().CanAffordWithCredits(cost) ? StructureInfo.ESoftCurrencyStatus.EnoughSoftCurrency : StructureInfo.ESoftCurrencyStatus.InsufficientSoftCurrency;
 			structureInfo.SetStructure(definition, targetDistrict, softCurrencyStatus);
 			var placementState = a_CanSelectStructure(structType, a_DistrictData);
 			structureInfo.SetAvailable(placementState, definition.m_UnlockRank);

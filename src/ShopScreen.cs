@@ -248,7 +248,7 @@ public sealed class ShopScreen : ScreenBase
 		bool isAvailable = item.GetCost( buyTime, GameData.ShopItem.ECURRENCYTYPE.None, out cost );
 		// Compares the price at display time with the price now, so a price rise while the list
 		// was open blocks the purchase.
-		bool isEqualOrCheaper = item.IsNewTimeEqualOrCheaper( m_DisplayTime, buyTime );
+		bool isEqualOrCheaper = item.IsNewTimeEqualOrCheaper( m_DisplayTime, buyTime, GameData.ShopItem.ECURRENCYTYPE.None );
 
 		// Can we afford with coins?
 		if( item.GetCost( buyTime, GameData.ShopItem.ECURRENCYTYPE.Coins, out cost ) )

@@ -571,7 +571,7 @@ public sealed class Squad : MonoBehaviour
 		m_LastReachedDistrictID = a_DistrictID;
 		if(a_DistrictID > 0)
 		{
-			m_DistrictAttackInfo[a_DistrictID - 1] = DistrictAttackInfoBitField.WriteRouteTaken(m_DistrictAttackInfo[a_DistrictID - 1], (a_RouteChoice == EBaseRouteChoice.Up) ? DistrictAttackInfo.ERoute.Up : DistrictAttackInfo.ERoute.Right);
+			m_DistrictAttackInfo[a_DistrictID - 1] = DistrictAttackInfoBitField.WriteRouteTaken(m_DistrictAttackInfo[a_DistrictID - 1], (a_RouteChoice == EBaseRouteChoice.Up) ? DistrictAttackInfo.ERoute.Upper : DistrictAttackInfo.ERoute.Lower);
 		}
 	}
 

@@ -120,7 +120,7 @@ public class Structure : MonoBehaviour
 
         UpdateUnitShielding();
 
-        if (a_Usage == PlayerBase.EUsage.InGame)
+        if (a_Usage == PlayerBase.EUsage.AttackMode)
         {
             if (m_HealthBarPrefab != null)
             {

@@ -71,7 +71,7 @@ public class StructureContextUIComposite : MonoBehaviour, IContextUI, IStructure
 		m_BottomContextUI.ResetLevelLabelStyle();
 	}
 
-	public void SetLabels(int a_Level, int a_Stat1, int a_Stat2, bool a_NumberFormat = false)
+	public void SetLabels(int a_Level, int a_Stat1 = 0, int a_Stat2 = 0, bool a_NumberFormat = false)
 	{
 		m_TopContextUI.SetLabels(a_Level, a_Stat1, a_Stat2, a_NumberFormat);
 		m_BottomContextUI.SetLabels(a_Level, a_Stat1, a_Stat2, a_NumberFormat);

@@ -129,7 +129,7 @@ public class StructureTurret : Structure
     {
         // In multiplayer every turret starts unpowered and goes dark permanently when the
         // generator is destroyed.
-        if ( a_Usage == PlayerBase.EUsage.Multiplayer )
+        if ( a_Usage == PlayerBase.EUsage.AttackMode )
         {
             Structure generator = FindGenerator();
 

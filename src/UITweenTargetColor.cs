@@ -72,7 +72,7 @@ public class UITweenTargetColor : MonoBehaviour
 		}
 	}
 
-	public void Play(bool a_Forward, System.Action a_OnFinished)
+	public void Play(bool a_Forward, System.Action a_OnFinished = null)
 	{
 		if (enabled)
 		{

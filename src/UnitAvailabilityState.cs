@@ -26,7 +26,7 @@ public class UnitAvailabilityState : MonoBehaviour
   [SerializeField] private ElementStyle m_UnitNameStyle;
   [SerializeField] static private string m_UnitInAttackSquadLabel = "Label_UnitInAttack";
 
-  public void SetState(EState a_State, string a_LocalisedUnavailableReason)
+  public void SetState(EState a_State, string a_LocalisedUnavailableReason = null)
   {
     // The unavailable and available nodes are always set as opposites of each other.
     m_NodeToActivateWhenUnavailable.SetActive(a_State == EState.NOT_AVAILABLE);

@@ -127,7 +127,7 @@ public class UpgradeStructureScreen : ScreenBase
 			{
 				// Only the target is marked as unaffordable; the base is already owned, so its
 				// cost status does not matter.
-				m_TargetStructureInfo.SetStructure(m_TargetDefinition, -1, (m_MissingCredits <= 0) ? StructureInfo.ESoftCurrencyStatus.DontCare : StructureInfo.ESoftCurrencyStatus.NotEnough);
+				m_TargetStructureInfo.SetStructure(m_TargetDefinition, -1, (m_MissingCredits <= 0) ? StructureInfo.ESoftCurrencyStatus.DontCare : StructureInfo.ESoftCurrencyStatus.InsufficientSoftCurrency);
 			}
 			// flag shows the attack and defense panel, flag2 the defense-only panel and flag3 the
 			// defense and capacity panel. At most one is set, and UnitSlot sets none, so all three
