@@ -313,7 +313,7 @@ public static class ServerAPIUtils
         a_PlayerUpdateCache.UpdateEnergy(currentEnergySeconds);
     }
 
-    static private RaidDistricts CreateDistrictGeneratorDataFromPlayerData(PlayerData a_PlayerData)
+    static public RaidDistricts CreateDistrictGeneratorDataFromPlayerData(PlayerData a_PlayerData)
     {
         RaidDistricts raidDistricts = new RaidDistricts();
         for (int districtId = 0; districtId < a_PlayerData.m_Districts.Count; ++districtId)
