@@ -1,0 +1,28 @@
+// Stand-in of the Unity engine (see README): Behaviour, a component that can be enabled and disabled.
+namespace UnityEngine
+{
+	/// <summary>A component with an enabled flag; scripts get OnEnable/OnDisable when it changes.</summary>
+	public class Behaviour : Component
+	{
+		private bool m_Enabled = true;
+
+		public bool enabled
+		{
+			get { return m_Enabled; }
+			set
+			{
+				if (m_Enabled == value)
+				{
+					return;
+				}
+				m_Enabled = value;
+				Lifecycle.EnabledChanged(this);
+			}
+		}
+
+		public bool isActiveAndEnabled
+		{
+			get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy; }
+		}
+	}
+}

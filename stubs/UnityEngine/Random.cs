@@ -1,0 +1,68 @@
+// Stand-in of the Unity engine (see README): Random, a seeded generator (fixed start seed so runs repeat).
+namespace UnityEngine
+{
+	/// <summary>Unity's static random numbers: Range(int) excludes the upper bound, Range(float) includes it.</summary>
+	public sealed class Random
+	{
+		private static int s_Seed = 0;
+		private static System.Random s_Generator = new System.Random(0);
+
+		public static int seed
+		{
+			get { return s_Seed; }
+			set
+			{
+				s_Seed = value;
+				s_Generator = new System.Random(value);
+			}
+		}
+
+		public static float value { get { return (float)(s_Generator.Next(0, 16777217) / 16777216.0); } }
+
+		public static float Range(float min, float max) { return min + (max - min) * value; }
+
+		public static int Range(int min, int max)
+		{
+			if (max <= min) return min;
+			return s_Generator.Next(min, max);
+		}
+
+		public static Vector3 insideUnitSphere
+		{
+			get
+			{
+				while (true)
+				{
+					Vector3 v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
+					if (v.sqrMagnitude <= 1f) return v;
+				}
+			}
+		}
+
+		public static Vector3 onUnitSphere
+		{
+			get
+			{
+				while (true)
+				{
+					Vector3 v = insideUnitSphere;
+					if (v.sqrMagnitude > 1E-06f) return v.normalized;
+				}
+			}
+		}
+
+		public static Vector2 insideUnitCircle
+		{
+			get
+			{
+				while (true)
+				{
+					Vector2 v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
+					if (v.sqrMagnitude <= 1f) return v;
+				}
+			}
+		}
+
+		public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
+	}
+}
