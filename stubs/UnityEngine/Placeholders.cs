@@ -12,7 +12,7 @@ namespace UnityEngine
 	/// become empty, strings empty, [Serializable] class fields new instances (filled the same way).</summary>
 	internal static class Placeholders
 	{
-		private const int c_MaxDepth = 3;
+		private const int c_MaxDepth = 1;
 
 		/// <summary>Fills the scripts of the list; placeholders' own scripts, appended to it, are filled too, to a few levels.</summary>
 		public static void Fill(List<Component> a_Components)

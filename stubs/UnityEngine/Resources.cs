@@ -46,7 +46,7 @@ namespace UnityEngine
 		public static AsyncOperation UnloadUnusedAssets()
 		{
 			AsyncOperation operation = AsyncOperation.Create();
-			operation.SetProgress(1f, true);
+			operation.SetDone();
 			return operation;
 		}
 

@@ -172,7 +172,7 @@ namespace UnityEngine
 				PendingLoad load = s_PendingLoads[0];
 				s_PendingLoads.RemoveAt(0);
 				Load(load.m_Name, load.m_Additive);
-				load.m_Operation.SetProgress(1f, true);
+				load.m_Operation.SetDone();
 			}
 		}
 

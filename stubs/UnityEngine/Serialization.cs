@@ -56,7 +56,7 @@ namespace UnityEngine
 
 		public static bool IsSerialized(FieldInfo a_Field)
 		{
-			if (a_Field.IsStatic || a_Field.IsInitOnly || a_Field.IsLiteral || a_Field.IsNotSerialized)
+			if (a_Field.IsStatic || a_Field.IsInitOnly || a_Field.IsLiteral || a_Field.IsDefined(typeof(NonSerializedAttribute), false))
 			{
 				return false;
 			}
@@ -95,7 +95,7 @@ namespace UnityEngine
 		/// <summary>A [Serializable] class or struct of the game's (not a System type, delegate or abstract class).</summary>
 		public static bool IsSerializableClass(Type a_Type)
 		{
-			if (!a_Type.IsSerializable || a_Type.IsAbstract || a_Type.IsInterface || a_Type.IsGenericTypeDefinition || typeof(Delegate).IsAssignableFrom(a_Type))
+			if ((a_Type.Attributes & TypeAttributes.Serializable) == 0 || a_Type.IsAbstract || a_Type.IsInterface || a_Type.IsGenericTypeDefinition || typeof(Delegate).IsAssignableFrom(a_Type))
 			{
 				return false;
 			}

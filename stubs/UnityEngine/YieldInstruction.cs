@@ -49,7 +49,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		private bool m_IsDone;
-		private float m_Progress;
 
 		public bool isDone
 		{
@@ -58,7 +57,7 @@ namespace UnityEngine
 
 		public float progress
 		{
-			get { return m_IsDone ? 1f : m_Progress; }
+			get { return m_IsDone ? 1f : 0f; }
 		}
 
 		public int priority { get; set; }
@@ -75,11 +74,10 @@ namespace UnityEngine
 			return new AsyncOperation();
 		}
 
-		/// <summary>For the operation's owner: reports progress, and completion when a_Done is true.</summary>
-		protected internal void SetProgress(float a_Progress, bool a_Done)
+		/// <summary>For the operation's owner: marks it finished (coroutines yielding it resume).</summary>
+		protected internal void SetDone()
 		{
-			m_Progress = a_Progress;
-			m_IsDone = a_Done;
+			m_IsDone = true;
 		}
 	}
 }
