@@ -218,7 +218,7 @@ namespace UnityEngine
 				{
 					s_Entries.Remove(e);
 				}
-				Messages.Invoke(e.m_Owner, e.m_Name, null, false);
+				Messages.Invoke(e.m_Owner, e.m_Name, null);
 			}
 		}
 

@@ -188,7 +188,7 @@ namespace UnityEngine
 		/// <summary>Calls a message with no parameter if the script has it; an IEnumerator result runs as a coroutine; exceptions are logged, as Unity does.</summary>
 		public static void Call(MonoBehaviour a_Behaviour, string a_Message)
 		{
-			object result = Messages.Invoke(a_Behaviour, a_Message, null, false);
+			object result = Messages.Invoke(a_Behaviour, a_Message, null);
 			IEnumerator routine = result as IEnumerator;
 			if (routine != null && !a_Behaviour.m_Destroyed)
 			{
@@ -227,7 +227,7 @@ namespace UnityEngine
 			{
 				if (!mb.m_Destroyed && Messages.Has(mb.GetType(), a_Message))
 				{
-					Messages.Invoke(mb, a_Message, a_Value, false);
+					Messages.Invoke(mb, a_Message, a_Value);
 				}
 			}
 		}

@@ -47,7 +47,7 @@ namespace UnityEngine
 
 		/// <summary>Calls the named method: the one-parameter form when a value is given and fits, else the parameterless one.
 		/// Returns the method's result; exceptions are logged.</summary>
-		public static object Invoke(MonoBehaviour a_Target, string a_Name, object a_Value, bool a_Found)
+		public static object Invoke(MonoBehaviour a_Target, string a_Name, object a_Value)
 		{
 			bool found;
 			return Invoke(a_Target, a_Name, a_Value, out found);

@@ -32,7 +32,7 @@ namespace UnityEngine
 		/// <summary>Starts the named method (public or not) as a coroutine; StopCoroutine(name) can stop it.</summary>
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			object result = Messages.Invoke(this, methodName, value, true);
+			object result = Messages.Invoke(this, methodName, value);
 			IEnumerator routine = result as IEnumerator;
 			if (routine == null)
 			{

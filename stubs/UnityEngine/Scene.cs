@@ -213,7 +213,7 @@ namespace UnityEngine
 				{
 					if (!mb.m_Destroyed && Messages.Has(mb.GetType(), "OnLevelWasLoaded"))
 					{
-						Messages.Invoke(mb, "OnLevelWasLoaded", s_LoadedLevel, false);
+						Messages.Invoke(mb, "OnLevelWasLoaded", s_LoadedLevel);
 					}
 				}
 			}

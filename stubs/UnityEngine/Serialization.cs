@@ -95,7 +95,7 @@ namespace UnityEngine
 		/// <summary>A [Serializable] class or struct of the game's (not a System type, delegate or abstract class).</summary>
 		public static bool IsSerializableClass(Type a_Type)
 		{
-			if ((a_Type.Attributes & TypeAttributes.Serializable) == 0 || a_Type.IsAbstract || a_Type.IsInterface || a_Type.IsGenericTypeDefinition || typeof(Delegate).IsAssignableFrom(a_Type))
+			if (!a_Type.IsDefined(typeof(SerializableAttribute), false) || a_Type.IsAbstract || a_Type.IsInterface || a_Type.IsGenericTypeDefinition || typeof(Delegate).IsAssignableFrom(a_Type))
 			{
 				return false;
 			}
