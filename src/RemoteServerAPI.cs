@@ -60,9 +60,9 @@ public class RemoteServerAPI : ServerAPI
     public RemoteServerAPI(string a_URI, string a_ServerIdentifier)
     {
         m_ServerURI = a_URI;
-        // The server identifier's hash, taken as an unsigned number, names this server's client
-        // storage record.
-        m_ServerURIHash = ((uint)a_ServerIdentifier.GetHashCode()).ToString();
+        // The server identifier's hash (MD5, stable across runs), taken as an unsigned number, names
+        // this server's client storage record.
+        m_ServerURIHash = BitConverter.ToUInt32(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(a_ServerIdentifier)), 0).ToString();
         m_RequestWrapper = new ASFRequestHandler(new LitJSONCodec(), new Uri(a_URI + s_ServicePath));
     }
 
