@@ -1,4 +1,3 @@
-using ChartboostSDK;
 using UnityEngine;
 
 /// <summary>
