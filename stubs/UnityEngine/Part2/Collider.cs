@@ -26,6 +26,15 @@ namespace UnityEngine
 			get { return WorldBounds(); }
 		}
 
+		/// <summary>The point of the world bounds nearest to the position (the position itself when inside).</summary>
+		public Vector3 ClosestPointOnBounds(Vector3 a_Position)
+		{
+			Bounds box = bounds;
+			Vector3 min = box.center - box.size * 0.5f;
+			Vector3 max = box.center + box.size * 0.5f;
+			return new Vector3(Mathf.Clamp(a_Position.x, min.x, max.x), Mathf.Clamp(a_Position.y, min.y, max.y), Mathf.Clamp(a_Position.z, min.z, max.z));
+		}
+
 		internal virtual Bounds WorldBounds()
 		{
 			return new Bounds(transform.position, Vector3.zero);

@@ -8,6 +8,7 @@ namespace UnityEngine
 		[SerializeField] private Vector3[] m_Vertices = new Vector3[0];
 		[SerializeField] private Vector2[] m_UV = new Vector2[0];
 		[SerializeField] private int[] m_Triangles = new int[0];
+		[SerializeField] private Color32[] m_Colors = new Color32[0];
 
 		public Vector3[] vertices
 		{
@@ -25,6 +26,18 @@ namespace UnityEngine
 		{
 			get { return (int[])m_Triangles.Clone(); }
 			set { m_Triangles = (int[])value.Clone(); }
+		}
+
+		/// <summary>Vertex colours (empty when the mesh has none).</summary>
+		public Color32[] colors32
+		{
+			get { return (Color32[])m_Colors.Clone(); }
+			set { m_Colors = (Color32[])value.Clone(); }
+		}
+
+		public int vertexCount
+		{
+			get { return m_Vertices.Length; }
 		}
 
 		/// <summary>The box around the vertices, in the mesh's own space.</summary>
@@ -59,6 +72,7 @@ namespace UnityEngine
 			copy.m_Vertices = (Vector3[])m_Vertices.Clone();
 			copy.m_UV = (Vector2[])m_UV.Clone();
 			copy.m_Triangles = (int[])m_Triangles.Clone();
+			copy.m_Colors = (Color32[])m_Colors.Clone();
 			return copy;
 		}
 	}
