@@ -10,10 +10,11 @@ namespace UnityEngine
 		private static Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
 		private static Dictionary<string, Vector4> s_GlobalVectors = new Dictionary<string, Vector4>();
 
+		/// <summary>The shader of that name, made on first request (again after a reset destroyed it).</summary>
 		public static Shader Find(string a_Name)
 		{
 			Shader shader;
-			if (!s_Shaders.TryGetValue(a_Name, out shader))
+			if (!s_Shaders.TryGetValue(a_Name, out shader) || shader == null)
 			{
 				shader = new Shader();
 				shader.name = a_Name;
