@@ -5,4 +5,15 @@ namespace UnityEngine
 	public class AudioListener : Behaviour
 	{
 	}
+
+	/// <summary>A sound asset: its length in seconds (no samples are kept).</summary>
+	public class AudioClip : Object
+	{
+		[SerializeField] private float m_Length;
+
+		public float length
+		{
+			get { return m_Length; }
+		}
+	}
 }
