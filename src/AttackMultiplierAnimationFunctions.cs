@@ -19,7 +19,7 @@ public static class AttackMultiplierAnimationFunctions
             EAttackType attackType = a_PlayerUnit.AvailableUnit.m_UnitDefinition.m_AbilityDefinition.m_AttackType;
             EShieldingType shieldingType = a_EnemyUnit.AvailableUnit.m_UnitDefinition.m_Class.m_ShieldingType;
 
-            float multiplier = GameData.GameData.GetDamageMultiplier(attackType, shieldingType);
+            float multiplier = GameData.GetDamageMultiplier(attackType, shieldingType);
 
             animations.PlayAttackMultiplierHintAnimation(multiplier);
         }

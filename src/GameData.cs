@@ -302,10 +302,10 @@ public static class GameData
 	}
 	
 	/// <summary>
-	/// This uses the same XML type name as UnitDefinition. It is read only as an element of
-	/// BossListData, which keeps the two separate.
+	/// Has its own XML type name, since .NET refuses a subclass that shares UnitDefinition's;
+	/// BossListData still reads its elements as "Unit".
 	/// </summary>
-	[XmlTypeAttribute(TypeName = "Unit")]
+	[XmlTypeAttribute(TypeName = "BossUnit")]
 	public sealed class BossUnitDefinition : UnitDefinition
 	{
 		[XmlElementAttribute("AbilityDelayMin")]
@@ -596,116 +596,116 @@ public static class GameData
 	public sealed class BonusDefinition
 	{
 		/// <summary>
-		/// These are readonly and are filled by XML deserialization.
+		/// These are filled by XML deserialization.
 		/// </summary>
 		[XmlElementAttribute("LocalisedName")]	
-		public readonly string m_LocalisedName;
+		public string m_LocalisedName;
 		
 		[XmlElementAttribute("NumUnitsPerClass")]	
-		public readonly int m_NumUnitsPerClass;
+		public int m_NumUnitsPerClass;
 		
 		[XmlElementAttribute("NumClasses")]
-		public readonly int m_NumClasses;
+		public int m_NumClasses;
 		
 		[XmlElementAttribute("HPBonusPercentage")]
-		public readonly float m_HPBonusFactor;
+		public float m_HPBonusFactor;
 		
 		[XmlElementAttribute("DPSBonusPercentage")]
-		public readonly float m_DPSBonusFactor;
+		public float m_DPSBonusFactor;
 	}
 
 	[XmlTypeAttribute(TypeName = "Credits")]
 	public sealed class CreditsDefinition
 	{
 		[XmlElementAttribute("LocalisedCreditsBlock")]
-		public readonly string m_LocalisedCreditsBlock;
+		public string m_LocalisedCreditsBlock;
 	}
 
 	[XmlTypeAttribute(TypeName = "Mission")]
 	public sealed class MissionDefinition
 	{
 		[XmlElementAttribute("ID")]
-		public readonly int	MissionID;
+		public int	MissionID;
 		
 		[XmlElementAttribute("LocalisedMapName")]
-		public readonly string	LocalisedMapName;
+		public string	LocalisedMapName;
 
 		[XmlElementAttribute("LocalisedIcon")]
-		public readonly string	LocalisedIcon;
+		public string	LocalisedIcon;
 		
 		[XmlElementAttribute("LocalisedDescription")]
-		public readonly string	LocalisedDescription;
+		public string	LocalisedDescription;
 
 		[XmlElementAttribute("EnemySquadUnit01ID")]
-		public readonly int	EnemySquadUnit01ID;
+		public int	EnemySquadUnit01ID;
 	
 		[XmlElementAttribute("EnemySquadUnit01Level")]
-		public readonly int	EnemySquadUnit01Level;
+		public int	EnemySquadUnit01Level;
 
 		[XmlElementAttribute("EnemySquadUnit02ID")]
-		public readonly int	EnemySquadUnit02ID;
+		public int	EnemySquadUnit02ID;
 	
 		[XmlElementAttribute("EnemySquadUnit02Level")]
-		public readonly int	EnemySquadUnit02Level;
+		public int	EnemySquadUnit02Level;
 
 		[XmlElementAttribute("EnemySquadUnit03ID")]
-		public readonly int	EnemySquadUnit03ID;
+		public int	EnemySquadUnit03ID;
 	
 		[XmlElementAttribute("EnemySquadUnit03Level")]
-		public readonly int	EnemySquadUnit03Level;
+		public int	EnemySquadUnit03Level;
 					
 		[XmlElementAttribute("RecommendedLevel")]
-		public readonly int RecommendedLevel;
+		public int RecommendedLevel;
 				
 		[XmlElementAttribute("MissionIndexes")]
-		public readonly int	RouteMissionIndexes;
+		public int	RouteMissionIndexes;
 		
 		[XmlElementAttribute("RouteID")]
-		public readonly int	RouteID;
+		public int	RouteID;
 
 		[XmlElementAttribute("MissionType")]
-		public readonly EMissionType MissionType;
+		public EMissionType MissionType;
 		
 		[XmlElementAttribute("XPDefeat")]
-		public readonly int XPDefeat;
+		public int XPDefeat;
 		
 		[XmlElementAttribute("XPBronze")]
-		public readonly int XPBronze;
+		public int XPBronze;
 		
 		[XmlElementAttribute("XPSilver")]
-		public readonly int XPSilver;
+		public int XPSilver;
 		
 		[XmlElementAttribute("XPGold")]
-		public readonly int XPGold;
+		public int XPGold;
 	}
 	
 	[XmlTypeAttribute(TypeName = "MissionType")]
 	public sealed class MissionType
 	{
 		[XmlElementAttribute("Type")]
-		public readonly EMissionType	m_Type;
+		public EMissionType	m_Type;
 		
 		[XmlElementAttribute("EnergyCost")]
-		public readonly int				m_EnergyCost;
+		public int				m_EnergyCost;
 	}
 		
 	[XmlTypeAttribute(TypeName = "Chapter")]
 	public sealed class Chapter
 	{
 		[XmlElementAttribute("ChapterLabel")]
-		public readonly string 		ChapterLabel;
+		public string 		ChapterLabel;
 		
 		[XmlElementAttribute("ChapterDescription")]			
-		public readonly string 		ChapterDescription;
+		public string 		ChapterDescription;
 		
 		[XmlElementAttribute("ChapterBG")]				
-		public readonly string 		ChapterBG;
+		public string 		ChapterBG;
 		
 		[XmlElementAttribute("EndChapterLockedIcon")]					
-		public readonly string 		EndChapterLockedIcon;
+		public string 		EndChapterLockedIcon;
 		
 		[XmlElementAttribute("EndChapterUnlockedIcon")]					
-		public readonly string		EndChapterUnlockedIcon;
+		public string		EndChapterUnlockedIcon;
 	}
 
 	[XmlTypeAttribute(TypeName = "Route")]
@@ -727,7 +727,7 @@ public static class GameData
 		[XmlArrayAttribute("Stages")]
 		public BossEventStage[] m_Stages;
 
-		[XmlArrayAttribute("BossUnitDefinitions")]
+		[XmlArrayAttribute("BossUnitDefinitions"), XmlArrayItemAttribute("Unit")]
 		public BossUnitDefinition[] m_BossUnits;
 	}
 	
@@ -1041,72 +1041,72 @@ public static class GameData
 	public sealed class GameValueList
 	{
 		/// <summary>
-		/// These are filled by XML deserialization even though they are readonly fields.
+		/// These are filled by XML deserialization, which sets only writable fields.
 		/// </summary>
-		public readonly int		NumRarities;
-		public readonly int		SecondsPerEnergy;
-		public readonly int		MaxEnergy;
-		public readonly int		EnergyAttackCampaign;
-		public readonly int		EnergyAttackDefender;
-		public readonly int		CreditCostForEvolution;
+		public int		NumRarities;
+		public int		SecondsPerEnergy;
+		public int		MaxEnergy;
+		public int		EnergyAttackCampaign;
+		public int		EnergyAttackDefender;
+		public int		CreditCostForEvolution;
 
-		public readonly float 	CostPerUnitPointToFuse;
-		public readonly float 	FusionPenalty;
-		public readonly float 	FusionCriticalHitChance;
-		public readonly float 	FusionCriticalHitBonus;
-		public readonly float 	CreditValuePerUnitPointSold;
-		public readonly float	EnemyHPMultiplier;
-		public readonly float	EnemyRangeMultiplier;
-		public readonly float	StandoffHPMultiplier;
-		public readonly float	PVPHPMultiplier;
-		public readonly int		PVPHQStealPercentage;
-		public readonly int		PVPFoundryStealPercentage;
-		public readonly int		MaxPlayerUnits;
-		public readonly int		MaxUnitsSoftcapOffset;
-		public readonly int		NumAllySlots;
-		public readonly int		NumDistricts;
-		public readonly int		RaidTimeout;
-		public readonly int		UserSessionTimeout;
-		public readonly float	UIHPToHealthRatio;
-		public readonly float	EnemySplineDPSMultiplier;
-		public readonly float	EnemyStandoffDPSMultiplier;
-		public readonly float 	EnemyPVPDPSMultiplier;
-		public readonly float	SpeedupSpeedMultiplier;
-		public readonly int		SteelToXPPercentage;
-		public readonly int		EvolutionStatTransferPercentage;
-		public readonly int	PlayerNameLengthMin;
-		public readonly int	PlayerNameLengthMax;
-		public readonly int	AttackLostCreditsPercentage;
-		public readonly int	FusionBaseUnitCostPercentage;
-		public readonly float	Chapter1HPFactor;
-		public readonly int		MinimumMissionForRatePrompt;
+		public float 	CostPerUnitPointToFuse;
+		public float 	FusionPenalty;
+		public float 	FusionCriticalHitChance;
+		public float 	FusionCriticalHitBonus;
+		public float 	CreditValuePerUnitPointSold;
+		public float	EnemyHPMultiplier;
+		public float	EnemyRangeMultiplier;
+		public float	StandoffHPMultiplier;
+		public float	PVPHPMultiplier;
+		public int		PVPHQStealPercentage;
+		public int		PVPFoundryStealPercentage;
+		public int		MaxPlayerUnits;
+		public int		MaxUnitsSoftcapOffset;
+		public int		NumAllySlots;
+		public int		NumDistricts;
+		public int		RaidTimeout;
+		public int		UserSessionTimeout;
+		public float	UIHPToHealthRatio;
+		public float	EnemySplineDPSMultiplier;
+		public float	EnemyStandoffDPSMultiplier;
+		public float 	EnemyPVPDPSMultiplier;
+		public float	SpeedupSpeedMultiplier;
+		public int		SteelToXPPercentage;
+		public int		EvolutionStatTransferPercentage;
+		public int	PlayerNameLengthMin;
+		public int	PlayerNameLengthMax;
+		public int	AttackLostCreditsPercentage;
+		public int	FusionBaseUnitCostPercentage;
+		public float	Chapter1HPFactor;
+		public int		MinimumMissionForRatePrompt;
 	}
 
 	public sealed class NotificationValueList
 	{
-		public readonly int		InactivityNotificationSeconds;
-		public readonly int 	MinimalFuelNotificationSeconds;
-		public readonly int 	MinimalSteelNotificationSeconds;
-		public readonly int 	GachaNotificationThreshold;
+		public int		InactivityNotificationSeconds;
+		public int 	MinimalFuelNotificationSeconds;
+		public int 	MinimalSteelNotificationSeconds;
+		public int 	GachaNotificationThreshold;
 	}
 
 	public sealed class OptionsScreenURLList
 	{
-		public readonly string	CustomerSupportURL;
-		public readonly string	PrivacyPolicyURL;
+		public string	CustomerSupportURL;
+		public string	PrivacyPolicyURL;
 	}
 	
 	[XmlTypeAttribute(TypeName = "MedalTreshold")]
 	public sealed class MedalTresholdData
 	{
 		[XmlElementAttribute("MissionType")]
-		public readonly EMissionType m_MissionType;
+		public EMissionType m_MissionType;
 		
 		[XmlElementAttribute("SilverMedalTreshold")]
-		public readonly int m_SilverMedalTreshold;
+		public int m_SilverMedalTreshold;
 
 		[XmlElementAttribute("GoldMedalTreshold")]
-		public readonly int m_GoldMedalTreshold;
+		public int m_GoldMedalTreshold;
 	}
 
 	/// <summary>
@@ -1155,29 +1155,29 @@ public static class GameData
 	public sealed class CreditsRewardPerLevel
 	{
 		[XmlElementAttribute("Level")]
-		public readonly int m_Level;
+		public int m_Level;
 
 		[XmlElementAttribute("Reward")]
-		public readonly int m_Reward;
+		public int m_Reward;
 	}
 
 	[XmlTypeAttribute(TypeName = "AttackMultipliers")]
 	public sealed class AttackMultipliers
 	{
 		[XmlElementAttribute("AttackType")]
-		public readonly EAttackType m_AttackType;
+		public EAttackType m_AttackType;
 
 		[XmlElementAttribute("NEUTRAL")]
-		public readonly float m_Neutral;
+		public float m_Neutral;
 
 		[XmlElementAttribute("UNIT_TRACKED")]
-		public readonly float m_UnitTracked;
+		public float m_UnitTracked;
 
 		[XmlElementAttribute("UNIT_WHEELED")]
-		public readonly float m_UnitWheeled;
+		public float m_UnitWheeled;
 
 		[XmlElementAttribute("UNIT_HOVERING")]
-		public readonly float m_UnitHovering;
+		public float m_UnitHovering;
 	}
 
 	/// <summary>
@@ -1623,6 +1623,22 @@ public static class GameData
 		}
 	}
 	
+	/// <summary>
+	/// Values of a unit's UnitStatsType in Game.xml (which of attack and defence the unit leans to);
+	/// 0 is the even type, which shows the default bonus icons.
+	/// </summary>
+	public static class UnitStatsTypes
+	{
+		public const int Capricrorn = 1;
+		public const int Pisces = 2;
+		public const int Capricrorn_Scorpio = 3;
+		public const int Capricrorn_Pisces = 4;
+		public const int Scorpio_Capricorn = 5;
+		public const int Scorpio_Pisces = 6;
+		public const int Pisces_Capricorn = 7;
+		public const int Pisces_Scorpio = 8;
+	}
+
 	// enums
 	public enum EMissionType
 	{

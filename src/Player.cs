@@ -1811,7 +1811,7 @@ public class Player
 		// what was shown.
 		bool parseTimeCost = a_Item.GetCost(a_DateTime, a_Currency, out cost);
 
-		if (a_Currency == GameData.ShopItem.ECURRENCYTYPE.CURRENCYTYPE_UNDEFINED)
+		if (a_Currency == GameData.ShopItem.ECURRENCYTYPE.None)
 		{
 			a_Currency = a_Item.CurrencyType;
 		}

@@ -291,7 +291,7 @@ public class PlayerBase : MonoBehaviour
 		List<StructurePlacement> destructableStructures = new List<StructurePlacement>();
 		
 		//add presets
-		DestructiblePreset preset = GameData.GameData.FindDestructiblePreset(a_DestructiblePresetID, a_DistrictID);
+		DestructiblePreset preset = GameData.FindDestructiblePreset(a_DestructiblePresetID, a_DistrictID);
         if (preset != null)
 		{
 			List<int> destructibleIndexList = GetDestructibleIndexList(preset, a_RemovedDestructibleIndices);

@@ -1450,7 +1450,7 @@ public class RemoteServerAPI : ServerAPI
                     // A generator start time is looked up only when the build or level-up was a
                     // SteelGenerator. Structure id 0 means neither was sent.
                     bool builtOrUpgradeSteelGenerator = (structureId != 0) ?
-                        (StructureBitField.ReadStructureType(structureId) == (int)GameData.EStructureType.SteelGenerator) : false;
+                        (StructureBitField.ReadStructureType(structureId) == (int)GameData.EStructureType.Generator) : false;
 
                     var player = Player.Get();
                     PlayerData previousPlayerData = player.Data;

@@ -365,7 +365,7 @@ public sealed class ScoreScreen : ScreenBase
 			case GameData.EMissionType.CHAPTEREND:
 			case GameData.EMissionType.TUTORIAL:
 			{
-				GameData.CampaignMissionDefinition campaignMissionDef = a_Mission.Definition;
+				GameData.MissionDefinition campaignMissionDef = a_Mission.Definition;
 				// Campaign XP depends on the medal, so it is computed from the same percentage
 				// shown on the kill bar.
 				return GameData.GetCampaignXP(campaignMissionDef, a_Victory, a_Mission.SpecialEvent, CalcMedal(a_EnemiesKilledPercentage));

@@ -45,7 +45,7 @@ public class TutorialGlowButton : MonoBehaviour
                         {
                             //special case of boss events
                             //Only glow if there is an event to actually trigger the briefing
-                            GameData.BossEventDefinition activeBossEvent = GameData.GetActiveBossEvent(player.NowUTC);
+                            GameData.BossEvent activeBossEvent = GameData.GetActiveBossEvent(player.NowUTC);
                             shouldGlow = activeBossEvent != null;
                         }
                         else
