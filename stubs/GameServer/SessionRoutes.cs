@@ -85,7 +85,7 @@ namespace GameServer
 				case "Session/Rename":
 					return Rename(a_Input, a_User);
 				case "Session/GetNews":
-					return GetNews(a_User);
+					return GetNews(a_Input, a_User);
 				case "Session/Claim":
 					return Claim(a_Input, a_User);
 				case "Session/GetChallenges":
@@ -219,20 +219,31 @@ namespace GameServer
 			return new { News = a_User.HasNews, CU = a_User.ChallengeUpdates() };
 		}
 
-		/// <summary>The gifts and new allies waiting for the user, handed over once. No daily reward (a game rule).</summary>
-		private object GetNews(UserRecord a_User)
+		/// <summary>
+		/// The gifts waiting for the user, placed in the free arsenal slots the request names, in order (gifts
+		/// beyond those slots wait), and the new allies, handed over once. No daily reward (a game rule).
+		/// </summary>
+		private object GetNews(Request a_Input, UserRecord a_User)
 		{
-			object[] gifts = a_User.Gifts.Select((g) => (object)new { Type = RewardUnit, Number = g.Unit }).ToArray();
-			string[] names = a_User.Gifts.Select((g) => g.SenderName).ToArray();
+			int[] freeIndexes = a_Input.IntArray("FreeIndexes");
+			List<GiftRecord> handed = a_User.Gifts.Take(freeIndexes.Length).ToList();
+			for (int i = 0; i < handed.Count; ++i)
+			{
+				if (a_User.Units.ContainsKey(freeIndexes[i]))
+				{
+					throw new ServerErrorException(ErrorCode.NotEnoughSpace);
+				}
+				a_User.Units[freeIndexes[i]] = handed[i].Unit;
+			}
+			a_User.Gifts.RemoveRange(0, handed.Count);
 			object allies = AllyInfos(a_User.NewAllies, a_User);
-			a_User.Gifts.Clear();
 			a_User.NewAllies.Clear();
 			return new
 			{
 				News = a_User.HasNews,
 				Daily = new object[0],
-				Gifts = gifts,
-				Names = names,
+				Gifts = handed.Select((g) => new { Type = RewardUnit, Number = g.Unit }).ToArray(),
+				Names = handed.Select((g) => g.SenderName).ToArray(),
 				Invites = a_User.Invites.Count,
 				Allies = allies,
 				CU = a_User.ChallengeUpdates(),
