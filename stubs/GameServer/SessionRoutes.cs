@@ -90,8 +90,10 @@ namespace GameServer
 					return Claim(a_Input, a_User);
 				case "Session/GetChallenges":
 					return new { CP = a_User.ChallengeProgress.ToArray(), UC = a_User.UnclaimedChallenges.ToArray() };
-				case "Session/StartMission":
 				case "Session/StartEvent":
+					CheckEventAlly(a_Input, a_User);
+					return new { EnergySec = a_User.EnergySeconds, News = a_User.HasNews, CU = a_User.ChallengeUpdates() };
+				case "Session/StartMission":
 					return new { EnergySec = a_User.EnergySeconds, News = a_User.HasNews, CU = a_User.ChallengeUpdates() };
 				case "Session/FinishMission":
 					return FinishMission(a_Input, a_User);
@@ -268,6 +270,20 @@ namespace GameServer
 				Rewards = new object[0],
 				C = claimed,
 			};
+		}
+
+		/// <summary>An ally named to help in a boss event must still be an ally.</summary>
+		private static void CheckEventAlly(Request a_Input, UserRecord a_User)
+		{
+			if (a_Input.Has("AllyId"))
+			{
+				string allyId = a_Input.String("AllyId");
+				int id;
+				if (allyId.Length > 0 && (!int.TryParse(allyId, out id) || !a_User.Allies.ContainsKey(id)))
+				{
+					throw new ServerErrorException(ErrorCode.NoLongerAlly);
+				}
+			}
 		}
 
 		private object FinishMission(Request a_Input, UserRecord a_User)
