@@ -1,0 +1,19 @@
+// Stand-in of the Unity engine (see README): audio components as data; no sound is played.
+namespace UnityEngine
+{
+	/// <summary>Hears the scene (in Unity); here it keeps whether it is enabled.</summary>
+	public class AudioListener : Behaviour
+	{
+	}
+
+	/// <summary>A sound asset: its length in seconds (no samples are kept).</summary>
+	public class AudioClip : Object
+	{
+		[SerializeField] private float m_Length;
+
+		public float length
+		{
+			get { return m_Length; }
+		}
+	}
+}
