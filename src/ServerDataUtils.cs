@@ -10,7 +10,7 @@ public static class ServerDataUtils
         return EpochTime.AddSeconds(a_EpochTime);
     }
 
-    public static Int64 ToEpochTime(DateTime a_DateTime)
+    public static Int64 ToEpochTime(this DateTime a_DateTime)
     {
         // The result is floored, so times before 1970 round toward the earlier second.
         return (Int64)Math.Floor((a_DateTime - EpochTime).TotalSeconds);
