@@ -1,0 +1,26 @@
+// Replaces NGUI 2.x (with the game maker's additions): a small stand-in written from its callers in src.
+using UnityEngine;
+
+/// <summary>A button; isEnabled is its collider's enabled state (kept by the button when it has no collider).</summary>
+public class UIButton : MonoBehaviour
+{
+	private bool m_IsEnabled = true;
+
+	public bool isEnabled
+	{
+		get
+		{
+			Collider col = collider;
+			return col != null ? col.enabled : m_IsEnabled;
+		}
+		set
+		{
+			m_IsEnabled = value;
+			Collider col = collider;
+			if (col != null)
+			{
+				col.enabled = value;
+			}
+		}
+	}
+}
