@@ -17,19 +17,19 @@ public class TweenColor : UITweener
 			{
 				return widget.color;
 			}
-			Renderer rend = renderer;
+			Renderer rend = GetComponent<Renderer>();
 			if (rend != null)
 			{
 				return rend.material.color;
 			}
-			Light lt = light;
+			Light lt = GetComponent<Light>();
 			return lt != null ? lt.color : Color.black;
 		}
 		set
 		{
 			UIWidget widget = GetComponent<UIWidget>();
-			Renderer rend = renderer;
-			Light lt = light;
+			Renderer rend = GetComponent<Renderer>();
+			Light lt = GetComponent<Light>();
 			if (widget != null)
 			{
 				widget.color = value;

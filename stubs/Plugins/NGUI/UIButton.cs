@@ -10,13 +10,13 @@ public class UIButton : MonoBehaviour
 	{
 		get
 		{
-			Collider col = collider;
+			Collider col = GetComponent<Collider>();
 			return col != null ? col.enabled : m_IsEnabled;
 		}
 		set
 		{
 			m_IsEnabled = value;
-			Collider col = collider;
+			Collider col = GetComponent<Collider>();
 			if (col != null)
 			{
 				col.enabled = value;
