@@ -9,7 +9,8 @@ using UnityEngine;
 public class UICheckbox : MonoBehaviour
 {
 	public bool startsChecked = true;
-	public Transform radioButtonRoot;
+	/// <summary>Set by code; not serialized, so no blank placeholder root splits a group.</summary>
+	[System.NonSerialized] public Transform radioButtonRoot;
 
 	private bool m_Checked = true;
 	private bool m_Started;

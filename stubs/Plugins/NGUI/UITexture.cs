@@ -7,9 +7,18 @@ public class UITexture : UIWidget
 	[SerializeField] private Material m_Material;
 	[SerializeField] private Texture m_Texture;
 
+	/// <summary>The material; NGUI's default one (shader "Unlit/Transparent Colored") is made when none is set.</summary>
 	public Material material
 	{
-		get { return m_Material; }
+		get
+		{
+			if (m_Material == null)
+			{
+				m_Material = new Material(Shader.Find("Unlit/Transparent Colored"));
+				m_Material.mainTexture = m_Texture;
+			}
+			return m_Material;
+		}
 		set { m_Material = value; }
 	}
 

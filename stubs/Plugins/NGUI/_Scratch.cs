@@ -5,7 +5,8 @@ namespace UnityEngine
 	public class Collider : Component { public bool enabled; }
 	public struct RaycastHit { public Collider collider; }
 	public static class Physics { public static bool Raycast(Ray a, out RaycastHit b, float c, int d) { b = default; return false; } }
-	public class Material : Object { public Material(Material a) { } public Color color; public Texture mainTexture; }
+	public class Shader : Object { public static Shader Find(string a) { return null; } }
+	public class Material : Object { public Material(Material a) { } public Material(Shader a) { } public Color color; public Texture mainTexture; }
 	public class Renderer : Component { public bool enabled; public Material material; }
 	public class Light : Behaviour { public Color color; }
 	public static class Screen { public static int width = 1024, height = 768; }
