@@ -1,4 +1,9 @@
-// Stand-in of the Unity engine (see README): asset bundles made from bytes, holding their main asset.
+// Stand-in of the Unity engine (see README): asset bundles made from bytes, holding their main asset. A bundle
+// here is the stand-in's plainest form: the UTF-8 text of one prefab file (the format Resources reads), whose
+// root object is the main asset.
+using System.Text;
+using System.Text.Json;
+
 namespace UnityEngine
 {
 	/// <summary>A loaded bundle and its main asset.</summary>
@@ -16,11 +21,21 @@ namespace UnityEngine
 			get { return m_MainAsset; }
 		}
 
-		/// <summary>Starts making a bundle from the bytes; the request is done at once. Bytes that are not a
-		/// bundle give a request whose assetBundle is null, as in Unity.</summary>
+		/// <summary>Makes a bundle from the bytes of a prefab file; the request is done at once. Bytes that
+		/// are not one give a request whose assetBundle is null, as Unity does for bytes that are not a
+		/// bundle.</summary>
 		public static AssetBundleCreateRequest CreateFromMemory(byte[] a_Binary)
 		{
-			return new AssetBundleCreateRequest(null);
+			AssetBundle bundle = null;
+			try
+			{
+				bundle = new AssetBundle(PrefabReader.Read(Encoding.UTF8.GetString(a_Binary), "AssetBundle"));
+			}
+			catch (JsonException exception)
+			{
+				Debug.LogError("AssetBundle.CreateFromMemory: the data is not a bundle (" + exception.Message + ")");
+			}
+			return new AssetBundleCreateRequest(bundle);
 		}
 
 		/// <summary>Frees the bundle; with true its loaded assets are destroyed too.</summary>
