@@ -23,7 +23,6 @@ namespace UnityEngine
 			m_Owner = a_Owner;
 			clip = a_Clip;
 			name = a_Name;
-			m_WrapMode = a_Clip != null ? a_Clip.wrapMode : WrapMode.Default;
 		}
 
 		public float length

@@ -15,10 +15,7 @@ namespace UnityEngine
 		[SerializeField] private float m_OrthographicSize = 5f;
 		[SerializeField] private Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
 		[SerializeField] private int m_CullingMask = -1;
-		[SerializeField] private float m_Depth;
 		[SerializeField] private RenderTexture m_TargetTexture;
-
-		private float m_Aspect = -1f;
 
 		/// <summary>The first enabled camera tagged "MainCamera" on an active object, or null.</summary>
 		public static Camera main
@@ -41,25 +38,6 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Vertical field of view in degrees.</summary>
-		public float fieldOfView
-		{
-			get { return m_FieldOfView; }
-			set { m_FieldOfView = value; }
-		}
-
-		public float nearClipPlane
-		{
-			get { return m_NearClipPlane; }
-			set { m_NearClipPlane = value; }
-		}
-
-		public float farClipPlane
-		{
-			get { return m_FarClipPlane; }
-			set { m_FarClipPlane = value; }
-		}
-
 		public bool orthographic
 		{
 			get { return m_Orthographic; }
@@ -73,30 +51,16 @@ namespace UnityEngine
 			set { m_OrthographicSize = value; }
 		}
 
-		/// <summary>Width over height: that of the pixel rect unless set.</summary>
-		public float aspect
+		/// <summary>Width over height of the pixel rect.</summary>
+		private float aspect
 		{
-			get { return m_Aspect > 0f ? m_Aspect : (float)pixelWidth / pixelHeight; }
-			set { m_Aspect = value; }
-		}
-
-		/// <summary>The part of the screen drawn to, normalized (0..1).</summary>
-		public Rect rect
-		{
-			get { return m_Rect; }
-			set { m_Rect = value; }
+			get { return pixelWidth / pixelHeight; }
 		}
 
 		public int cullingMask
 		{
 			get { return m_CullingMask; }
 			set { m_CullingMask = value; }
-		}
-
-		public float depth
-		{
-			get { return m_Depth; }
-			set { m_Depth = value; }
 		}
 
 		/// <summary>Where the camera draws instead of the screen.</summary>
@@ -214,12 +178,12 @@ namespace UnityEngine
 			return ViewportToWorldPoint(ScreenToViewportPoint(a_Position));
 		}
 
-		public Vector3 ScreenToViewportPoint(Vector3 a_Position)
+		private Vector3 ScreenToViewportPoint(Vector3 a_Position)
 		{
 			return new Vector3((a_Position.x - m_Rect.x * TargetWidth) / pixelWidth, (a_Position.y - m_Rect.y * TargetHeight) / pixelHeight, a_Position.z);
 		}
 
-		public Vector3 ViewportToScreenPoint(Vector3 a_Position)
+		private Vector3 ViewportToScreenPoint(Vector3 a_Position)
 		{
 			return new Vector3(a_Position.x * pixelWidth + m_Rect.x * TargetWidth, a_Position.y * pixelHeight + m_Rect.y * TargetHeight, a_Position.z);
 		}
@@ -230,7 +194,7 @@ namespace UnityEngine
 			return ViewportPointToRay(ScreenToViewportPoint(a_Position));
 		}
 
-		public Ray ViewportPointToRay(Vector3 a_Position)
+		private Ray ViewportPointToRay(Vector3 a_Position)
 		{
 			Vector3 origin = ViewportToWorldPoint(new Vector3(a_Position.x, a_Position.y, m_NearClipPlane));
 			Vector3 direction = m_Orthographic ? transform.rotation * new Vector3(0f, 0f, 1f) : origin - transform.position;

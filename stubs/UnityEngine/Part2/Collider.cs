@@ -47,18 +47,6 @@ namespace UnityEngine
 		[SerializeField] private Vector3 m_Center;
 		[SerializeField] private Vector3 m_Size = new Vector3(1f, 1f, 1f);
 
-		public Vector3 center
-		{
-			get { return m_Center; }
-			set { m_Center = value; }
-		}
-
-		public Vector3 size
-		{
-			get { return m_Size; }
-			set { m_Size = value; }
-		}
-
 		internal override Bounds WorldBounds()
 		{
 			Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
@@ -79,12 +67,6 @@ namespace UnityEngine
 	{
 		[SerializeField] private Vector3 m_Center;
 		[SerializeField] private float m_Radius = 0.5f;
-
-		public Vector3 center
-		{
-			get { return m_Center; }
-			set { m_Center = value; }
-		}
 
 		public float radius
 		{

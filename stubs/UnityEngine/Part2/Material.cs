@@ -44,12 +44,6 @@ namespace UnityEngine
 			set { SetTextureOffset("_MainTex", value); }
 		}
 
-		public Vector2 mainTextureScale
-		{
-			get { return GetTextureScale("_MainTex"); }
-			set { SetTextureScale("_MainTex", value); }
-		}
-
 		/// <summary>True when the material holds a value of that name.</summary>
 		public bool HasProperty(string a_Name)
 		{
@@ -61,7 +55,7 @@ namespace UnityEngine
 			m_Properties[a_Name] = a_Value;
 		}
 
-		public Color GetColor(string a_Name)
+		private Color GetColor(string a_Name)
 		{
 			return Get(a_Name, default(Color));
 		}
@@ -76,7 +70,7 @@ namespace UnityEngine
 			m_Properties[a_Name] = a_Value;
 		}
 
-		public Texture GetTexture(string a_Name)
+		private Texture GetTexture(string a_Name)
 		{
 			return Get<Texture>(a_Name, null);
 		}
@@ -89,7 +83,7 @@ namespace UnityEngine
 			m_Properties[a_Name + "_ST"] = new Vector4(st.x, st.y, a_Offset.x, a_Offset.y);
 		}
 
-		public Vector2 GetTextureOffset(string a_Name)
+		private Vector2 GetTextureOffset(string a_Name)
 		{
 			Vector4 st = Get(a_Name + "_ST", new Vector4(1f, 1f, 0f, 0f));
 			return new Vector2(st.z, st.w);
@@ -99,12 +93,6 @@ namespace UnityEngine
 		{
 			Vector4 st = Get(a_Name + "_ST", new Vector4(1f, 1f, 0f, 0f));
 			m_Properties[a_Name + "_ST"] = new Vector4(a_Scale.x, a_Scale.y, st.z, st.w);
-		}
-
-		public Vector2 GetTextureScale(string a_Name)
-		{
-			Vector4 st = Get(a_Name + "_ST", new Vector4(1f, 1f, 0f, 0f));
-			return new Vector2(st.x, st.y);
 		}
 
 		/// <summary>Takes on every property value of the source (the shader stays).</summary>
