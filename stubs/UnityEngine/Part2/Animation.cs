@@ -1,5 +1,6 @@
 // Stand-in of the Unity engine (see README): the legacy Animation component. It renders nothing; it keeps its
 // clips and states by name and lets each played state run through its clip's length in game time (Time.time).
+#pragma warning disable 0649 // serialized fields are set from data by the prefab reader
 using System.Collections;
 using System.Collections.Generic;
 

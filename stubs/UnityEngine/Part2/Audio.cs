@@ -1,4 +1,5 @@
 // Stand-in of the Unity engine (see README): audio components as data; no sound is played.
+#pragma warning disable 0649 // serialized fields are set from data by the prefab reader
 namespace UnityEngine
 {
 	/// <summary>Hears the scene (in Unity); here it keeps whether it is enabled.</summary>

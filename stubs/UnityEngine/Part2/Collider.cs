@@ -1,5 +1,6 @@
 // Stand-in of the Unity engine (see README): colliders and rigidbodies as data (shape, trigger flag, world
 // bounds); nothing collides.
+#pragma warning disable 0649 // serialized fields are set from data by the prefab reader
 namespace UnityEngine
 {
 	/// <summary>A collider's flags; its bounds are a point at the transform unless the shape says more.</summary>

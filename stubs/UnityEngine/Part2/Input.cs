@@ -22,24 +22,11 @@ namespace UnityEngine
 	/// <summary>One finger on the screen.</summary>
 	public struct Touch
 	{
-		private int m_FingerId;
-		private Vector2 m_Position;
-		private TouchPhase m_Phase;
+		public int fingerId { get; }
 
-		public int fingerId
-		{
-			get { return m_FingerId; }
-		}
+		public Vector2 position { get; }
 
-		public Vector2 position
-		{
-			get { return m_Position; }
-		}
-
-		public TouchPhase phase
-		{
-			get { return m_Phase; }
-		}
+		public TouchPhase phase { get; }
 	}
 
 	/// <summary>No device is attached: nothing is ever pressed or touched.</summary>

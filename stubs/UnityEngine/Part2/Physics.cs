@@ -5,30 +5,13 @@ namespace UnityEngine
 	/// <summary>What a ray hit; with no simulation it stays empty.</summary>
 	public struct RaycastHit
 	{
-		private Vector3 m_Point;
-		private Vector3 m_Normal;
-		private float m_Distance;
-		private Collider m_Collider;
+		public Vector3 point { get; }
 
-		public Vector3 point
-		{
-			get { return m_Point; }
-		}
+		public Vector3 normal { get; }
 
-		public Vector3 normal
-		{
-			get { return m_Normal; }
-		}
+		public float distance { get; }
 
-		public float distance
-		{
-			get { return m_Distance; }
-		}
-
-		public Collider collider
-		{
-			get { return m_Collider; }
-		}
+		public Collider collider { get; }
 	}
 
 	/// <summary>A contact between colliders, handed to OnCollisionEnter (never raised here).</summary>
