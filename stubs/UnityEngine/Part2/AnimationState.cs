@@ -11,8 +11,8 @@ namespace UnityEngine
 		private float m_TimeAt;
 		private float m_Speed = 1f;
 		private WrapMode m_WrapMode;
+		private AnimationClip m_Clip;
 
-		public AnimationClip clip;
 		public string name;
 		public float weight;
 		public int layer;
@@ -21,8 +21,13 @@ namespace UnityEngine
 		internal AnimationState(Animation a_Owner, AnimationClip a_Clip, string a_Name)
 		{
 			m_Owner = a_Owner;
-			clip = a_Clip;
+			m_Clip = a_Clip;
 			name = a_Name;
+		}
+
+		public AnimationClip clip
+		{
+			get { return m_Clip; }
 		}
 
 		public float length
