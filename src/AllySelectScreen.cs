@@ -12,7 +12,7 @@ public class AllySelectScreen : ScreenBase
 
 	/// <summary>Localisation key of the button on each ally's slot.</summary>
 	[SerializeField]
-	private string m_SelectButtonLabel = "Button_Select";
+	private string m_SelectButtonLabel = string.Empty;
 
 	public event Action<Ally> OnAllySelected;
 
