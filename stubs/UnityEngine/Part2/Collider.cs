@@ -1,5 +1,6 @@
 // Stand-in of the Unity engine (see README): colliders and rigidbodies as data (shape, trigger flag, world
 // bounds); nothing collides.
+#pragma warning disable 0649 // serialized fields are set from data by the prefab reader
 namespace UnityEngine
 {
 	/// <summary>A collider's flags; its bounds are a point at the transform unless the shape says more.</summary>
@@ -47,18 +48,6 @@ namespace UnityEngine
 		[SerializeField] private Vector3 m_Center;
 		[SerializeField] private Vector3 m_Size = new Vector3(1f, 1f, 1f);
 
-		public Vector3 center
-		{
-			get { return m_Center; }
-			set { m_Center = value; }
-		}
-
-		public Vector3 size
-		{
-			get { return m_Size; }
-			set { m_Size = value; }
-		}
-
 		internal override Bounds WorldBounds()
 		{
 			Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
@@ -79,12 +68,6 @@ namespace UnityEngine
 	{
 		[SerializeField] private Vector3 m_Center;
 		[SerializeField] private float m_Radius = 0.5f;
-
-		public Vector3 center
-		{
-			get { return m_Center; }
-			set { m_Center = value; }
-		}
 
 		public float radius
 		{
