@@ -138,9 +138,10 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>The root always counts (SetActive(false) has already cleared its flag); inactive children keep their subtrees out.</summary>
 		private static void Collect(GameObject a_GameObject, List<GameObject> a_Objects)
 		{
-			if (!a_GameObject.m_ActiveSelf)
+			if (a_Objects.Count > 0 && !a_GameObject.m_ActiveSelf)
 			{
 				return;
 			}
