@@ -75,7 +75,7 @@ public class AbilityManager : MonoBehaviour
 
 		if (a_AbilityPrefab != null)
 		{
-			m_Ability = Instantiate(a_AbilityPrefab).GetComponent<Ability>();
+			m_Ability = ((GameObject)Instantiate(a_AbilityPrefab)).GetComponent<Ability>();
 			AttachToUnit(m_Ability.transform);
 			m_Ability.Init(m_Unit, a_Unit.DPS, a_Unit.m_UnitDefinition.m_AbilityDefinition.m_AttackType);
 		}
@@ -86,7 +86,7 @@ public class AbilityManager : MonoBehaviour
 
 		if (a_ShieldPrefab != null)
 		{
-			m_Shield = Instantiate(a_ShieldPrefab).GetComponent<Shield>();
+			m_Shield = ((GameObject)Instantiate(a_ShieldPrefab)).GetComponent<Shield>();
 			AttachToUnit(m_Shield.transform);
 			m_Shield.Init(m_Unit);
 			m_Shield.EventShieldDisabled += OnShieldDisabled;
