@@ -27,8 +27,9 @@ public static class CurrencyHelpers
 	}
 
 	/// <summary>
-	/// The smallest step of the table that covers the credits gives its coins; past the largest step
-	/// its rate applies, rounded up.
+	/// The table's steps are points of a price line: up to the first step and past the last the
+	/// nearest step's rate applies, between two steps the price runs straight from one to the
+	/// other; the coins are rounded up.
 	/// </summary>
 	private static int CoinsForCredits(int a_Credits)
 	{
@@ -41,23 +42,30 @@ public static class CurrencyHelpers
 		{
 			return a_Credits;
 		}
-		GameData.CoinToCredit covering = null;
-		GameData.CoinToCredit largest = table[0];
-		foreach (GameData.CoinToCredit step in table)
+		GameData.CoinToCredit[] steps = (GameData.CoinToCredit[])table.Clone();
+		Array.Sort(steps, (a_Left, a_Right) => a_Left.Credits.CompareTo(a_Right.Credits));
+		GameData.CoinToCredit first = steps[0];
+		GameData.CoinToCredit last = steps[steps.Length - 1];
+		double coins;
+		if (a_Credits <= first.Credits)
 		{
-			if (step.Credits >= a_Credits && (covering == null || step.Credits < covering.Credits))
-			{
-				covering = step;
-			}
-			if (step.Credits > largest.Credits)
-			{
-				largest = step;
-			}
+			coins = (double)a_Credits * first.Coins / first.Credits;
 		}
-		if (covering != null)
+		else if (a_Credits >= last.Credits)
 		{
-			return covering.Coins;
+			coins = (double)a_Credits * last.Coins / last.Credits;
 		}
-		return (int)Math.Ceiling((double)a_Credits * largest.Coins / largest.Credits);
+		else
+		{
+			int upper = 1;
+			while (steps[upper].Credits < a_Credits)
+			{
+				upper++;
+			}
+			GameData.CoinToCredit below = steps[upper - 1];
+			GameData.CoinToCredit above = steps[upper];
+			coins = below.Coins + (double)(a_Credits - below.Credits) * (above.Coins - below.Coins) / (above.Credits - below.Credits);
+		}
+		return (int)Math.Ceiling(coins - 1e-9);
 	}
 }

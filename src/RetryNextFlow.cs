@@ -17,7 +17,7 @@ public class RetryNextFlow
 	}
 
 	/// <summary>
-	/// False when there is no menu, or no unlocked next mission to go to.
+	/// False when there is no menu, no unlocked next mission to go to, or no running boss event.
 	/// </summary>
 	public bool OpenMissionScreen(PlayableMission a_CompletedMission, bool a_Next)
 	{
@@ -29,6 +29,11 @@ public class RetryNextFlow
 		switch (a_CompletedMission.MissionType)
 		{
 			case GameData.EMissionType.BOSSEVENT:
+				// The event may have ended during the mission; its briefing needs a running event.
+				if (GameData.GetActiveBossEvent(Player.Get().NowUTC) == null)
+				{
+					return false;
+				}
 				m_Menu.GoToScreen<EventBriefingScreen>();
 				return true;
 
