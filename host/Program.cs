@@ -1,13 +1,31 @@
 using System;
+using UnityEngine;
 
 /// <summary>
-/// The start: does the engine's part for the game's first scene (filled in by the issue on the start).
+/// The start: `--local` (offline server) or `--server URL`. Builds StartupScene, runs frames until the game has
+/// loaded its next scene or the frame limit passes, printing the log; exits 0 when the next scene was reached.
 /// </summary>
 public static class Program
 {
+	private const int c_MaxFrames = 3000;
+
 	public static int Main(string[] a_Args)
 	{
-		Console.WriteLine("Host: the StartupScene builder is not written yet.");
-		return 0;
+		string serverURL;
+		if (a_Args.Length == 1 && a_Args[0] == "--local")
+		{
+			serverURL = null;
+		}
+		else if (a_Args.Length == 2 && a_Args[0] == "--server")
+		{
+			serverURL = a_Args[1];
+		}
+		else
+		{
+			Console.Error.WriteLine("usage: Host --local | --server URL");
+			return 2;
+		}
+		StartupSceneHost.Register(serverURL);
+		return StartupSceneHost.Run(c_MaxFrames) != null ? 0 : 1;
 	}
 }
