@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world: tests that run it must not run at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// J01/J02/J04 through the start: the host's StartupScene builder on the offline server, ticked until the game
+/// loads its next scene.
+/// </summary>
+public class StartupTests : IDisposable
+{
+	private const int c_MaxFrames = 3000;
+
+	private static readonly string s_DataPath = Path.Combine(Path.GetTempPath(), "StartupTests-" + Guid.NewGuid().ToString("N"));
+
+	public StartupTests()
+	{
+		if (Directory.Exists(s_DataPath))
+		{
+			Directory.Delete(s_DataPath, true);
+		}
+		Directory.CreateDirectory(s_DataPath);
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", s_DataPath);
+		Engine.Reset();
+	}
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		ServerAPI.DestroyInstance();
+		Player.DestroyInstance();
+		MissionLoader.ResetState();
+	}
+
+	[Fact]
+	public void FreshStartLoadsTheTutorialMission()
+	{
+		StartupSceneHost.Register(null);
+
+		string reached = StartupSceneHost.Run(c_MaxFrames);
+
+		GameData.MissionDefinition tutorial = GameData.MissionDescriptions.Find(a_Mission => a_Mission.MissionType == GameData.EMissionType.TUTORIAL);
+		Assert.Equal(tutorial.MissionID, MissionLoader.CurrentMission.MissionID);
+		string missionScene;
+		Assert.True(GameData.GetSceneNameForRouteID(tutorial.RouteID, out missionScene));
+		Assert.Equal(missionScene, reached);
+		Assert.True(Player.Get().IsTutorialStageCompleted(Player.ETutorialStages.TutorialStart));
+	}
+
+	[Fact]
+	public void CompletedTutorialStartsInTheHQ()
+	{
+		File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "Player.AllTutorialStages.xml"), Path.Combine(s_DataPath, "Player.xml"));
+		StartupSceneHost.Register(null);
+
+		string reached = StartupSceneHost.Run(c_MaxFrames);
+
+		Assert.Equal(LoadLevelUtil.PlayerBaseSceneName, reached);
+		Assert.Contains(LoadLevelUtil.BaseEditorSceneName, StartupSceneHost.LoadedScenes);
+		Assert.Null(MissionLoader.CurrentMission);
+	}
+}
