@@ -33,6 +33,7 @@ public class StartupTests : IDisposable
 		ServerAPI.DestroyInstance();
 		Player.DestroyInstance();
 		MissionLoader.ResetState();
+		Directory.Delete(s_DataPath, true);
 	}
 
 	[Fact]
@@ -48,6 +49,10 @@ public class StartupTests : IDisposable
 		Assert.True(GameData.GetSceneNameForRouteID(tutorial.RouteID, out missionScene));
 		Assert.Equal(missionScene, reached);
 		Assert.True(Player.Get().IsTutorialStageCompleted(Player.ETutorialStages.TutorialStart));
+		Assert.Equal("OK", Localization.Localize("Button_OK"));
+		Assert.Equal(1.0f, AudioController.GetCategoryVolume("Music"));
+		Assert.True(InAppPurchases.Exists());
+		Assert.Equal(StartupSceneHost.c_BundleIdentifier, ApplicationSettings.BundleIdentifier);
 	}
 
 	[Fact]
