@@ -16,7 +16,7 @@ public static class StartupSceneHost
 
 	private static readonly List<string> s_LoadedScenes = new List<string>();
 
-	/// <summary>The scenes loaded since Register, StartupScene included, in order (additive ones too).</summary>
+	/// <summary>The scenes registered here (StartupScene, the pools scene, the HQ scenes) in the order they loaded since Register.</summary>
 	public static IList<string> LoadedScenes
 	{
 		get { return s_LoadedScenes; }
