@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// The start: `--local` (offline server) or `--server URL`. Builds StartupScene, runs frames until the game has
-/// loaded its next scene or the frame limit passes, printing the log; exits 0 when the next scene was reached.
+/// loaded its next scene or the frame limit passes, printing the log, then quits the application; exits 0 when the next scene was reached.
 /// </summary>
 public static class Program
 {
@@ -26,6 +26,9 @@ public static class Program
 			return 2;
 		}
 		StartupSceneHost.Register(serverURL);
-		return StartupSceneHost.Run(c_MaxFrames) != null ? 0 : 1;
+		string reached = StartupSceneHost.Run(c_MaxFrames);
+		// The process ends here, as when the player closes the app: scripts get OnApplicationQuit, PlayerPrefs are saved.
+		Application.Quit();
+		return reached != null ? 0 : 1;
 	}
 }
