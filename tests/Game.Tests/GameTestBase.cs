@@ -24,6 +24,11 @@ public abstract class GameTestBase : IDisposable
 
 	public virtual void Dispose()
 	{
+		// The scenes that a test loads hold no objects, so nothing calls this as a loaded scene does.
+		if (LoadingScreen.DoesInstanceExist())
+		{
+			LoadLevelUtil.FinishedLoading();
+		}
 		ServerAPI.DestroyInstance();
 		Player.DestroyInstance();
 		MissionLoader.ResetState();

@@ -29,6 +29,11 @@ public class StartupTests : IDisposable
 
 	public void Dispose()
 	{
+		// The scenes after StartupScene hold no objects, so nothing calls this as a loaded scene does.
+		if (LoadingScreen.DoesInstanceExist())
+		{
+			LoadLevelUtil.FinishedLoading();
+		}
 		Engine.Reset();
 		ServerAPI.DestroyInstance();
 		Player.DestroyInstance();
