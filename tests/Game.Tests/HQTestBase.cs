@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using Xunit;
+
+/// <summary>
+/// Base of the HQ tests (J13-J22): the offline login on a saved player who has finished the tutorial and owns
+/// district 0 (tests/Game.Tests/Data/Player.HQ.xml: every tutorial stage and the main tutorial guide done), and
+/// helpers for the base edits the HQ makes on its copy.
+/// </summary>
+public abstract class HQTestBase : GameTestBase
+{
+	/// <summary>The save file the offline server writes.</summary>
+	protected string SaveFile
+	{
+		get { return Path.Combine(m_DataPath, "Player.xml"); }
+	}
+
+	/// <summary>Logs in offline as a player past the tutorial with district 0 built.</summary>
+	protected Player LogInWithBase()
+	{
+		File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "Player.HQ.xml"), SaveFile);
+		return LogInOffline();
+	}
+
+	/// <summary>The level-1 definition of a structure type.</summary>
+	protected static GameData.StructureDefinition Definition(GameData.EStructureType a_Type, int a_Level = 1)
+	{
+		GameData.StructureDefinition definition;
+		Assert.True(GameData.FindValidStructureDefinition(a_Type, a_Level, out definition));
+		return definition;
+	}
+
+	/// <summary>Player.RequiredUpdateBase as the HQ sends it after a build, upgrade or clear; returns the rank-up data.</summary>
+	protected static RankUpData RequiredUpdate(PlayerData a_Copy, out DateTime? a_GenerationStart)
+	{
+		RankUpData rankUp = null;
+		DateTime? start = null;
+		Assert.True(Player.Get().RequiredUpdateBase(a_Copy, a_Copy.GetUnprocessedSteelCollections(), true, (a_RankUp, a_Start, a_Challenges) =>
+		{
+			rankUp = a_RankUp;
+			start = a_Start;
+		}));
+		RunUntil(() => rankUp != null);
+		a_GenerationStart = start;
+		return rankUp;
+	}
+}
