@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// J15 (sync base edits: Player.UpdateBase / RequiredUpdateBase with the BaseUpdateInput diff on the offline
+/// server), J16 (unlock a district: DistrictUnlockPopup, PlayerFunctions.CreateUnlockedDistrictData on District.Init's
+/// grid, Player.UnlockDistrict) and J17 (news, daily gifts and invites: Player.GetNews).
+/// </summary>
+public class BaseTests : HQTestBase
+{
+	[Fact]
+	public void UpdateBaseSendsMovesAndUnitSwapsAndSavesThem()
+	{
+		Player player = LogInWithBase();
+		PlayerData copy = new PlayerData(player.Data);
+		Assert.False(player.UpdateBase(copy, copy.GetUnprocessedSteelCollections(), null));
+
+		// What BaseEditor's StructureMoveFinished and a unit swap leave in its copy.
+		StructurePlacement moved = copy.m_Districts[0].m_Structures[1];
+		IntVector2 from = moved.Position;
+		moved.Position = new IntVector2(from.x, from.y == 4 ? 5 : 4);
+		copy.m_Districts[0].m_Structures[1] = moved;
+		AvailableUnit unit3 = copy.m_AvailableUnits[3];
+		copy.SwapUnitsInSlots(3, 5);
+
+		bool done = false;
+		Assert.True(player.UpdateBase(copy, copy.GetUnprocessedSteelCollections(), a_Challenges => done = true));
+		RunUntil(() => done);
+
+		Assert.Equal(moved.Position, player.Data.m_Districts[0].m_Structures[1].Position);
+		Assert.Null(player.AvailableUnits[3]);
+		Assert.Equal(unit3.m_UnitDefinition, player.AvailableUnits[5].m_UnitDefinition);
+		Assert.Equal(5, player.AvailableUnits[5].m_SlotID);
+		Assert.Contains("<Pos>" + moved.m_Pos + "</Pos>", File.ReadAllText(SaveFile));
+		Assert.False(player.UpdateBase(copy, copy.GetUnprocessedSteelCollections(), null));
+	}
+
+	[Fact]
+	public void RequiredUpdateGivesXPForTheFirstNewStructureOnly()
+	{
+		Player player = LogInWithBase();
+		PlayerData copy = new PlayerData(player.Data);
+		GameData.StructureDefinition wall = Definition(GameData.EStructureType.Wall);
+		copy.AddStructure(0, wall, new IntVector2(0, 4));
+		copy.AddStructure(0, wall, new IntVector2(1, 4));
+		DateTime? start;
+
+		RankUpData rankUp = RequiredUpdate(copy, out start);
+
+		// One new structure per call is sent: XP for the first one; the copy (both walls, both paid) is taken.
+		int xp = wall.GetCostForDistrict(0) * GameData.GameValues.SteelToXPPercentage / 100;
+		Assert.Equal(xp, rankUp.NewXP);
+		Assert.Equal(xp, player.Experience);
+		Assert.Null(start);
+		Assert.Equal(copy.m_Districts[0].m_Structures.Count, player.Data.m_Districts[0].m_Structures.Count);
+		Assert.Equal(1000 - 2 * wall.GetCostForDistrict(0), player.Data.m_Credits);
+		// Nothing changed: no request, a queue block instead.
+		Assert.False(player.RequiredUpdateBase(new PlayerData(player.Data), null, true, null));
+	}
+
+	[Fact]
+	public void UnlockingDistrictOneChecksRankThenPaysAndPlacesItsStructures()
+	{
+		Player player = LogInWithBase();
+		DistrictUnlockPopup popup = BuildPopup();
+		AnalyticsPurchaseFunnel funnel = null;
+		popup.Activate(1, a_Funnel => funnel = a_Funnel, false);
+		GameObject unlockButton = Field<GameObject>(popup, "m_UnlockButton");
+		Assert.True(Field<GameObject>(popup, "m_RankRequiredNode").activeSelf);
+		UIEventListener.Get(unlockButton).onClick(unlockButton);
+		Assert.Null(funnel);
+
+		player.Data.SetRank(2, 0);
+		popup.Activate(1, a_Funnel => funnel = a_Funnel, false);
+		Assert.False(Field<GameObject>(popup, "m_RankRequiredNode").activeSelf);
+		UIEventListener.Get(unlockButton).onClick(unlockButton);
+		Assert.NotNull(funnel);
+		Assert.False(popup.IsActive());
+
+		// BaseEditor.PlayMandatoryDistrictStructureAnimations and DoUnlockDistrictQuery.
+		District district = new GameObject("District1").AddComponent<District>();
+		typeof(District).GetField("m_GridCsv", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(district, Resources.Load("Districts/District1"));
+		district.Init(1);
+		DistrictData unlocked = PlayerFunctions.CreateUnlockedDistrictData<Structure>(1, player.Data.GetDestructiblePresetID(1), district.Grid, district.GridFilled);
+		Assert.Equal(new IntVector2(0, 1), unlocked.m_Structures[0].Position);
+		Assert.Equal(GameData.EStructureType.Generator, unlocked.m_Structures[0].StructureType);
+		Assert.Equal(GameData.EStructureType.Roadblock, unlocked.m_Structures[1].StructureType);
+		Assert.Equal(new IntVector2(0, 0), unlocked.m_Structures[1].Position);
+		List<ChallengeProgress> challenges = null;
+		RankUpData rankUp = null;
+		player.UnlockDistrict(new PlayerData(player.Data), null, new DistrictData(unlocked), (a_RankUp, a_Challenges) =>
+		{
+			rankUp = a_RankUp;
+			challenges = a_Challenges;
+		});
+		RunUntil(() => rankUp != null);
+
+		Assert.Equal(2, player.Districts.Count);
+		Assert.Equal(1000 - GameData.DistrictsMetaData[1].m_Cost, player.Data.m_Credits);
+		Assert.Equal(3, player.Rank);
+		Assert.Equal(3, rankUp.NewRank);
+		StructurePlacement turret = player.Data.m_Districts[0].m_Structures.FindLast(a_Placement => a_Placement.StructureType == GameData.EStructureType.Turret);
+		Assert.Equal(1, turret.Index);
+		Assert.Contains("<DistrictID>1</DistrictID>", File.ReadAllText(SaveFile));
+	}
+
+	[Fact]
+	public void NewsAddsTheDailyUnitAndReportsAlliesAndInvites()
+	{
+		Player player = LogInWithBase();
+		int owned = player.Data.m_NumUnitsOwned;
+		List<ItemContent> daily = null;
+		int invites = 0;
+		List<Ally> allies = null;
+
+		player.GetNews((a_Daily, a_Gifts, a_Invites, a_Allies, a_Challenges) =>
+		{
+			daily = a_Daily;
+			invites = a_Invites;
+			allies = a_Allies;
+		}, a_Error => Assert.Fail(a_Error.ToString()));
+		RunUntil(() => daily != null);
+
+		ItemContent_Unit unit = Assert.IsType<ItemContent_Unit>(Assert.Single(daily));
+		Assert.Equal(0, unit.SlotID);
+		Assert.Equal(unit.UnitID, player.AvailableUnits[0].m_UnitDefinition.m_UnitID);
+		Assert.Single(allies);
+		Assert.Equal(5, invites);
+		Assert.False(player.HasNews);
+	}
+
+	private static DistrictUnlockPopup BuildPopup()
+	{
+		DistrictUnlockPopup popup = null;
+		Engine.RegisterScene("popup", () => popup = new GameObject("DistrictUnlockPopup").AddComponent<DistrictUnlockPopup>());
+		Application.LoadLevelAdditive("popup");
+		return popup;
+	}
+
+	private static T Field<T>(object a_Target, string a_Name)
+	{
+		return (T)a_Target.GetType().GetField(a_Name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(a_Target);
+	}
+}
