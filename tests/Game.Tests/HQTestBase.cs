@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 /// <summary>
@@ -43,5 +45,19 @@ public abstract class HQTestBase : GameTestBase
 		RunUntil(() => rankUp != null);
 		a_GenerationStart = start;
 		return rankUp;
+	}
+
+	/// <summary>Gives the player district 1 as the HQ's unlock does (rank 2 reached, generator and roadblock placed).</summary>
+	protected static void UnlockDistrictOne(Player a_Player)
+	{
+		a_Player.Data.SetRank(2, 0);
+		District district = new GameObject("District1").AddComponent<District>();
+		typeof(District).GetField("m_GridCsv", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(district, Resources.Load("Districts/District1"));
+		district.Init(1);
+		DistrictData unlocked = PlayerFunctions.CreateUnlockedDistrictData<Structure>(1, a_Player.Data.GetDestructiblePresetID(1), district.Grid, district.GridFilled);
+		bool done = false;
+		a_Player.UnlockDistrict(new PlayerData(a_Player.Data), null, unlocked, (a_RankUp, a_Challenges) => done = true);
+		RunUntil(() => done);
+		UnityEngine.Object.Destroy(district.gameObject);
 	}
 }

@@ -18,10 +18,10 @@ public class StructureTests : HQTestBase
 	public void LoadPlayerBaseLaysOutStructuresDestructiblesAndSilos()
 	{
 		Player player = LogInWithBase();
+		UnlockDistrictOne(player);
 		PlayerData data = new PlayerData(player.Data);
 		PlayerBase playerBase = LoadScene();
 		GameData.StructureDefinition silo = Definition(GameData.EStructureType.Silo);
-		data.AddDistrict(PlayerFunctions.CreateUnlockedDistrictData<Structure>(1, data.GetDestructiblePresetID(1), playerBase.Districts[1].Grid, playerBase.Districts[1].GridFilled));
 		uint siloID = data.AddStructure(1, silo, new IntVector2(4, 4));
 		SteelGenerator generator = data.m_Districts[1].CreateAndAddSteelGenerator(siloID, player.NowUTC.AddSeconds(-silo.m_SecondsPerSteel));
 
@@ -29,6 +29,7 @@ public class StructureTests : HQTestBase
 		PlayerBase.OnPlayerBaseLoaded += a_Usage => loaded = a_Usage;
 		playerBase.LoadPlayerBase(data, PlayerBase.EUsage.EditorMode);
 		RunUntil(() => loaded.HasValue);
+		Assert.Equal(PlayerBase.EUsage.EditorMode, loaded.Value);
 
 		Assert.Equal(1, playerBase.DistrictsUnlocked);
 		Assert.Equal("HQ1(Clone)", Assert.Single(Children(playerBase.HQSocket)).name);
@@ -51,6 +52,112 @@ public class StructureTests : HQTestBase
 		// Locked districts show their preset destructibles only.
 		Assert.Equal(PlayerBase.GetDestructibleStructures(1, 2).Count, playerBase.Districts[2].Structures.Count);
 		Assert.Same(generator, data.m_Districts[1].GetSteelGenerator(siloID));
+	}
+
+	[Fact]
+	public void MovingAStructureChecksTheCellsAndSyncsTheNewPlace()
+	{
+		Player player = LogInWithBase();
+		UnlockDistrictOne(player);
+		PlayerData copy = new PlayerData(player.Data);
+		PlayerBase playerBase = LoadScene();
+		bool loaded = false;
+		PlayerBase.OnPlayerBaseLoaded += a_Usage => loaded = true;
+		playerBase.LoadPlayerBase(copy, PlayerBase.EUsage.EditorMode);
+		RunUntil(() => loaded);
+		District district = playerBase.Districts[1];
+		Structure generator;
+		Assert.True(district.FindStructure(GameData.EStructureType.Generator, out generator));
+		IntVector2 start = generator.GridPosition;
+
+		// BaseEditor.StructureMoveStart/Update/Finished: lifted, dragged over a destructible (invalid), dropped on free blocks.
+		Assert.True(district.IsStructureInValidPosition(generator));
+		district.LiftStructure(generator);
+		Assert.Null(district.GetStructureAtPosition(start));
+		district.MoveStructure(generator, new IntVector2(2, 6));
+		Assert.False(district.IsStructureInValidPosition(generator));
+		IntVector2 target = new IntVector2(4, 3);
+		district.MoveStructure(generator, target);
+		Assert.True(district.IsStructureInValidPosition(generator));
+		district.PlaceStructure(generator, start);
+		Assert.Same(generator, district.GetStructureAtPosition(new IntVector2(5, 4)));
+		int index = copy.m_Districts[1].m_Structures.FindIndex(a_Placement => a_Placement.m_StructureID == generator.Placement.m_StructureID);
+		StructurePlacement placement = copy.m_Districts[1].m_Structures[index];
+		placement.Position = target;
+		copy.m_Districts[1].m_Structures[index] = placement;
+
+		bool synced = false;
+		Assert.True(player.UpdateBase(copy, copy.GetUnprocessedSteelCollections(), a_Challenges => synced = true));
+		RunUntil(() => synced);
+		Assert.Equal(target, player.Data.m_Districts[1].m_Structures[index].Position);
+	}
+
+	[Fact]
+	public void PlacementRulesFollowTileTypesBoundsAndOccupants()
+	{
+		LogInWithBase();
+		DistrictGrid grid = DistrictGridDeserializer.DeserializeFromCsvFile((TextAsset)Resources.Load("Districts/District1"));
+		Grid<object> filled = new Grid<object>(grid.Width, grid.Height);
+		object occupant = new object();
+		filled.Tiles[5, 5] = occupant;
+
+		Assert.True(BaseEditorFunctions.IsPositionValidForStructure(grid, filled, GameData.EStructureType.Silo, new IntVector2(3, 3), 2, 2));
+		Assert.False(BaseEditorFunctions.IsPositionValidForStructure(grid, filled, GameData.EStructureType.Silo, new IntVector2(4, 4), 2, 2));
+		Assert.True(BaseEditorFunctions.IsPositionValidForStructure(grid, filled, GameData.EStructureType.Silo, new IntVector2(4, 4), 2, 2, occupant));
+		// Blocks only: not on the road rows, nor past the right or bottom edge.
+		Assert.False(BaseEditorFunctions.IsPositionValidForStructure(grid, filled, GameData.EStructureType.Silo, new IntVector2(3, 8), 2, 2));
+		Assert.False(BaseEditorFunctions.IsPositionValidForStructure(grid, filled, GameData.EStructureType.Silo, new IntVector2(grid.Width - 1, 3), 2, 2));
+		// Roadblocks only on road; turrets anywhere.
+		Assert.True(BaseEditorFunctions.IsPositionValidForStructure(grid, filled, GameData.EStructureType.Roadblock, new IntVector2(4, 0), 1, 1));
+		Assert.False(BaseEditorFunctions.IsPositionValidForStructure(grid, filled, GameData.EStructureType.Roadblock, new IntVector2(4, 1), 1, 1));
+		Assert.True(BaseEditorFunctions.IsPositionValidForStructure(grid, filled, GameData.EStructureType.Turret, new IntVector2(40, 40), 1, 1));
+		IntVector2 near;
+		Assert.True(BaseEditorFunctions.FindFirstValidPositionNearPoint(grid, filled, Definition(GameData.EStructureType.Silo), new IntVector2(5, 5), out near));
+		Assert.Equal(new IntVector2(5, 6), near);
+	}
+
+	[Fact]
+	public void BuildUpgradeAndClearArePaidAndGiveXPOnTheServer()
+	{
+		Player player = LogInWithBase();
+		UnlockDistrictOne(player);
+		PlayerData copy = new PlayerData(player.Data);
+		int credits = copy.m_Credits;
+		int coins = copy.m_Coins;
+		int xp = player.Experience;
+		GameData.StructureDefinition silo = Definition(GameData.EStructureType.Silo);
+		DateTime? start;
+
+		// BaseEditor.BuildStructure, then OnStructureBuildOrUpgradeCompleted for a silo.
+		uint siloID = copy.AddStructure(1, silo, new IntVector2(4, 4));
+		RankUpData rankUp = RequiredUpdate(copy, out start);
+		Assert.Equal(xp + silo.GetCostForDistrict(1) / 10, rankUp.NewXP);
+		copy.m_Districts[1].CreateAndAddSteelGenerator(siloID, start.Value);
+		player.Data.m_Districts[1].CreateSteelGeneratorCopy(siloID, copy.m_Districts[1].GetSteelGenerator(siloID));
+
+		// BaseEditor.UpgradeStructure: paid at the next level's price; the silo's generator is swapped.
+		StructurePlacement existing = copy.m_Districts[1].m_Structures.Find(a_Placement => a_Placement.m_StructureID == siloID);
+		int upgradeCost = GameData.GetCostForUpgrade(1, existing);
+		copy.UpgradeStructure(1, existing);
+		rankUp = RequiredUpdate(copy, out start);
+		Assert.Equal(xp + (silo.GetCostForDistrict(1) + upgradeCost) / 10, rankUp.NewXP);
+		StructurePlacement upgraded = player.Data.m_Districts[1].m_Structures.Find(a_Placement => a_Placement.StructureType == GameData.EStructureType.Silo);
+		Assert.Equal(2, upgraded.Level);
+		Assert.Equal(player.NowUTC, start.Value);
+
+		// BaseEditor.DestroyDestructibleClicked: index 0 of district 1's preset, paid at its level's price.
+		StructurePlacement rubble = PlayerBase.GetDestructibleStructures(copy.GetDestructiblePresetID(1), 1)[0];
+		GameData.StructureDefinition rubbleDefinition = Definition(GameData.EStructureType.Destructible, rubble.Level);
+		copy.DestroyDestructible(1, rubble.Index, rubbleDefinition);
+		rankUp = RequiredUpdate(copy, out start);
+		Assert.Equal(xp + (silo.GetCostForDistrict(1) + upgradeCost + rubbleDefinition.GetCostForDistrict(1)) / 10, rankUp.NewXP);
+		Assert.Equal(new[] { 0 }, player.Data.m_Districts[1].m_RemovedDestructibleIndices);
+		// The steel ran out during the upgrade: the rest was paid in gold.
+		Assert.True(credits < silo.GetCostForDistrict(1) + upgradeCost + rubbleDefinition.GetCostForDistrict(1));
+		Assert.Equal(0, player.Data.m_Credits);
+		Assert.InRange(player.Data.m_Coins, 0, coins - 1);
+		Assert.Equal(player.Experience, rankUp.NewXP);
+		Assert.Contains("<RemovedDestructibleIndices>", System.IO.File.ReadAllText(SaveFile));
 	}
 
 	[Fact]
