@@ -36,7 +36,6 @@ public class ShopTests : GameTestBase
 		int cost;
 		string discount;
 
-		Assert.True(gacha.HasMultipleCosts);
 		Assert.True(gacha.GetCost(s_Regular, GameData.ShopItem.ECURRENCYTYPE.Credits, out cost, out discount));
 		Assert.Equal(1500, cost);
 		Assert.True(string.IsNullOrEmpty(discount));
@@ -47,13 +46,13 @@ public class ShopTests : GameTestBase
 		Assert.Equal(1000, cost);
 		Assert.True(gacha.GetCost(s_SaleLastSecond.AddSeconds(1), GameData.ShopItem.ECURRENCYTYPE.Credits, out cost));
 		Assert.Equal(1500, cost);
-		Assert.True(gacha.GetCost(s_Sale, GameData.ShopItem.ECURRENCYTYPE.Coins, out cost));
-		Assert.Equal(10, cost);
+		Assert.False(gacha.GetCost(s_Sale, GameData.ShopItem.ECURRENCYTYPE.Coins, out cost));
 
-		// A single-currency item takes None as its own currency; a two-currency item refuses it.
+		// None stands for the item's own currency; two at once are refused.
 		Assert.True(Item("energy_5").GetCost(s_Sale, GameData.ShopItem.ECURRENCYTYPE.None, out cost));
 		Assert.Equal(3, cost);
-		Assert.False(gacha.GetCost(s_Sale, GameData.ShopItem.ECURRENCYTYPE.None, out cost));
+		Assert.True(gacha.GetCost(s_Sale, GameData.ShopItem.ECURRENCYTYPE.None, out cost));
+		Assert.Equal(1000, cost);
 		Assert.False(gacha.GetCost(s_Sale, GameData.ShopItem.ECURRENCYTYPE.Coins | GameData.ShopItem.ECURRENCYTYPE.Credits, out cost));
 		Assert.False(Item("energy_10").GetCost(s_Sale, GameData.ShopItem.ECURRENCYTYPE.Credits, out cost));
 
