@@ -77,7 +77,16 @@ public class ArsenalShopScreenTests : GameTestBase
 		{
 			m_Templates = new GameObject("Templates");
 			GameObject menu = new GameObject("Menu");
-			Child(menu, "PlayerInfoBar").AddComponent<PlayerInfoBar>();
+			PlayerInfoBar bar = Child(menu, "PlayerInfoBar").AddComponent<PlayerInfoBar>();
+			Set(bar, "m_ScaleAnims", new[] { "ScaleUp", "ScaleDown" });
+			Set(bar, "m_AnimatedRankBar", Child(bar.gameObject, "RankBar").AddComponent<FilledSpriteAnimator>());
+			bar.gameObject.AddComponent<Animation>();
+			foreach (string icon in new[] { "m_CreditsIcon", "m_CoinsIcon", "m_TrophiesIcon" })
+			{
+				GameObject iconObject = Child(bar.gameObject, icon);
+				Set(bar, icon, iconObject.AddComponent<UISprite>());
+				iconObject.AddComponent<UITweenTargetColor>();
+			}
 			a_AddScreen(Child(menu, "Screen"));
 			m_Menu = menu.AddComponent<MenuBase>();
 
@@ -85,6 +94,9 @@ public class ArsenalShopScreenTests : GameTestBase
 			GameObject okCancel = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("UI/ErrorOkCancelPopup"));
 			okCancel.SetActive(false);
 			Set(popups, "m_OkCancelPopup", okCancel.GetComponent<OkCancelPopup>());
+			ShopItemPurchasedPopup gold = Child(popups.gameObject, "GoldPurchased").AddComponent<ShopItemPurchasedPopup>();
+			gold.gameObject.SetActive(false);
+			Set(popups, "m_GoldPurchasedPopup", gold);
 		});
 		Application.LoadLevelAdditive(c_Scene);
 		Engine.Tick();
@@ -103,6 +115,7 @@ public class ArsenalShopScreenTests : GameTestBase
 
 	public override void Dispose()
 	{
+		Unibiller.PretendStoreAnswers(StandInPurchaseAnswer.Cancelled);
 		VGLocalization.LocalizationManager.ResetState();
 		base.Dispose();
 	}
@@ -168,10 +181,9 @@ public class ArsenalShopScreenTests : GameTestBase
 		Assert.Equal(3, chosen);
 	}
 
-	[Fact]
-	public void TheShopListsItemsByCategoryWithPricesAndBuysFuel()
+	/// <summary>The HQ menu with the shop screen, opened on a_Category; returns the item grids.</summary>
+	private GameObject[] OpenShop(int a_Category)
 	{
-		Player player = LogInOffline();
 		InAppPurchases.Create();
 		LoadMenu(delegate(GameObject a_Screen)
 		{
@@ -183,13 +195,19 @@ public class ArsenalShopScreenTests : GameTestBase
 			a_Screen.AddComponent<ShopScreen>();
 		});
 		ShopScreen screen = m_Menu.GetScreen<ShopScreen>();
-
-		screen.OpenShopScreen(AnalyticsPurchaseFunnel.ESource.HQ, 1);
+		screen.OpenShopScreen(AnalyticsPurchaseFunnel.ESource.HQ, a_Category);
 		m_Menu.GoToScreen(screen);
-
 		ShopItemList itemList = screen.GetComponentInChildren<ShopItemList>();
-		Assert.Equal(1, itemList.ActiveTab);
-		GameObject[] grids = Get<GameObject[]>(itemList, "m_ItemGrids");
+		Assert.Equal(a_Category, itemList.ActiveTab);
+		return Get<GameObject[]>(itemList, "m_ItemGrids");
+	}
+
+	[Fact]
+	public void TheShopListsItemsByCategoryWithPricesAndBuysFuel()
+	{
+		Player player = LogInOffline();
+		GameObject[] grids = OpenShop(1);
+
 		string[][] listed = Array.ConvertAll(grids, a_Grid => Array.ConvertAll(a_Grid.GetComponentsInChildren<ShopItemInfo>(), a_Info => a_Info.Item.m_ItemID));
 		Assert.Equal(new[] { "gacha_1", "gacha_3", "gacha_1,credits_1000" }, listed[0]);
 		Assert.Equal(new[] { "energy_5", "energy_10" }, listed[1]);
@@ -219,5 +237,24 @@ public class ArsenalShopScreenTests : GameTestBase
 
 		Assert.Equal(coins - cost, player.Coins);
 		Assert.Equal(GameData.GameValues.MaxEnergy, player.Energy);
+	}
+
+	[Fact]
+	public void AGoldItemBoughtInTheShopIsPaidThroughTheStoreAndShown()
+	{
+		Player player = LogInOffline();
+		GameObject[] grids = OpenShop(3);
+		ShopItemInfo gold = grids[3].GetComponentsInChildren<ShopItemInfo>()[0];
+		int coins = player.Coins;
+		Unibiller.PretendStoreAnswers(StandInPurchaseAnswer.Paid);
+
+		Click(gold.BuyButton);
+		RunUntil(() => player.Coins != coins);
+
+		Assert.Equal(coins + 100, player.Coins);
+		Assert.False(player.HasOutstandingPurchases());
+		ShopItemPurchasedPopup popup = PopupManager.Get().GoldPurchasedPopup;
+		Assert.True(popup.gameObject.activeSelf);
+		Assert.Same(gold.Item, Get<ShopItemInfo>(popup, "m_ShopItemInfo").Item);
 	}
 }
