@@ -164,7 +164,7 @@ public class ArsenalShopScreenTests : GameTestBase
 			string.Empty, SelectUnitScreen.ESortingType.DescendingRarityAndLevel, null, false, true);
 		m_Menu.GoToScreen(screen);
 
-		// The Laser tab, rarest and highest first: unit 10 (rarity 2), then 1 in the arsenal, then 0 in the squad.
+		// The Laser tab, rarest and highest first, the higher ID on a tie: unit 10 (rarity 2), then 1 (arsenal), then 0 (squad).
 		AvailableUnitList unitList = screen.GetComponentInChildren<AvailableUnitList>();
 		Assert.Equal(0, unitList.ActiveTab);
 		UnitInfo[] cards = Get<GameObject[]>(unitList, "m_UnitGrids")[0].GetComponentsInChildren<UnitInfo>();
