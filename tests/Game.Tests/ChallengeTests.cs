@@ -157,4 +157,66 @@ public class ChallengeTests : GameTestBase
 		placeUnits.m_CurrentCompleted = placeUnits.m_Definition.m_Goal;
 		Assert.False(ChallengeUtils.WillUnitMovesTriggerChallengeCompletion(table, player.Data));
 	}
+
+	[Fact]
+	public void ClaimingTwoChallengesOfflineGivesXpAndAUnitAndClearsTheirFlags()
+	{
+		Player player = LogInOffline();
+		ChallengeProgress first = player.Challenges.m_Daily[0], second = player.Challenges.m_Weekly[0];
+		foreach (ChallengeProgress challenge in new[] { first, second })
+		{
+			challenge.m_CurrentCompleted = challenge.m_Definition.m_Goal;
+			challenge.m_UnclaimedReward = true;
+		}
+		int units = System.Array.FindAll(player.Data.m_AvailableUnits, a_Unit => a_Unit != null).Length;
+		int[] indices = { first.m_ServerIndex, second.m_ServerIndex };
+		List<ItemContent> rewards = null;
+		RankUpData rankUp = null;
+		List<EChallengeCategory> updated = null;
+
+		player.ClaimChallengeRewards(indices, (a_Rewards, a_RankUp, a_Processed, a_Categories, a_Completed) =>
+		{
+			rewards = a_Rewards;
+			rankUp = a_RankUp;
+			updated = a_Categories;
+			Assert.Equal(indices, a_Processed);
+		});
+		RunUntil(() => rewards != null);
+
+		// The offline server gives 500 XP for the first claim and a unit for the second.
+		Assert.Equal(500, Assert.IsType<ItemContent_Xp>(rewards[0]).Amount);
+		Assert.IsType<ItemContent_Unit>(rewards[1]);
+		Assert.Equal(units + 1, System.Array.FindAll(player.Data.m_AvailableUnits, a_Unit => a_Unit != null).Length);
+		Assert.True(rankUp.NewRank > 1);
+		Assert.Equal(rankUp.NewRank, player.Rank);
+		Assert.Equal(rankUp.NewXP, player.Experience);
+		Assert.Equal(EChallengeStatus.Claimed, first.Status);
+		Assert.Equal(EChallengeStatus.Claimed, second.Status);
+		Assert.Empty(updated);
+	}
+
+	[Fact]
+	public void PendingCompletedChallengesShowOnePopupEachUntilGoToChallengesEndsTheChain()
+	{
+		Player player = LogInOffline();
+		PopupManager popups = PopupScene.Load();
+		ChallengeProgress a = player.Challenges.m_Daily[0], b = player.Challenges.m_Daily[1], c = player.Challenges.m_Daily[2];
+		player.AddPendingNewlyCompletedChallenges(new List<ChallengeProgress> { a, b });
+		player.AddPendingNewlyCompletedChallenges(new List<ChallengeProgress> { b, c });
+		ChallengeProgress chosen = null;
+		bool closed = false;
+
+		player.ShowAndClearPendingNewlyCompletedChallenges(a_Challenge => chosen = a_Challenge, () => closed = true);
+		// Cancel moves on to the next popup; OK ("go to challenges") ends the chain with that challenge.
+		PopupScene.Click(popups.ChallengeCompletePopup, "m_CancelButton");
+		Assert.True(popups.ChallengeCompletePopup.IsActive());
+		PopupScene.Click(popups.ChallengeCompletePopup, "m_OkButton");
+		Assert.Same(b, chosen);
+		Assert.False(closed);
+		Assert.False(popups.ChallengeCompletePopup.IsActive());
+
+		// The pending list was cleared: the next call only calls the end callback.
+		player.ShowAndClearPendingNewlyCompletedChallenges(null, () => closed = true);
+		Assert.True(closed);
+	}
 }
