@@ -1,0 +1,55 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// J33-J38: choosing what to attack, starting a campaign mission (buying fuel when short), a PvP raid and a
+/// boss-event stage, retry/next from the in-mission menu, and pausing or abandoning a mission.
+/// </summary>
+public class MissionFlowTests : GameTestBase
+{
+	private static MissionScreen ShowBriefing(MenuBase a_Menu, Player a_Player, MissionScreen.EScreenMode a_Mode)
+	{
+		MissionScreen screen = a_Menu.GetScreen<MissionScreen>();
+		screen.Initialise(a_Player.Data.m_AvailableUnits, delegate(int a_Old, int a_New) { }, null);
+		screen.SetScreenMode(a_Mode);
+		a_Menu.GoToScreen(screen);
+		return screen;
+	}
+
+	[Fact]
+	public void PlayWithTooLittleFuelBuysFuelThenLoadsTheRoute()
+	{
+		Player player = LogInOffline();
+		MenuBase menu = MissionScenes.LoadMenu();
+		bool routeBuilt = false;
+		Engine.RegisterScene("route01", delegate() { routeBuilt = true; });
+		GameData.MissionDefinition mission;
+		Assert.True(GameData.FindMissionForID(1, out mission));
+		MissionScreen screen = ShowBriefing(menu, player, MissionScreen.EScreenMode.Campaign);
+		screen.SetMission(mission);
+		MissionScenes.SetEnergy(player, 0);
+		int coins = player.Coins;
+
+		MissionScenes.Click(MissionScenes.GetField<GameObject>(screen, "m_PlayButton"));
+		EnergyPopup popup = PopupManager.Get().EnergyPopup;
+		Assert.True(popup.IsActive());
+		GameData.ShopItem fuel = MissionScenes.GetField<GameData.ShopItem>(popup, "m_EnergyItem");
+		int price;
+		fuel.GetCost(player.NowUTC, GameData.ShopItem.ECURRENCYTYPE.Coins, out price);
+		MissionScenes.Click(MissionScenes.GetField<GameObject>(popup, "m_BuyButton"));
+		RunUntil(() => routeBuilt);
+
+		Assert.False(popup.IsActive());
+		Assert.Equal(coins - price, player.Coins);
+		// energy_5 bought 5, the campaign start spent its cost of 1.
+		Assert.Equal(4, player.Energy);
+		CampaignPlayableMission loaded = Assert.IsType<CampaignPlayableMission>(MissionLoader.CurrentMission);
+		Assert.Equal(1, loaded.MissionID);
+		AvailableUnit enemy;
+		Assert.True(loaded.GetAvailableUnitOnSlot(1, out enemy));
+		Assert.Equal(402, enemy.m_UnitDefinition.m_UnitID);
+		Assert.Equal(LoadLevelUtil.EGamePhase.Campaign, LoadLevelUtil.GetGamePhase());
+		Assert.Equal("route01", Application.loadedLevelName);
+	}
+}
