@@ -18,6 +18,38 @@ public class MissionFlowTests : GameTestBase
 	}
 
 	[Fact]
+	public void BattleButtonOpensTheRaidBriefingOnAMatchmadeOpponent()
+	{
+		Player player = LogInOffline();
+		MenuBase menu = MissionScenes.LoadMenu();
+		MissionScreen briefing = menu.GetScreen<MissionScreen>();
+		briefing.Initialise(player.Data.m_AvailableUnits, delegate(int a_Old, int a_New) { }, null);
+		SelectAttackModeScreen select = menu.GoToScreen<SelectAttackModeScreen>();
+
+		MissionScenes.Click(MissionScenes.GetField<GameObject>(select, "m_BattleButton"));
+		Engine.Tick();
+
+		Assert.True(briefing.IsShown);
+		Assert.False(select.IsShown);
+		Opponent opponent = player.GetAvailableMatchmakingOpponent();
+		Assert.NotNull(opponent);
+		Assert.Same(opponent, MissionScenes.GetField<Opponent>(briefing, "m_SelectedOpponent"));
+		OpponentInfo info = briefing.GetComponentInChildren<OpponentInfo>();
+		Assert.Equal(opponent.UserName, MissionScenes.GetField<UILabel>(info, "m_OpponentName").text);
+		UILabel cost = MissionScenes.GetField<UILabel>(briefing, "m_EnergyCostLabel");
+		Assert.Equal(GameData.GetMissionType(GameData.EMissionType.PVP).m_EnergyCost.ToString(), cost.text);
+		Assert.Equal(1f, cost.alpha);
+
+		// Refresh claims the shown opponent: the cache empties, and within the 5 s cooldown none is fetched.
+		MissionScenes.Click(MissionScenes.GetField<Button3D>(briefing, "m_OpponentRefresh").gameObject);
+		Assert.Null(player.GetAvailableMatchmakingOpponent());
+		Assert.Null(MissionScenes.GetField<Opponent>(briefing, "m_SelectedOpponent"));
+		RunUntil(() => MissionScenes.GetField<bool>(briefing, "m_RefreshEnabled"), 200);
+		MissionScenes.Click(MissionScenes.GetField<Button3D>(briefing, "m_OpponentRefresh").gameObject);
+		Assert.NotNull(MissionScenes.GetField<Opponent>(briefing, "m_SelectedOpponent"));
+	}
+
+	[Fact]
 	public void PlayWithTooLittleFuelBuysFuelThenLoadsTheRoute()
 	{
 		Player player = LogInOffline();

@@ -36,12 +36,19 @@ internal static class MissionScenes
 			MeshRenderer background = Child<MeshRenderer>(chapter.gameObject, "ChapterBG");
 			background.sharedMaterial = new Material(Shader.Find("Diffuse"));
 			SetField(chapter, "m_ChapterBGGraphic", background.gameObject);
-			SetField(mission, "m_EnergyCostLabel", StyledLabel(mission.gameObject, "EnergyCost"));
+			UILabel cost = StyledLabel(mission.gameObject, "EnergyCost");
+			cost.localize.key = "Replace_EnergyCost";
+			SetField(mission, "m_EnergyCostLabel", cost);
 			Child<OpponentInfo>(mission.gameObject, "OpponentInfo");
 			Child<SelectAttackModeScreen>(root, "SelectAttackModeScreen");
 			Child<EventBriefingScreen>(root, "EventBriefingScreen");
 			menu = root.AddComponent<MenuBase>();
 		});
+		// The text tables, as the start loads them after login.
+		System.Collections.IEnumerator preTexts = Localization.instance.LoadPreLocalisation();
+		Engine.RunUntil(() => !preTexts.MoveNext(), 100);
+		System.Collections.IEnumerator texts = Localization.instance.LoadMainLocalisation();
+		Engine.RunUntil(() => !texts.MoveNext(), 100);
 		if (!LoadingScreen.DoesInstanceExist())
 		{
 			LoadingScreen.CreateInstance();
