@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -83,5 +84,62 @@ public class MissionFlowTests : GameTestBase
 		Assert.Equal(402, enemy.m_UnitDefinition.m_UnitID);
 		Assert.Equal(LoadLevelUtil.EGamePhase.Campaign, LoadLevelUtil.GetGamePhase());
 		Assert.Equal("route01", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void RaidPlayStartsTheAttackOnTheOpponentsBase()
+	{
+		Player player = LogInOffline();
+		MenuBase menu = MissionScenes.LoadMenu();
+		List<string> scenes = new List<string>();
+		Engine.RegisterScene(LoadLevelUtil.PlayerBaseSceneName, delegate() { scenes.Add(LoadLevelUtil.PlayerBaseSceneName); });
+		Engine.RegisterScene(LoadLevelUtil.BaseAttackSceneName, delegate() { scenes.Add(LoadLevelUtil.BaseAttackSceneName); });
+		MissionScreen screen = ShowBriefing(menu, player, MissionScreen.EScreenMode.PVP);
+		Opponent opponent = MissionScenes.GetField<Opponent>(screen, "m_SelectedOpponent");
+		int energy = player.Energy;
+
+		MissionScenes.Click(MissionScenes.GetField<GameObject>(screen, "m_PlayButton"));
+		RunUntil(() => scenes.Count == 2);
+
+		Assert.Equal(new[] { LoadLevelUtil.PlayerBaseSceneName, LoadLevelUtil.BaseAttackSceneName }, scenes);
+		Assert.Equal(LoadLevelUtil.EGamePhase.PvP, LoadLevelUtil.GetGamePhase());
+		PVPPlayableMission raid = Assert.IsType<PVPPlayableMission>(MissionLoader.CurrentMission);
+		Assert.Equal(opponent.UserID, raid.OpponentUserId);
+		Assert.Equal(opponent.Rank, raid.OpponentPlayerData.m_Rank);
+		Assert.NotNull(raid.RaidDistricts);
+		Assert.Equal(3, raid.SquadUnits.Length);
+		Assert.Equal(energy - GameData.GetMissionType(GameData.EMissionType.PVP).m_EnergyCost, player.Energy);
+	}
+
+	[Fact]
+	public void EventButtonBriefsTheBossStageAndPlayLoadsItsRoute()
+	{
+		Player player = LogInOffline();
+		MenuBase menu = MissionScenes.LoadMenu();
+		bool routeBuilt = false;
+		Engine.RegisterScene("route02", delegate() { routeBuilt = true; });
+		EventBriefingScreen briefing = menu.GetScreen<EventBriefingScreen>();
+		briefing.Initialise(player.Data.m_AvailableUnits, delegate(int a_Old, int a_New) { }, null);
+		SelectAttackModeScreen select = menu.GoToScreen<SelectAttackModeScreen>();
+		MissionScenes.Click(MissionScenes.GetField<GameObject>(select, "m_EventButton"));
+		Engine.Tick();
+
+		Assert.True(briefing.IsShown);
+		int stage = player.GetCurrentBossStage(player.NowUTC);
+		Assert.Equal(1, stage);
+		GameData.BossEvent bossEvent = GameData.GetActiveBossEvent(player.NowUTC);
+		int cost = bossEvent.GetEventStage(stage).m_RequiredEnergy;
+		Assert.Equal(cost.ToString(), MissionScenes.GetField<UILabel>(briefing, "m_EnergyCostLabel").text);
+		int energy = player.Energy;
+
+		MissionScenes.Click(MissionScenes.GetField<GameObject>(briefing, "m_PlayButton"));
+		RunUntil(() => routeBuilt);
+
+		EventPlayableMission mission = Assert.IsType<EventPlayableMission>(MissionLoader.CurrentMission);
+		Assert.Equal(EventPlayableMission.m_EventMissionStartID + stage, mission.MissionID);
+		Assert.Same(bossEvent, mission.BossEvent);
+		Assert.Null(mission.Ally);
+		Assert.Equal(LoadLevelUtil.EGamePhase.BossEvent, LoadLevelUtil.GetGamePhase());
+		Assert.Equal(energy - cost, player.Energy);
 	}
 }

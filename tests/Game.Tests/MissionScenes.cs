@@ -41,7 +41,12 @@ internal static class MissionScenes
 			SetField(mission, "m_EnergyCostLabel", cost);
 			Child<OpponentInfo>(mission.gameObject, "OpponentInfo");
 			Child<SelectAttackModeScreen>(root, "SelectAttackModeScreen");
-			Child<EventBriefingScreen>(root, "EventBriefingScreen");
+			EventBriefingScreen eventBriefing = Child<EventBriefingScreen>(root, "EventBriefingScreen");
+			Child<BossInfo>(eventBriefing.gameObject, "BossInfo");
+			SetField(eventBriefing, "m_AssistingAllySlot", Child<AllySlot>(eventBriefing.gameObject, "AllySlot"));
+			UILabel eventCost = StyledLabel(eventBriefing.gameObject, "EnergyCost");
+			eventCost.localize.key = "Replace_EnergyCost";
+			SetField(eventBriefing, "m_EnergyCostLabel", eventCost);
 			menu = root.AddComponent<MenuBase>();
 		});
 		// The text tables, as the start loads them after login.
