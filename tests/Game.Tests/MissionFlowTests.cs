@@ -18,6 +18,16 @@ public class MissionFlowTests : GameTestBase
 		return screen;
 	}
 
+	/// <summary>A level load pauses the game until the mission scene unpauses it; the pause is static, so it is undone here.</summary>
+	public override void Dispose()
+	{
+		if (PauseManager.IsPaused())
+		{
+			PauseManager.Unpause();
+		}
+		base.Dispose();
+	}
+
 	[Fact]
 	public void BattleButtonOpensTheRaidBriefingOnAMatchmadeOpponent()
 	{
@@ -141,5 +151,73 @@ public class MissionFlowTests : GameTestBase
 		Assert.Null(mission.Ally);
 		Assert.Equal(LoadLevelUtil.EGamePhase.BossEvent, LoadLevelUtil.GetGamePhase());
 		Assert.Equal(energy - cost, player.Energy);
+	}
+
+	[Fact]
+	public void RetryAndNextOpenTheBriefingOfTheSameOrTheNextMission()
+	{
+		Player player = LogInOffline();
+		MenuBase menu = MissionScenes.LoadMenu();
+		MissionScreen briefing = menu.GetScreen<MissionScreen>();
+		briefing.Initialise(player.Data.m_AvailableUnits, delegate(int a_Old, int a_New) { }, null);
+		GameData.MissionDefinition last;
+		Assert.True(GameData.FindMissionForID(player.LastUnlockedMissionID, out last));
+		CampaignPlayableMission played = new CampaignPlayableMission(last, MissionScenes.SquadOf(player), null);
+		RetryNextFlow flow = new RetryNextFlow();
+		Assert.False(flow.OpenMissionScreen(played, false));
+		flow.Init(menu);
+
+		// Next is refused while the next mission is locked; winning the last unlocked mission unlocks it.
+		Assert.False(flow.OpenMissionScreen(played, true));
+		bool finished = false;
+		player.MissionCompleted(played, 100, 0, 0, 0, true, 0, new int[0], 3, 3, 0, (a_Result, a_Challenges) => finished = true);
+		RunUntil(() => finished);
+		Assert.True(flow.OpenMissionScreen(played, true));
+		Assert.True(briefing.IsShown);
+		Assert.Equal(last.MissionID + 1, MissionScenes.GetField<GameData.MissionDefinition>(briefing, "m_SelectedMission").MissionID);
+
+		Assert.True(flow.OpenMissionScreen(played, false));
+		Assert.Same(last, MissionScenes.GetField<GameData.MissionDefinition>(briefing, "m_SelectedMission"));
+
+		GameData.BossEvent bossEvent = GameData.GetActiveBossEvent(player.NowUTC);
+		Assert.True(flow.OpenMissionScreen(new EventPlayableMission(bossEvent, 1, MissionScenes.SquadOf(player), null, null), true));
+		Assert.True(menu.GetScreen<EventBriefingScreen>().IsShown);
+		Assert.False(briefing.IsShown);
+	}
+
+	[Fact]
+	public void PauseStopsTimeAndInputAndQuittingReportsAnAbortedLoss()
+	{
+		Player player = LogInOffline();
+		MenuBase menu = MissionScenes.LoadMenu();
+		PauseScreen pause = menu.GetScreen<PauseScreen>();
+		InputManager input = GameObject.Find("PauseManager").GetComponent<InputManager>();
+		GameData.MissionDefinition definition;
+		Assert.True(GameData.FindMissionForID(1, out definition));
+		CampaignPlayableMission mission = new CampaignPlayableMission(definition, MissionScenes.SquadOf(player), null);
+		MissionLoader.LoadMission(mission);
+		float scale = Time.timeScale;
+
+		pause.PauseGame();
+		Assert.True(PauseManager.IsPaused());
+		Assert.Equal(0f, Time.timeScale);
+		Assert.False(MissionScenes.GetField<bool>(input, "m_Enabled"));
+		// Home asks first; the scene's OK/Cancel popup shows the HQ warning.
+		MissionScenes.Click(pause.HomeButton);
+		OkCancelPopup confirm = PopupManager.Get().OkCancelPopup;
+		Assert.True(confirm.IsActive());
+		pause.BackPressed();
+		Assert.False(PauseManager.IsPaused());
+		Assert.Equal(scale, Time.timeScale);
+		Assert.True(MissionScenes.GetField<bool>(input, "m_Enabled"));
+
+		int credits = player.Credits;
+		int unlocked = player.LastUnlockedMissionID;
+		MissionCompletedResult result = null;
+		player.MissionQuit(mission, a_Result => result = a_Result);
+		RunUntil(() => result != null);
+		Assert.Equal(credits, player.Credits);
+		Assert.Equal(unlocked, player.LastUnlockedMissionID);
+		Assert.Empty(result.m_MissionRewards);
 	}
 }

@@ -12,7 +12,8 @@ internal static class MissionScenes
 	/// <summary>
 	/// Loads a scene with a PopupManager (its energy popup and OK popups built as scene objects), the loading screen,
 	/// and a MenuBase whose screens are the attack-mode choice, the mission briefing (with its mission, chapter and
-	/// opponent panels) and the boss-event briefing. Returns the menu.
+	/// opponent panels) the boss-event briefing and the pause screen (with the
+	/// PauseManager and its InputManager). Returns the menu.
 	/// </summary>
 	public static MenuBase LoadMenu()
 	{
@@ -32,6 +33,7 @@ internal static class MissionScenes
 			MissionInfo info = Child<MissionInfo>(mission.gameObject, "MissionInfo");
 			SetField(info, "m_MissionUnitIcons", Children<UISprite>(info.gameObject, 3));
 			SetField(info, "m_MissionUnitLabels", Children<UILabel>(info.gameObject, 3));
+			SetField(info, "m_MedalItem", Child<MedalItem>(info.gameObject, "Medal"));
 			ChapterPage chapter = Child<ChapterPage>(mission.gameObject, "ChapterPage");
 			MeshRenderer background = Child<MeshRenderer>(chapter.gameObject, "ChapterBG");
 			background.sharedMaterial = new Material(Shader.Find("Diffuse"));
@@ -41,6 +43,10 @@ internal static class MissionScenes
 			SetField(mission, "m_EnergyCostLabel", cost);
 			Child<OpponentInfo>(mission.gameObject, "OpponentInfo");
 			Child<SelectAttackModeScreen>(root, "SelectAttackModeScreen");
+			Child<PauseScreen>(root, "PauseScreen");
+			GameObject pause = new GameObject("PauseManager");
+			pause.AddComponent<InputManager>();
+			pause.AddComponent<PauseManager>();
 			EventBriefingScreen eventBriefing = Child<EventBriefingScreen>(root, "EventBriefingScreen");
 			Child<BossInfo>(eventBriefing.gameObject, "BossInfo");
 			SetField(eventBriefing, "m_AssistingAllySlot", Child<AllySlot>(eventBriefing.gameObject, "AllySlot"));
@@ -105,6 +111,17 @@ internal static class MissionScenes
 	public static T GetField<T>(object a_Target, string a_Field)
 	{
 		return (T)Field(a_Target.GetType(), a_Field).GetValue(a_Target);
+	}
+
+	/// <summary>The player's squad, as the briefing screens pick it from the unit slots.</summary>
+	public static AvailableUnit[] SquadOf(Player a_Player)
+	{
+		AvailableUnit[] squad = new AvailableUnit[BaseEditorFunctions.NumSquadSlots];
+		for (int i = 0; i < squad.Length; i++)
+		{
+			squad[i] = a_Player.Data.m_AvailableUnits[BaseEditorFunctions.GetUnitSlotForSquadIndex(i)];
+		}
+		return squad;
 	}
 
 	/// <summary>The player's fuel, set as the server's answers set it (energy seconds).</summary>
