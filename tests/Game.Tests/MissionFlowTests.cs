@@ -192,10 +192,7 @@ public class MissionFlowTests : GameTestBase
 		MenuBase menu = MissionScenes.LoadMenu();
 		PauseScreen pause = menu.GetScreen<PauseScreen>();
 		InputManager input = GameObject.Find("PauseManager").GetComponent<InputManager>();
-		GameData.MissionDefinition definition;
-		Assert.True(GameData.FindMissionForID(1, out definition));
-		CampaignPlayableMission mission = new CampaignPlayableMission(definition, MissionScenes.SquadOf(player), null);
-		MissionLoader.LoadMission(mission);
+		CampaignPlayableMission mission = MissionScenes.HoldMission(player, 1);
 		float scale = Time.timeScale;
 
 		pause.PauseGame();

@@ -1,5 +1,6 @@
 using System.Reflection;
 using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// Helpers of the mission tests (J33-J46): the menu scene that holds the briefing screens and the popups, as the HQ
@@ -111,6 +112,17 @@ internal static class MissionScenes
 	public static T GetField<T>(object a_Target, string a_Field)
 	{
 		return (T)Field(a_Target.GetType(), a_Field).GetValue(a_Target);
+	}
+
+	/// <summary>Campaign mission a_MissionID with the player's squad, held by MissionLoader as while its scene runs
+	/// (set without Load, which would load the route scene).</summary>
+	public static CampaignPlayableMission HoldMission(Player a_Player, int a_MissionID)
+	{
+		GameData.MissionDefinition definition;
+		Assert.True(GameData.FindMissionForID(a_MissionID, out definition));
+		CampaignPlayableMission mission = new CampaignPlayableMission(definition, SquadOf(a_Player), null);
+		typeof(MissionLoader).GetField("m_CurrentMission", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, mission);
+		return mission;
 	}
 
 	/// <summary>The player's squad, as the briefing screens pick it from the unit slots.</summary>

@@ -1,0 +1,51 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// J40, J42, J43: units made by UnitCreator from the Units/* prefabs on a mission's unit slot, their turrets and
+/// targeting, and damage through UnitShielding (shields, damage modes, attack-type multipliers, death once).
+/// </summary>
+public class CombatTests : GameTestBase
+{
+	/// <summary>Spawns a_Unit on a scene unit slot (UnitSlot.Init, as Mission does) and returns the unit.</summary>
+	private static Unit SpawnEnemy(AvailableUnit a_Unit)
+	{
+		UnitSlot slot = new GameObject("Slot").AddComponent<UnitSlot>();
+		bool done = false;
+		CoroutineExecutor.Get().StartCoroutine(Spawn(slot, a_Unit, () => done = true));
+		RunUntil(() => done);
+		return slot.SpawnedUnit;
+	}
+
+	private static System.Collections.IEnumerator Spawn(UnitSlot a_Slot, AvailableUnit a_Unit, System.Action a_Done)
+	{
+		yield return a_Slot.StartCoroutine(a_Slot.Init(a_Unit));
+		a_Done();
+	}
+
+	[Fact]
+	public void AnEnemyOnItsSlotGetsScaledHealthRangeAndOneTurretPerSocket()
+	{
+		Player player = LogInOffline();
+		CampaignPlayableMission mission = MissionScenes.HoldMission(player, 1);
+		AvailableUnit enemy;
+		Assert.True(mission.GetAvailableUnitOnSlot(0, out enemy));
+
+		Unit unit = SpawnEnemy(enemy);
+		Engine.Tick();
+
+		Assert.NotNull(unit);
+		Assert.Equal(Unit.EFaction.ENEMY, unit.Faction);
+		Assert.Same(enemy, unit.AvailableUnit);
+		GameData.GameValueList values = GameData.GameValues;
+		int hp = Mathf.CeilToInt(enemy.Health * values.EnemyHPMultiplier);
+		hp = Mathf.CeilToInt(hp * (1f - values.Chapter1HPFactor * (6 - mission.MissionID)));
+		Assert.Equal(hp, unit.UnitShielding.MaxHealth);
+		Assert.Equal(hp, unit.UnitShielding.Health);
+		TurretManager turrets = unit.AIController.GetComponent<TurretManager>();
+		Assert.Equal(Mathf.CeilToInt(enemy.m_UnitDefinition.m_MaxRange * values.EnemyRangeMultiplier), turrets.MaxRange);
+		Turret[] guns = turrets.GetComponentsInChildren<Turret>();
+		Assert.Equal(new[] { "Turret1", "Turret2" }, System.Array.ConvertAll(guns, a_Gun => a_Gun.name));
+		Assert.NotNull(unit.AIController.TargetingBehaviour);
+	}
+}
