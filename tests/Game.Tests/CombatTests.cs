@@ -48,4 +48,47 @@ public class CombatTests : GameTestBase
 		Assert.Equal(new[] { "Turret1", "Turret2" }, System.Array.ConvertAll(guns, a_Gun => a_Gun.name));
 		Assert.NotNull(unit.AIController.TargetingBehaviour);
 	}
+
+	[Fact]
+	public void DamageGoesThroughTheShieldScalesByAttackTypeAndKillsOnce()
+	{
+		Player player = LogInOffline();
+		AvailableUnit enemy;
+		Assert.True(MissionScenes.HoldMission(player, 1).GetAvailableUnitOnSlot(1, out enemy));
+		UnitShielding health = SpawnEnemy(enemy).UnitShielding;
+		int deaths = 0;
+		health.EventUnitDied += a_Unit => deaths++;
+		int hp = health.MaxHealth;
+
+		// The shield lets 10 of 30 through; half of the 20 it absorbs still reaches the health.
+		health.IsShielded = true;
+		health.OnShieldDamage = a_Damage => 10f;
+		health.AbsorbedDamageMultiplier = 0.5f;
+		Assert.Equal(Surface.ESurfaceType.SHIELD, health.ReceiveDamage(30, false));
+		Assert.Equal(hp -= 20, health.Health);
+		health.ReceiveDamage(30, true);
+		Assert.Equal(hp -= 30, health.Health);
+		health.IsShielded = false;
+
+		GameData.EShieldingType armour = enemy.m_UnitDefinition.m_Class.m_ShieldingType;
+		float multiplier = GameData.GetDamageMultiplier(GameData.EAttackType.TRACKED_ABILITY, armour);
+		health.ReceiveDamage(20, GameData.EAttackType.TRACKED_ABILITY);
+		Assert.Equal(hp -= Mathf.RoundToInt(20 * multiplier), health.Health);
+
+		health.DamageReceiveMode = UnitShielding.EDamageReceiveMode.IMPERVIOUS;
+		health.ReceiveDamage(int.MaxValue, false);
+		Assert.Equal(hp, health.Health);
+		health.DamageReceiveMode = UnitShielding.EDamageReceiveMode.INVULNERABLE;
+		health.ReceiveDamage(int.MaxValue, false);
+		Assert.Equal(1, health.Health);
+		Assert.Equal(0, deaths);
+
+		health.DamageReceiveMode = UnitShielding.EDamageReceiveMode.DAMAGE;
+		health.ReceiveDamage(int.MaxValue, false);
+		health.ReceiveDamage(5, false);
+		health.Die();
+		Assert.True(health.IsDead);
+		Assert.Equal(0, health.Health);
+		Assert.Equal(1, deaths);
+	}
 }
