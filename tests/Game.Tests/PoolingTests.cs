@@ -9,6 +9,14 @@ public class PoolingTests : GameTestBase
 {
 	private const int c_PoolSize = 2;
 
+	/// <summary>The pools scene loads once a run (from the start-up); other tests' start-ups have already asked for it.</summary>
+	public PoolingTests()
+	{
+		System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+		typeof(ObjectPoolManager).GetField("s_PoolsSceneLoadStarted", flags).SetValue(null, false);
+		typeof(ObjectPoolManager).GetField("s_PoolsSceneLoad", flags).SetValue(null, null);
+	}
+
 	/// <summary>Registers the object_pools builder: one pool of c_PoolSize copies of a poolable prefab.</summary>
 	private static GameObject RegisterPoolsScene()
 	{
