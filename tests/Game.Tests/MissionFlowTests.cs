@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// J33-J38: choosing what to attack, starting a campaign mission (buying fuel when short), a PvP raid and a
+/// boss-event stage, retry/next from the in-mission menu, and pausing or abandoning a mission.
+/// </summary>
+public class MissionFlowTests : GameTestBase
+{
+	private static MissionScreen ShowBriefing(MenuBase a_Menu, Player a_Player, MissionScreen.EScreenMode a_Mode)
+	{
+		MissionScreen screen = a_Menu.GetScreen<MissionScreen>();
+		screen.Initialise(a_Player.Data.m_AvailableUnits, delegate(int a_Old, int a_New) { }, null);
+		screen.SetScreenMode(a_Mode);
+		a_Menu.GoToScreen(screen);
+		return screen;
+	}
+
+	/// <summary>A level load pauses the game until the mission scene unpauses it; the pause is static, so it is undone here.</summary>
+	public override void Dispose()
+	{
+		if (PauseManager.IsPaused())
+		{
+			PauseManager.Unpause();
+		}
+		base.Dispose();
+	}
+
+	[Fact]
+	public void BattleButtonOpensTheRaidBriefingOnAMatchmadeOpponent()
+	{
+		Player player = LogInOffline();
+		MenuBase menu = MissionScenes.LoadMenu();
+		MissionScreen briefing = menu.GetScreen<MissionScreen>();
+		briefing.Initialise(player.Data.m_AvailableUnits, delegate(int a_Old, int a_New) { }, null);
+		SelectAttackModeScreen select = menu.GoToScreen<SelectAttackModeScreen>();
+
+		MissionScenes.Click(MissionScenes.GetField<GameObject>(select, "m_BattleButton"));
+		Engine.Tick();
+
+		Assert.True(briefing.IsShown);
+		Assert.False(select.IsShown);
+		Opponent opponent = player.GetAvailableMatchmakingOpponent();
+		Assert.NotNull(opponent);
+		Assert.Same(opponent, MissionScenes.GetField<Opponent>(briefing, "m_SelectedOpponent"));
+		OpponentInfo info = briefing.GetComponentInChildren<OpponentInfo>();
+		Assert.Equal(opponent.UserName, MissionScenes.GetField<UILabel>(info, "m_OpponentName").text);
+		UILabel cost = MissionScenes.GetField<UILabel>(briefing, "m_EnergyCostLabel");
+		Assert.Equal(GameData.GetMissionType(GameData.EMissionType.PVP).m_EnergyCost.ToString(), cost.text);
+		Assert.Equal(1f, cost.alpha);
+
+		// Refresh claims the shown opponent: the cache empties, and within the 5 s cooldown none is fetched.
+		MissionScenes.Click(MissionScenes.GetField<Button3D>(briefing, "m_OpponentRefresh").gameObject);
+		Assert.Null(player.GetAvailableMatchmakingOpponent());
+		Assert.Null(MissionScenes.GetField<Opponent>(briefing, "m_SelectedOpponent"));
+		RunUntil(() => MissionScenes.GetField<bool>(briefing, "m_RefreshEnabled"), 200);
+		MissionScenes.Click(MissionScenes.GetField<Button3D>(briefing, "m_OpponentRefresh").gameObject);
+		Assert.NotNull(MissionScenes.GetField<Opponent>(briefing, "m_SelectedOpponent"));
+	}
+
+	[Fact]
+	public void PlayWithTooLittleFuelBuysFuelThenLoadsTheRoute()
+	{
+		Player player = LogInOffline();
+		MenuBase menu = MissionScenes.LoadMenu();
+		bool routeBuilt = false;
+		Engine.RegisterScene("route01", delegate() { routeBuilt = true; });
+		GameData.MissionDefinition mission;
+		Assert.True(GameData.FindMissionForID(1, out mission));
+		MissionScreen screen = ShowBriefing(menu, player, MissionScreen.EScreenMode.Campaign);
+		screen.SetMission(mission);
+		MissionScenes.SetEnergy(player, 0);
+		int coins = player.Coins;
+
+		MissionScenes.Click(MissionScenes.GetField<GameObject>(screen, "m_PlayButton"));
+		EnergyPopup popup = PopupManager.Get().EnergyPopup;
+		Assert.True(popup.IsActive());
+		GameData.ShopItem fuel = MissionScenes.GetField<GameData.ShopItem>(popup, "m_EnergyItem");
+		int price;
+		fuel.GetCost(player.NowUTC, GameData.ShopItem.ECURRENCYTYPE.Coins, out price);
+		MissionScenes.Click(MissionScenes.GetField<GameObject>(popup, "m_BuyButton"));
+		RunUntil(() => routeBuilt);
+
+		Assert.False(popup.IsActive());
+		Assert.Equal(coins - price, player.Coins);
+		// energy_5 bought 5, the campaign start spent its cost of 1.
+		Assert.Equal(4, player.Energy);
+		CampaignPlayableMission loaded = Assert.IsType<CampaignPlayableMission>(MissionLoader.CurrentMission);
+		Assert.Equal(1, loaded.MissionID);
+		AvailableUnit enemy;
+		Assert.True(loaded.GetAvailableUnitOnSlot(1, out enemy));
+		Assert.Equal(402, enemy.m_UnitDefinition.m_UnitID);
+		Assert.Equal(LoadLevelUtil.EGamePhase.Campaign, LoadLevelUtil.GetGamePhase());
+		Assert.Equal("route01", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void RaidPlayStartsTheAttackOnTheOpponentsBase()
+	{
+		Player player = LogInOffline();
+		MenuBase menu = MissionScenes.LoadMenu();
+		List<string> scenes = new List<string>();
+		Engine.RegisterScene(LoadLevelUtil.PlayerBaseSceneName, delegate() { scenes.Add(LoadLevelUtil.PlayerBaseSceneName); });
+		Engine.RegisterScene(LoadLevelUtil.BaseAttackSceneName, delegate() { scenes.Add(LoadLevelUtil.BaseAttackSceneName); });
+		MissionScreen screen = ShowBriefing(menu, player, MissionScreen.EScreenMode.PVP);
+		Opponent opponent = MissionScenes.GetField<Opponent>(screen, "m_SelectedOpponent");
+		int energy = player.Energy;
+
+		MissionScenes.Click(MissionScenes.GetField<GameObject>(screen, "m_PlayButton"));
+		RunUntil(() => scenes.Count == 2);
+
+		Assert.Equal(new[] { LoadLevelUtil.PlayerBaseSceneName, LoadLevelUtil.BaseAttackSceneName }, scenes);
+		Assert.Equal(LoadLevelUtil.EGamePhase.PvP, LoadLevelUtil.GetGamePhase());
+		PVPPlayableMission raid = Assert.IsType<PVPPlayableMission>(MissionLoader.CurrentMission);
+		Assert.Equal(opponent.UserID, raid.OpponentUserId);
+		Assert.Equal(opponent.Rank, raid.OpponentPlayerData.m_Rank);
+		Assert.NotNull(raid.RaidDistricts);
+		Assert.Equal(3, raid.SquadUnits.Length);
+		Assert.Equal(energy - GameData.GetMissionType(GameData.EMissionType.PVP).m_EnergyCost, player.Energy);
+	}
+
+	[Fact]
+	public void EventButtonBriefsTheBossStageAndPlayLoadsItsRoute()
+	{
+		Player player = LogInOffline();
+		MenuBase menu = MissionScenes.LoadMenu();
+		bool routeBuilt = false;
+		Engine.RegisterScene("route02", delegate() { routeBuilt = true; });
+		EventBriefingScreen briefing = menu.GetScreen<EventBriefingScreen>();
+		briefing.Initialise(player.Data.m_AvailableUnits, delegate(int a_Old, int a_New) { }, null);
+		SelectAttackModeScreen select = menu.GoToScreen<SelectAttackModeScreen>();
+		MissionScenes.Click(MissionScenes.GetField<GameObject>(select, "m_EventButton"));
+		Engine.Tick();
+
+		Assert.True(briefing.IsShown);
+		int stage = player.GetCurrentBossStage(player.NowUTC);
+		Assert.Equal(1, stage);
+		GameData.BossEvent bossEvent = GameData.GetActiveBossEvent(player.NowUTC);
+		int cost = bossEvent.GetEventStage(stage).m_RequiredEnergy;
+		Assert.Equal(cost.ToString(), MissionScenes.GetField<UILabel>(briefing, "m_EnergyCostLabel").text);
+		int energy = player.Energy;
+
+		MissionScenes.Click(MissionScenes.GetField<GameObject>(briefing, "m_PlayButton"));
+		RunUntil(() => routeBuilt);
+
+		EventPlayableMission mission = Assert.IsType<EventPlayableMission>(MissionLoader.CurrentMission);
+		Assert.Equal(EventPlayableMission.m_EventMissionStartID + stage, mission.MissionID);
+		Assert.Same(bossEvent, mission.BossEvent);
+		Assert.Null(mission.Ally);
+		Assert.Equal(LoadLevelUtil.EGamePhase.BossEvent, LoadLevelUtil.GetGamePhase());
+		Assert.Equal(energy - cost, player.Energy);
+	}
+
+	[Fact]
+	public void RetryAndNextOpenTheBriefingOfTheSameOrTheNextMission()
+	{
+		Player player = LogInOffline();
+		MenuBase menu = MissionScenes.LoadMenu();
+		MissionScreen briefing = menu.GetScreen<MissionScreen>();
+		briefing.Initialise(player.Data.m_AvailableUnits, delegate(int a_Old, int a_New) { }, null);
+		GameData.MissionDefinition last;
+		Assert.True(GameData.FindMissionForID(player.LastUnlockedMissionID, out last));
+		CampaignPlayableMission played = new CampaignPlayableMission(last, MissionScenes.SquadOf(player), null);
+		RetryNextFlow flow = new RetryNextFlow();
+		Assert.False(flow.OpenMissionScreen(played, false));
+		flow.Init(menu);
+
+		// Next is refused while the next mission is locked; winning the last unlocked mission unlocks it.
+		Assert.False(flow.OpenMissionScreen(played, true));
+		bool finished = false;
+		player.MissionCompleted(played, 100, 0, 0, 0, true, 0, new int[0], 3, 3, 0, (a_Result, a_Challenges) => finished = true);
+		RunUntil(() => finished);
+		Assert.True(flow.OpenMissionScreen(played, true));
+		Assert.True(briefing.IsShown);
+		Assert.Equal(last.MissionID + 1, MissionScenes.GetField<GameData.MissionDefinition>(briefing, "m_SelectedMission").MissionID);
+
+		Assert.True(flow.OpenMissionScreen(played, false));
+		Assert.Same(last, MissionScenes.GetField<GameData.MissionDefinition>(briefing, "m_SelectedMission"));
+
+		GameData.BossEvent bossEvent = GameData.GetActiveBossEvent(player.NowUTC);
+		Assert.True(flow.OpenMissionScreen(new EventPlayableMission(bossEvent, 1, MissionScenes.SquadOf(player), null, null), true));
+		Assert.True(menu.GetScreen<EventBriefingScreen>().IsShown);
+		Assert.False(briefing.IsShown);
+	}
+
+	[Fact]
+	public void PauseStopsTimeAndInputAndQuittingReportsAnAbortedLoss()
+	{
+		Player player = LogInOffline();
+		MenuBase menu = MissionScenes.LoadMenu();
+		PauseScreen pause = menu.GetScreen<PauseScreen>();
+		InputManager input = GameObject.Find("PauseManager").GetComponent<InputManager>();
+		CampaignPlayableMission mission = MissionScenes.HoldMission(player, 1);
+		float scale = Time.timeScale;
+
+		pause.PauseGame();
+		Assert.True(PauseManager.IsPaused());
+		Assert.Equal(0f, Time.timeScale);
+		Assert.False(MissionScenes.GetField<bool>(input, "m_Enabled"));
+		// Home asks first; the scene's OK/Cancel popup shows the HQ warning.
+		MissionScenes.Click(pause.HomeButton);
+		OkCancelPopup confirm = PopupManager.Get().OkCancelPopup;
+		Assert.True(confirm.IsActive());
+		pause.BackPressed();
+		Assert.False(PauseManager.IsPaused());
+		Assert.Equal(scale, Time.timeScale);
+		Assert.True(MissionScenes.GetField<bool>(input, "m_Enabled"));
+
+		int credits = player.Credits;
+		int unlocked = player.LastUnlockedMissionID;
+		MissionCompletedResult result = null;
+		player.MissionQuit(mission, a_Result => result = a_Result);
+		RunUntil(() => result != null);
+		Assert.Equal(credits, player.Credits);
+		Assert.Equal(unlocked, player.LastUnlockedMissionID);
+		Assert.Empty(result.m_MissionRewards);
+	}
+}
