@@ -86,15 +86,14 @@ public class DataTests : GameTestBase
 		Assert.Equal(300, GameData.GetCostForUpgrade(0, generator));
 		Assert.Equal(400, GameData.GetCostForUpgrade(2, generator));
 
-		// gacha_1 costs 1000 credits inside its June 2026 window (both ends included) and 1500 outside.
+		// gacha_1 costs 1000 credits inside its June 2026 window (both ends included) and 1500 outside; it has no gold price.
 		GameData.ShopItem gacha = Array.Find(GameData.ShopItems, a_Item => a_Item.m_ItemID == "gacha_1");
 		int cost;
 		Assert.True(gacha.GetCost(new DateTime(2026, 6, 30, 23, 59, 59), GameData.ShopItem.ECURRENCYTYPE.Credits, out cost));
 		Assert.Equal(1000, cost);
 		Assert.True(gacha.GetCost(new DateTime(2026, 7, 1), GameData.ShopItem.ECURRENCYTYPE.Credits, out cost));
 		Assert.Equal(1500, cost);
-		Assert.True(gacha.GetCost(new DateTime(2026, 7, 1), GameData.ShopItem.ECURRENCYTYPE.Coins, out cost));
-		Assert.Equal(10, cost);
+		Assert.False(gacha.GetCost(new DateTime(2026, 7, 1), GameData.ShopItem.ECURRENCYTYPE.Coins, out cost));
 		Assert.False(gacha.GetCost(new DateTime(2026, 7, 1), GameData.ShopItem.ECURRENCYTYPE.None, out cost));
 
 		// Each chapter-end mission closes its chapter.
