@@ -94,7 +94,9 @@ public class DataTests : GameTestBase
 		Assert.True(gacha.GetCost(new DateTime(2026, 7, 1), GameData.ShopItem.ECURRENCYTYPE.Credits, out cost));
 		Assert.Equal(1500, cost);
 		Assert.False(gacha.GetCost(new DateTime(2026, 7, 1), GameData.ShopItem.ECURRENCYTYPE.Coins, out cost));
-		Assert.False(gacha.GetCost(new DateTime(2026, 7, 1), GameData.ShopItem.ECURRENCYTYPE.None, out cost));
+		// None stands for a single-currency item's own currency.
+		Assert.True(gacha.GetCost(new DateTime(2026, 7, 1), GameData.ShopItem.ECURRENCYTYPE.None, out cost));
+		Assert.Equal(1500, cost);
 
 		// Each chapter-end mission closes its chapter.
 		Assert.Same(GameData.Chapters[0], GameData.GetChapterForMission(mission3));
