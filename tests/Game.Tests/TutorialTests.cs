@@ -1,0 +1,155 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// J57 (the tutorial missions: TutorialMissionStarter 1 and 2 through MissionLoader to their scenes, the stages
+/// saved to TutorialV1), J58 (finishing the tutorial: TutorialUtils.CompleteTutorial with LoginPopup name entry,
+/// Rename and CompleteTutorial on the offline server) and J59 (one-step guides: the guide queue, the
+/// "Tutorial/Guides/name" prefab, TutorialGlowButton).
+/// </summary>
+public class TutorialTests : UiTestBase
+{
+	public TutorialTests()
+	{
+		SetStatic(typeof(TutorialUtils), "m_GuidesEnabled", -1);
+		SetStatic(typeof(TutorialUtils), "m_CachedTutorialPlayerData", null);
+		TutorialUtils.ClearGuideQueue();
+	}
+
+	private string SavePath(string a_Name)
+	{
+		return Path.Combine(m_DataPath, a_Name + ".xml");
+	}
+
+	[Fact]
+	public void TutorialMissionsLoadTheFirstCampaignMissionAndTheScriptedRaid()
+	{
+		Player player = LogInOffline();
+		LoadTexts();
+		LoadingScreen.CreateInstance();
+
+		TutorialMissionStarter.StartTutorialMission(1);
+		GameData.MissionDefinition first = GameData.MissionDescriptions.Find(a_Mission => a_Mission.MissionType == GameData.EMissionType.CAMPAIGN);
+		Assert.Equal(first.MissionID, MissionLoader.CurrentMission.MissionID);
+		Assert.Same(player.Data.m_AvailableUnits[BaseEditorFunctions.GetUnitSlotForSquadIndex(0)], MissionLoader.CurrentMission.SquadUnits[0]);
+		string scene;
+		Assert.True(GameData.GetSceneNameForRouteID(first.RouteID, out scene));
+		RunUntil(() => Application.loadedLevelName == scene, 3000);
+
+		TutorialMissionStarter.StartTutorialMission(2);
+		PVPPlayableMission raid = Assert.IsType<PVPPlayableMission>(MissionLoader.CurrentMission);
+		PlayerData scripted = TutorialUtils.GetTutorialPVPOpponentPlayerData();
+		Assert.Same(scripted, raid.OpponentPlayerData);
+		Assert.Equal(Localization.Localize(scripted.m_Name), raid.OpponentUserName);
+		Assert.Equal(scripted.m_Rank, raid.OpponentRank);
+		RunUntil(() => Application.loadedLevelName == LoadLevelUtil.PlayerBaseSceneName, 3000);
+
+		// The stage the tutorial completes at the raid's score screen goes to the tutorial save.
+		player.CompleteTutorialStage(Player.ETutorialStages.PvPMission);
+		Assert.True(player.IsTutorialStageCompleted(Player.ETutorialStages.PvPMission));
+		Assert.True(File.Exists(SavePath("TutorialV1")));
+	}
+
+	[Fact]
+	public void FinishingTheTutorialKeepsTheNamePopupUntilANameIsAccepted()
+	{
+		Player player = LogInOffline();
+		LoadTexts();
+		PopupManager popups = null;
+		LoginPopup login = null;
+		UIButton ok = null;
+		BuildScene(() =>
+		{
+			popups = Add<PopupManager>("PopupManager");
+			login = Add<LoginPopup>("LoginPopup", popups.gameObject);
+			ok = Add<UIButton>("Ok", login.gameObject);
+			Set(login, "m_OkButton", ok.gameObject);
+			login.gameObject.SetActive(false);
+			Set(popups, "m_LoginPopup", login);
+		});
+		player.CompleteTutorialStage(Player.ETutorialStages.PvPMission);
+		Assert.True(File.Exists(SavePath("TutorialV1")));
+
+		// The HQ tutorial hands over its base: district 1 with the roadblock, generator and silo it built.
+		PlayerData hq = new PlayerData(player.Data);
+		hq.m_Districts.Add(TutorialUtils.GetTutorialPVPOpponentPlayerData().m_Districts[1]);
+		bool finished = false;
+		TutorialUtils.CompleteTutorial(hq, a_Challenges => finished = true);
+		RunUntil(() => login.IsActive());
+		Assert.False(popups.WaitingScreen.activeSelf);
+
+		UIInput input = Get<UIInput>(login, "m_NameInput");
+		input.text = "ab";
+		Click(ok.gameObject);
+		Assert.True(login.IsActive());
+		Assert.False(ok.isEnabled);
+		Assert.False(player.IsTutorialCompleted());
+		// Typing goes through the validator: a space is refused, a letter makes the name valid.
+		Assert.Equal('\0', input.validator("ab", ' '));
+		Assert.Equal('c', input.validator("ab", 'c'));
+		Assert.True(ok.isEnabled);
+
+		input.text = "NewCommander";
+		Click(ok.gameObject);
+		RunUntil(() => finished);
+		Assert.False(login.IsActive());
+		Assert.False(popups.WaitingScreen.activeSelf);
+		Assert.Equal("NewCommander", player.Name);
+		Assert.True(player.IsTutorialCompleted());
+		Assert.True(player.IsTutorialStageCompleted(Player.ETutorialStages.All));
+		Assert.False(File.Exists(SavePath("TutorialV1")));
+		Assert.Contains("NewCommander", File.ReadAllText(SavePath("Player")));
+	}
+
+	[Fact]
+	public void GuidesRunOneAtATimeAndAreMarkedComplete()
+	{
+		Player player = LogInOffline();
+		// The tutorial is done, as Player.CompleteTutorial leaves it.
+		player.Data.m_GuidesMask |= Player.EGuides.MainTutorial;
+		Assert.True(TutorialUtils.AreGuidesEnabled());
+		Assert.False(player.IsGuideCompleted(Player.EGuides.CombatLog));
+		TutorialGlowButton glow = null;
+		BuildScene(() =>
+		{
+			glow = Add<TutorialGlowButton>("StatsButton");
+			Set(glow, "m_GuidesToGlowFor", new[] { Player.EGuides.CombatLog });
+		});
+		Engine.Tick();
+		Assert.True(Get<GameObject>(glow, "m_GlowObject").activeSelf);
+
+		TutorialUtils.TriggerGuide(Player.EGuides.CombatLog);
+		TutorialUtils.TriggerGuide(Player.EGuides.CombatLog);
+		Guide[] guides = (Guide[])UnityEngine.Object.FindObjectsOfType(typeof(Guide));
+		Assert.Equal(2, guides.Length);
+		TutorialPopup first = Popup(guides[0]);
+		TutorialPopup second = Popup(guides[1]);
+		Assert.True(first.IsActive());
+		Assert.True(guides[0].transform.Find("Blocker").gameObject.activeSelf);
+		Assert.False(second.IsActive());
+		Engine.Tick();
+
+		Click(first.transform.Find("Next").gameObject);
+		Assert.True(player.IsGuideCompleted(Player.EGuides.CombatLog));
+		Assert.True(second.IsActive());
+		Engine.Tick();
+		Assert.True(guides[0] == null);
+		Assert.False(glow.gameObject.activeSelf);
+		Assert.Contains("<CompletedGuides>MainTutorial CombatLog</CompletedGuides>", File.ReadAllText(SavePath("Player")));
+
+		Click(second.transform.Find("Next").gameObject);
+		Engine.Tick();
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType(typeof(Guide)));
+
+		// Guides switched off in the options: none are offered.
+		TutorialUtils.EnableGuides(false);
+		Assert.False(TutorialUtils.AreGuidesEnabled());
+	}
+
+	private static TutorialPopup Popup(Guide a_Guide)
+	{
+		return a_Guide.GetComponentsInChildren<TutorialPopup>(true)[0];
+	}
+}
