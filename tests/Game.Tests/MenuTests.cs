@@ -139,6 +139,17 @@ public class MenuTests : UiTestBase
 		// Counting down snaps at once when asked to.
 		m_Bar.SetValues(player.Name, player.Rank, 5, player.Coins, player.Trophies, 0f, true);
 		Assert.Equal("5", m_CreditsLabel.text);
+
+		// The HQ's manual bar holds its values back until it syncs them.
+		ManualPlayerInfoBar manual = new ManualPlayerInfoBar(m_Bar);
+		bool added = false;
+		player.DebugAddCredits(10, () => added = true);
+		RunUntil(() => added);
+		manual.Update(true);
+		Assert.Equal(credits.ToString("N0"), m_CreditsLabel.text);
+		manual.SyncCreditsWithPlayerData();
+		manual.Update(true);
+		Assert.Equal((credits + 10).ToString("N0"), m_CreditsLabel.text);
 	}
 
 	[Fact]
