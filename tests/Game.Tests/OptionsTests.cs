@@ -24,6 +24,7 @@ public class OptionsTests : UiTestBase
 	public override void Dispose()
 	{
 		FB.Logout();
+		SetStatic(typeof(TutorialUtils), "m_GuidesEnabled", -1);
 		base.Dispose();
 	}
 

@@ -18,6 +18,13 @@ public class TutorialTests : UiTestBase
 		TutorialUtils.ClearGuideQueue();
 	}
 
+	public override void Dispose()
+	{
+		SetStatic(typeof(TutorialUtils), "m_GuidesEnabled", -1);
+		TutorialUtils.ClearGuideQueue();
+		base.Dispose();
+	}
+
 	private string SavePath(string a_Name)
 	{
 		return Path.Combine(m_DataPath, a_Name + ".xml");
