@@ -68,6 +68,9 @@ public class MenuTests : UiTestBase
 	{
 		DefenseResultInfo row = Add<DefenseResultInfo>(a_Name, m_Stats.gameObject);
 		Set(row, "m_Medal", Add<MedalItem>("Medal", row.gameObject));
+		Set(row, "m_UnitIcons", new[] { Add<UISprite>("Icon0", row.gameObject), Add<UISprite>("Icon1", row.gameObject), Add<UISprite>("Icon2", row.gameObject) });
+		Set(row, "m_UnitLevelLabels", new[] { Add<UILabel>("Level0", row.gameObject), Add<UILabel>("Level1", row.gameObject), Add<UILabel>("Level2", row.gameObject) });
+		Set(row, "m_DistrictReachedNodes", new[] { new GameObject("District0"), new GameObject("District1") });
 		return row;
 	}
 
@@ -161,7 +164,7 @@ public class MenuTests : UiTestBase
 		Set(player.Data, "m_RecentRaids", new[]
 		{
 			new RecentRaidResult("Old", 3, (int)EMedalType.Bronze, 1500, 2, PackedRaidSquad.CreateDummySquad(), new DistrictAttackInfo[0]),
-			new RecentRaidResult("New", 9, (int)EMedalType.Gold, 20, 7, PackedRaidSquad.CreateDummySquad(), new[] { reached }),
+			new RecentRaidResult("New", 9, (int)EMedalType.Gold, 20, 7, PackedRaidSquad.CreateDummySquad(new[] { 2, 1, 0 }, new[] { 3, 2, 1 }, new[] { 4, 5, 6 }), new[] { reached }),
 		});
 		m_Menu.GoToScreen(m_Manage);
 		Click(Get<GameObject>(m_Manage, "m_StatisticsButton"));
@@ -173,6 +176,12 @@ public class MenuTests : UiTestBase
 		Assert.Equal(1500.ToString("N0"), Get<UILabel>(m_Rows[1], "m_CreditsLabel").text);
 		Assert.True(Get<GameObject>(m_Rows[1], "m_ForfeitNode").activeSelf);
 		Assert.False(Get<GameObject>(m_Rows[0], "m_ForfeitNode").activeSelf);
+		// The raiding squad: class icons by rarity and levels; the districts the raider reached.
+		Assert.Equal(GameData.Classes[2].GetRarityIcon(2), Get<UISprite[]>(m_Rows[0], "m_UnitIcons")[0].spriteName);
+		Assert.Equal("6", Get<UILabel[]>(m_Rows[0], "m_UnitLevelLabels")[2].text);
+		Assert.True(Get<GameObject[]>(m_Rows[0], "m_DistrictReachedNodes")[0].activeSelf);
+		Assert.False(Get<GameObject[]>(m_Rows[0], "m_DistrictReachedNodes")[1].activeSelf);
+		Assert.False(Get<GameObject[]>(m_Rows[1], "m_DistrictReachedNodes")[0].activeSelf);
 
 		// One raid only: the second row is emptied and its background hidden.
 		Set(player.Data, "m_RecentRaids", new[] { player.Data.m_RecentRaids[0] });
