@@ -19,6 +19,18 @@ public class MenuTests : UiTestBase
 	private GameObject[] m_RowBackgrounds;
 	private HelpElement[] m_HelpTexts;
 
+	public MenuTests()
+	{
+		SetStatic(typeof(TutorialUtils), "m_GuidesEnabled", -1);
+		TutorialUtils.ClearGuideQueue();
+	}
+
+	public override void Dispose()
+	{
+		TutorialUtils.ClearGuideQueue();
+		base.Dispose();
+	}
+
 	/// <summary>A menu as the HQ scene holds it: the bar and the screens under the menu.</summary>
 	private Player BuildMenu()
 	{
@@ -166,9 +178,12 @@ public class MenuTests : UiTestBase
 			new RecentRaidResult("Old", 3, (int)EMedalType.Bronze, 1500, 2, PackedRaidSquad.CreateDummySquad(), new DistrictAttackInfo[0]),
 			new RecentRaidResult("New", 9, (int)EMedalType.Gold, 20, 7, PackedRaidSquad.CreateDummySquad(new[] { 2, 1, 0 }, new[] { 3, 2, 1 }, new[] { 4, 5, 6 }), new[] { reached }),
 		});
+		player.Data.m_GuidesMask |= Player.EGuides.MainTutorial;
 		m_Menu.GoToScreen(m_Manage);
 		Click(Get<GameObject>(m_Manage, "m_StatisticsButton"));
 
+		// After the tutorial the combat log guide comes up the first time.
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(Guide)));
 		Assert.Equal("4", m_AttackWins.text);
 		Assert.Equal("New", Get<UILabel>(m_Rows[0], "m_NameLabel").text);
 		Assert.Equal("7", Get<UILabel>(m_Rows[0], "m_TrophiesLabel").text);

@@ -111,6 +111,32 @@ public class TutorialTests : UiTestBase
 	}
 
 	[Fact]
+	public void HqTutorialSetsFusionCreditsAndTheScriptedOpponent()
+	{
+		Player player = LogInOffline();
+		LoadTexts();
+		player.TutorialSetFusionCredits();
+		Assert.Equal(TutorialUtils.MinimumFusionCredits, player.Credits);
+
+		MissionScreen screen = null;
+		BuildScene(() => screen = Add<MissionScreen>("MissionScreen"));
+		screen.TutorialSetOpponent();
+		Opponent opponent = Get<Opponent>(screen, "m_SelectedOpponent");
+		PlayerData scripted = TutorialUtils.GetTutorialPVPOpponentPlayerData();
+		Assert.Equal(Localization.Localize(scripted.m_Name), opponent.UserName);
+		Assert.Equal(scripted.m_Trophies, opponent.Trophies);
+		for (int i = 0; i < BaseEditorFunctions.NumSquadSlots; i++)
+		{
+			AvailableUnit unit = scripted.m_AvailableUnits[BaseEditorFunctions.GetUnitSlotForSquadIndex(i)];
+			Assert.Equal(unit.m_UnitDefinition.m_Class.m_ClassIndex, opponent.Squad.GetUnitClass(i));
+			Assert.Equal(unit.Rarity, opponent.Squad.GetUnitRarity(i));
+			Assert.Equal(unit.Level, opponent.Squad.GetUnitLevel(i));
+		}
+		// The loot counts the stealable credits and, on top, the base's structures and units.
+		Assert.True(opponent.AvailableCredits > MathFunctions.GetPercent(scripted.m_Credits, GameData.GameValues.PVPHQStealPercentage));
+	}
+
+	[Fact]
 	public void GuidesRunOneAtATimeAndAreMarkedComplete()
 	{
 		Player player = LogInOffline();
