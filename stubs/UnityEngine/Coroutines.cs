@@ -191,5 +191,40 @@ namespace UnityEngine
 		{
 			s_Entries.RemoveAll(e => ReferenceEquals(e.m_Owner, a_Owner) && (a_Name == null || e.m_Name == a_Name));
 		}
+
+		public static bool IsInvoking(MonoBehaviour a_Owner, string a_Name)
+		{
+			return s_Entries.Exists(e => ReferenceEquals(e.m_Owner, a_Owner) && (a_Name == null || e.m_Name == a_Name));
+		}
+
+		public static void Run()
+		{
+			foreach (Entry e in s_Entries.ToArray())
+			{
+				if (!s_Entries.Contains(e) || Time.time < e.m_Time)
+				{
+					continue;
+				}
+				if (e.m_Owner.m_Destroyed)
+				{
+					s_Entries.Remove(e);
+					continue;
+				}
+				if (e.m_Repeat > 0f)
+				{
+					e.m_Time += e.m_Repeat;
+				}
+				else
+				{
+					s_Entries.Remove(e);
+				}
+				Messages.Invoke(e.m_Owner, e.m_Name, null);
+			}
+		}
+
+		public static void Reset()
+		{
+			s_Entries.Clear();
+		}
 	}
 }

@@ -98,6 +98,43 @@ namespace UnityEngine
 			}
 		}
 
+		public bool CompareTag(string tag)
+		{
+			return m_Tag == tag;
+		}
+
+		public T AddComponent<T>() where T : Component
+		{
+			return (T)AddComponent(typeof(T));
+		}
+
+		/// <summary>Adds a component (and the ones its RequireComponent attributes name); it gets Awake/OnEnable at once if the object is active.</summary>
+		public Component AddComponent(Type componentType)
+		{
+			if (componentType == typeof(Transform))
+			{
+				return m_Transform;
+			}
+			if (!typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
+			{
+				Debug.LogError("AddComponent: " + componentType + " is not a component that can be added");
+				return null;
+			}
+			foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				foreach (Type needed in new Type[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+				{
+					if (needed != null && !needed.IsAbstract && GetComponent(needed) == null)
+					{
+						AddComponent(needed);
+					}
+				}
+			}
+			Component component = AddComponentInternal(componentType);
+			Lifecycle.ComponentAdded(component);
+			return component;
+		}
+
 		/// <summary>Creates and attaches a component without running anything.</summary>
 		internal Component AddComponentInternal(Type a_Type)
 		{
@@ -151,14 +188,40 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
+		public Component[] GetComponents(Type type)
+		{
+			List<Component> list = new List<Component>();
+			foreach (Component c in m_Components)
+			{
+				if (type.IsInstanceOfType(c) && !c.m_Destroyed)
+				{
+					list.Add(c);
+				}
+			}
+			return list.ToArray();
+		}
+
 		public T GetComponentInChildren<T>()
 		{
 			return GetComponentInChildren<T>(false);
 		}
 
+		public T GetComponentInChildren<T>(bool includeInactive)
+		{
+			Component c = GetComponentInChildren(typeof(T), includeInactive);
+			return c is T ? (T)(object)c : default(T);
+		}
+
 		public Component GetComponentInChildren(Type type)
 		{
 			return GetComponentInChildren(type, false);
+		}
+
+		public Component GetComponentInChildren(Type type, bool includeInactive)
+		{
+			List<Component> list = new List<Component>();
+			CollectInChildren(type, includeInactive, list, true);
+			return list.Count > 0 ? list[0] : null;
 		}
 
 		public T[] GetComponentsInChildren<T>()
@@ -240,6 +303,11 @@ namespace UnityEngine
 			return null;
 		}
 
+		public T[] GetComponentsInParent<T>()
+		{
+			return GetComponentsInParent<T>(false);
+		}
+
 		public T[] GetComponentsInParent<T>(bool includeInactive)
 		{
 			List<T> list = new List<T>();
@@ -258,6 +326,11 @@ namespace UnityEngine
 			SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
 		}
 
+		public void SendMessage(string methodName, object value)
+		{
+			SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+		}
+
 		public void SendMessage(string methodName, SendMessageOptions options)
 		{
 			SendMessage(methodName, null, options);
@@ -269,7 +342,18 @@ namespace UnityEngine
 			bool received = Messages.Send(this, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 			{
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 			}
+		}
+
+		public void SendMessageUpwards(string methodName)
+		{
+			SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
+		}
+
+		public void SendMessageUpwards(string methodName, object value)
+		{
+			SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
 		}
 
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
@@ -295,6 +379,21 @@ namespace UnityEngine
 			BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
 		}
 
+		public void BroadcastMessage(string methodName, SendMessageOptions options)
+		{
+			BroadcastMessage(methodName, null, options);
+		}
+
+		/// <summary>SendMessage on this object and every active child below it.</summary>
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+		{
+			bool received = Broadcast(methodName, parameter);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+			{
+				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+			}
+		}
+
 		private bool Broadcast(string a_MethodName, object a_Parameter)
 		{
 			if (!activeInHierarchy)
@@ -311,6 +410,37 @@ namespace UnityEngine
 
 		/// <summary>Finds an active object by name, or by path ("Parent/Child", "/Root/Child").</summary>
 		public static GameObject Find(string name)
+		{
+			if (name == null)
+			{
+				return null;
+			}
+			bool rooted = name.StartsWith("/");
+			string[] parts = name.Trim('/').Split('/');
+			foreach (GameObject go in Scene.AllObjects())
+			{
+				if (!go.activeInHierarchy || go.name != parts[parts.Length - 1])
+				{
+					continue;
+				}
+				Transform t = go.transform;
+				bool match = true;
+				for (int i = parts.Length - 2; i >= 0; i--)
+				{
+					t = t.m_Parent;
+					if (t == null || t.gameObject.name != parts[i])
+					{
+						match = false;
+						break;
+					}
+				}
+				if (match && (!rooted || t.m_Parent == null))
+				{
+					return go;
+				}
+			}
+			return null;
+		}
 
 		public static GameObject FindWithTag(string tag)
 		{

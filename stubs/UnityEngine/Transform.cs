@@ -220,8 +220,50 @@ namespace UnityEngine
 		}
 
 		public void SetAsLastSibling()
+		{
+			SetSiblingIndex(int.MaxValue);
+		}
+
+		/// <summary>Finds a descendant by name or path ("Child/Grandchild"), inactive ones included.</summary>
+		public Transform Find(string name)
+		{
+			Transform t = this;
+			foreach (string part in name.Split('/'))
+			{
+				Transform next = null;
+				foreach (Transform child in t.m_Children)
+				{
+					if (child.gameObject.name == part)
+					{
+						next = child;
+						break;
+					}
+				}
+				if (next == null)
+				{
+					return null;
+				}
+				t = next;
+			}
+			return t;
+		}
+
+		public Transform FindChild(string name)
+		{
+			return Find(name);
+		}
 
 		public bool IsChildOf(Transform parent)
+		{
+			for (Transform t = this; t != null; t = t.m_Parent)
+			{
+				if (t == parent)
+				{
+					return true;
+				}
+			}
+			return false;
+		}
 
 		public void DetachChildren()
 		{
@@ -246,6 +288,11 @@ namespace UnityEngine
 		public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
 		public Vector3 TransformVector(Vector3 vector) { return localToWorldMatrix.MultiplyVector(vector); }
 		public Vector3 InverseTransformVector(Vector3 vector) { return worldToLocalMatrix.MultiplyVector(vector); }
+
+		public void Translate(Vector3 translation)
+		{
+			Translate(translation, Space.Self);
+		}
 
 		public void Translate(Vector3 translation, Space relativeTo)
 		{

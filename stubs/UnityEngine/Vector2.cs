@@ -26,6 +26,17 @@ namespace UnityEngine
 				{
 					case 0: return x;
 					case 1: return y;
+					default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
+				}
+			}
+			set
+			{
+				switch (index)
+				{
+					case 0: x = value; break;
+					case 1: y = value; break;
+					default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
+				}
 			}
 		}
 
@@ -51,11 +62,23 @@ namespace UnityEngine
 		{
 			x = a_X;
 			y = a_Y;
+		}
+
+		public void Normalize()
+		{
 			float mag = magnitude;
+			if (mag > kEpsilon)
+			{
+				this = this / mag;
+			}
 			else
 			{
 				this = zero;
 			}
+		}
+
+		public void Scale(Vector2 scale)
+		{
 			x *= scale.x;
 			y *= scale.y;
 		}
