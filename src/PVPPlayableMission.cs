@@ -7,7 +7,7 @@ public class PVPPlayableMission : PlayableMission
 	/// <summary>
 	/// Above the first chapter's ids, so raid enemies are not scaled like early campaign missions.
 	/// </summary>
-	public const int m_PVPMissionID = 1000;
+	private const int s_PVPMissionID = 1000;
 
 	private readonly PlayerData		m_OpponentPlayerData;
 	private readonly RaidDistricts	m_RaidDistricts;
@@ -31,7 +31,7 @@ public class PVPPlayableMission : PlayableMission
 
 	public string OpponentUserName { get { return m_Opponent.UserName; } }
 
-	public override int MissionID { get { return m_PVPMissionID; } }
+	public override int MissionID { get { return s_PVPMissionID; } }
 
 	public override int RouteMissionIndexes { get { return 1; } }
 

@@ -13,19 +13,7 @@ namespace UnityEngine
 			get { return true; }
 		}
 
-		public static bool isEditor
-		{
-			get { return false; }
-		}
-
-		public static bool isLoadingLevel
-		{
-			get { return false; }
-		}
-
 		public static int targetFrameRate { get; set; }
-
-		public static bool runInBackground { get; set; }
 
 		public static int loadedLevel
 		{
@@ -50,16 +38,6 @@ namespace UnityEngine
 				Directory.CreateDirectory(path);
 				return path;
 			}
-		}
-
-		public static string temporaryCachePath
-		{
-			get { return Path.GetTempPath(); }
-		}
-
-		public static string dataPath
-		{
-			get { return AppContext.BaseDirectory; }
 		}
 
 		public static RuntimePlatform platform

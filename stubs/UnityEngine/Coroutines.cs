@@ -192,11 +192,6 @@ namespace UnityEngine
 			s_Entries.RemoveAll(e => ReferenceEquals(e.m_Owner, a_Owner) && (a_Name == null || e.m_Name == a_Name));
 		}
 
-		public static bool IsInvoking(MonoBehaviour a_Owner, string a_Name)
-		{
-			return s_Entries.Exists(e => ReferenceEquals(e.m_Owner, a_Owner) && (a_Name == null || e.m_Name == a_Name));
-		}
-
 		public static void Run()
 		{
 			foreach (Entry e in s_Entries.ToArray())

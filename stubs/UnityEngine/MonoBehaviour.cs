@@ -11,13 +11,6 @@ namespace UnityEngine
 		internal bool m_Started;
 		internal bool m_EnableCalled;
 
-		public bool useGUILayout { get; set; }
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
-		}
-
 		/// <summary>Runs the routine up to its first yield now and then once a frame (or when what it waits for is done).</summary>
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
@@ -71,26 +64,6 @@ namespace UnityEngine
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
 		{
 			Invokes.Add(this, methodName, time, repeatRate);
-		}
-
-		public void CancelInvoke()
-		{
-			Invokes.Cancel(this, null);
-		}
-
-		public void CancelInvoke(string methodName)
-		{
-			Invokes.Cancel(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return Invokes.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return Invokes.IsInvoking(this, methodName);
 		}
 	}
 }

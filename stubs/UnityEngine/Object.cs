@@ -21,11 +21,6 @@ namespace UnityEngine
 			set { m_Name = value; }
 		}
 
-		public int GetInstanceID()
-		{
-			return m_InstanceId;
-		}
-
 		public override int GetHashCode()
 		{
 			return m_InstanceId;

@@ -50,11 +50,6 @@ namespace UnityEngine
 			return Values.ContainsKey(key);
 		}
 
-		public static void DeleteKey(string key)
-		{
-			Values.Remove(key);
-		}
-
 		public static void DeleteAll()
 		{
 			Values.Clear();
@@ -95,11 +90,6 @@ namespace UnityEngine
 		public static void SetString(string key, string value)
 		{
 			Values[key] = new string[] { "string", value };
-		}
-
-		public static string GetString(string key)
-		{
-			return GetString(key, string.Empty);
 		}
 
 		public static string GetString(string key, string defaultValue)

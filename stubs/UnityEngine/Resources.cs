@@ -50,10 +50,6 @@ namespace UnityEngine
 			return operation;
 		}
 
-		public static void UnloadAsset(Object assetToUnload)
-		{
-		}
-
 		internal static void Reset()
 		{
 			s_Loaded.Clear();

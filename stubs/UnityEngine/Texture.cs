@@ -18,9 +18,6 @@ namespace UnityEngine
 			get { return m_Height; }
 			set { m_Height = value; }
 		}
-
-		public int anisoLevel { get; set; }
-		public float mipMapBias { get; set; }
 	}
 
 	/// <summary>A 2D texture: a size and the bytes it was made from (images are not decoded beyond their size).</summary>
@@ -58,18 +55,6 @@ namespace UnityEngine
 
 		/// <summary>Nothing is rendered, so there are no pixels to read.</summary>
 		public void ReadPixels(Rect source, int destX, int destY)
-		{
-		}
-
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
-		{
-		}
-
-		public void Apply()
-		{
-		}
-
-		public void Apply(bool updateMipmaps)
 		{
 		}
 

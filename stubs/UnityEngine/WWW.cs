@@ -58,11 +58,6 @@ namespace UnityEngine
 			get { return m_IsDone ? 1f : 0f; }
 		}
 
-		public float uploadProgress
-		{
-			get { return m_IsDone ? 1f : 0f; }
-		}
-
 		/// <summary>Null on success, else a message ("404 Not Found", a connection failure...).</summary>
 		public string error
 		{

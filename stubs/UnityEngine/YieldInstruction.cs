@@ -60,8 +60,6 @@ namespace UnityEngine
 			get { return m_IsDone ? 1f : 0f; }
 		}
 
-		public int priority { get; set; }
-
 		public bool allowSceneActivation { get; set; }
 
 		protected AsyncOperation()

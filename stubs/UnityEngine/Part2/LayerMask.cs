@@ -43,11 +43,5 @@ namespace UnityEngine
 			}
 			return System.Array.IndexOf(s_Names, a_Name);
 		}
-
-		/// <summary>The name of a layer index ("" for an unnamed one).</summary>
-		public static string LayerToName(int a_Layer)
-		{
-			return a_Layer >= 0 && a_Layer < s_Names.Length ? s_Names[a_Layer] : "";
-		}
 	}
 }

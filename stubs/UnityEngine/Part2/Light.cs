@@ -47,7 +47,6 @@ namespace UnityEngine
 	public class LightmapData
 	{
 		public Texture2D lightmapFar;
-		public Texture2D lightmapNear;
 	}
 
 	/// <summary>The scene's lightmaps, their mode and light probes.</summary>

@@ -8,17 +8,15 @@ namespace CalvoVan.Security.Cryptography
 	/// </summary>
 	public sealed class RSACryptoServiceProvider
 	{
-		/// <summary>
-		/// Kept for the callers; there is no key store here, so it has no effect.
-		/// </summary>
-		private static bool s_UseMachineKeyStore;
-
 		private RSA m_Rsa;
 		private bool m_PublicOnly;
 
+		/// <summary>
+		/// Set by the callers; there is no key store here, so it has no effect.
+		/// </summary>
 		public static bool UseMachineKeyStore
 		{
-			set { s_UseMachineKeyStore = value; }
+			set { }
 		}
 
 		/// <summary>
