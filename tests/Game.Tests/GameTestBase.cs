@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +21,8 @@ public abstract class GameTestBase : IDisposable
 		ServerAPI.DestroyInstance();
 		Player.DestroyInstance();
 		MissionLoader.ResetState();
+		// The analytics singleton is a plain object: it would keep the components of an earlier test's world.
+		typeof(AnalyticsManager).GetField("m_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 	}
 
 	public virtual void Dispose()
