@@ -1,0 +1,141 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Helpers of the attack tests (J39, J41-J45): the route scene with its scene-placed Mission (the route
+/// description and spline names it would hold from scene serialisation) and the attack_gameplay scene (Squad
+/// with its three route slots, standoff slots, enemy slots or the boss slot with minion spawners,
+/// AttackGameManager with the PickupManager, the in-mission menu with the HUD's ability buttons, the main
+/// camera); the engine gives every other reference a blank placeholder.
+/// </summary>
+internal static class AttackScenes
+{
+	public const string c_GameplayScene = "attack_gameplay";
+
+	/// <summary>Registers a_RouteScene (the Mission with a route description naming Splines/Route01*) and
+	/// attack_gameplay. With a_Boss the gameplay scene has a boss slot and a_Boss minion spawners instead of
+	/// enemy slots; otherwise slots 0 and 1 are on the route and slot 2 is in the standoff.</summary>
+	public static void Register(string a_RouteScene, int a_Boss = -1)
+	{
+		Engine.RegisterScene(a_RouteScene, delegate()
+		{
+			MissionList.RouteDescription route = new MissionList.RouteDescription();
+			route.routeName = a_RouteScene;
+			route.CameraSplineNames = new[] { "Splines/Route01Camera" };
+			route.SquadSplineNames = new[] { a_Boss >= 0 ? string.Empty : "Splines/Route01Squad" };
+			route.staticScenes = new System.Collections.Generic.List<string>();
+			route.dynamicScenes = new System.Collections.Generic.List<string>();
+			route.lightmapPaths = new System.Collections.Generic.List<string>();
+			route.m_CameraStandoffNormalizedStart = 0.8f;
+			GameObject camera = new GameObject("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			Mission mission = new GameObject("Mission").AddComponent<Mission>();
+			MissionScenes.SetField(mission, "m_RouteDescription", route);
+		});
+		Engine.RegisterScene(c_GameplayScene, delegate() { BuildGameplay(a_Boss); });
+	}
+
+	private static void BuildGameplay(int a_Boss)
+	{
+		InGameMenu menu = BuildMenu();
+		GameObject squadObject = new GameObject("Squad");
+		for (int i = 0; i < 3; i++)
+		{
+			new GameObject("SquadSlot" + i).transform.parent = squadObject.transform;
+		}
+		Squad squad = squadObject.AddComponent<Squad>();
+		MissionScenes.SetField(squad, "m_InGameMenu", menu);
+		MissionScenes.SetField(squad, "m_InputManager", new GameObject("InputManager").AddComponent<InputManager>());
+		// Scene references outside the squad, whose children are only its route slots.
+		MissionScenes.SetField(squad, "m_CameraShaker", new GameObject("CameraShaker").AddComponent<CameraShaker>());
+		MissionScenes.SetField(squad, "m_ReticulePrefab", new GameObject("Reticule").AddComponent<VGPoolableObject>());
+		MissionScenes.SetField(squad, "m_BossReticulePrefab", new GameObject("BossReticule").AddComponent<VGPoolableObject>());
+
+		GameObject standoff = new GameObject("standoff");
+		for (int i = 1; i <= 3; i++)
+		{
+			SquadStandoffSlot slot = MissionScenes.Child<SquadStandoffSlot>(standoff, "SquadStandoff" + i);
+			MissionScenes.SetField(slot, "m_StandoffSlotID", i);
+			slot.transform.position = new Vector3(i * 5f, 0f, 100f);
+		}
+		if (a_Boss < 0)
+		{
+			GameObject enemies = new GameObject("enemies");
+			MissionScenes.Child<UnitSlot>(enemies, "Slot0").SlotID = 0;
+			MissionScenes.Child<UnitSlot>(enemies, "Slot1").SlotID = 1;
+			MissionScenes.Child<EnemyStandoffSlot>(standoff, "Slot2").SlotID = 2;
+		}
+		else
+		{
+			MissionScenes.Child<BossSlot>(standoff, "BossSlot");
+			for (int i = 1; i <= a_Boss; i++)
+			{
+				MinionSpawner spawner = MissionScenes.Child<MinionSpawner>(standoff, "Spawner" + i);
+				MissionScenes.SetField(spawner, "m_SpawnerID", i);
+				MinionSpline spline = MissionScenes.Child<MinionSpline>(spawner.gameObject, "Spline");
+				MissionScenes.SetField(spline, "m_SplineAnimations", new[] { Sequence("MinionRoute", 20f) });
+				MissionScenes.SetField(spawner, "m_MinionSplines", new[] { spline });
+			}
+		}
+		new GameObject("AttackGameManager").AddComponent<PickupManager>();
+	}
+
+	/// <summary>The in-mission menu: the HUD (end texts, one ability button per squad unit), pause and score screens.</summary>
+	private static InGameMenu BuildMenu()
+	{
+		GameObject root = new GameObject("InGameMenu");
+		MissionScenes.Child<PlayerInfoBar>(root, "PlayerInfoBar");
+		HudScreen hud = MissionScenes.Child<HudScreen>(root, "HudScreen");
+		ScreenTextHandler texts = MissionScenes.Child<ScreenTextHandler>(hud.gameObject, "ScreenTexts");
+		MissionScenes.SetField(hud, "m_ScreenTextHandler", texts);
+		AbilityButton[] buttons = new AbilityButton[3];
+		for (int i = 0; i < buttons.Length; i++)
+		{
+			GameObject button = new GameObject("AbilityButton" + i);
+			button.transform.parent = hud.transform;
+			buttons[i] = button.AddComponent<AbilityButton>();
+			MissionScenes.SetField(buttons[i], "m_Icon", MissionScenes.Child<UISprite>(button, "Icon").gameObject);
+			MissionScenes.SetField(buttons[i], "m_Highlight", MissionScenes.Child<UISprite>(button, "Highlight").gameObject);
+			MissionScenes.SetField(buttons[i], "m_Border", MissionScenes.Child<UIFilledSprite>(button, "Border").gameObject);
+			MissionScenes.SetField(buttons[i], "m_Marker", MissionScenes.Child<UISprite>(button, "Marker").gameObject);
+			MissionScenes.SetField(buttons[i], "m_Overlay", MissionScenes.Child<UIFilledSprite>(button, "Overlay").gameObject);
+		}
+		MissionScenes.SetField(hud, "m_AbilityButtons", buttons);
+		MissionScenes.Child<PauseScreen>(root, "PauseScreen");
+		MissionScenes.Child<ScoreScreen>(root, "ScoreScreen");
+		CreditsCounter credits = MissionScenes.Child<CreditsCounter>(hud.gameObject, "CreditsCounter");
+		MissionScenes.SetField(credits, "m_ScaleAnims", new[] { "ScaleUp", "ScaleDown" });
+		InGameMenu menu = root.AddComponent<InGameMenu>();
+		MissionScenes.SetField(menu, "m_EnergyPopup", MissionScenes.Child<EnergyPopup>(root, "EnergyPopup"));
+		GameObject popups = new GameObject("Popups");
+		PopupManager manager = popups.AddComponent<PopupManager>();
+		MissionScenes.SetField(manager, "m_OkPopup", MissionScenes.Child<OkCancelPopup>(popups, "OkPopup"));
+		MissionScenes.SetField(manager, "m_OkCancelPopup", MissionScenes.Child<OkCancelPopup>(popups, "OkCancelPopup"));
+		return menu;
+	}
+
+	/// <summary>A spline clip of a_Length seconds.</summary>
+	public static SplinePlayer.SplineAnimationSequence Sequence(string a_Name, float a_Length)
+	{
+		AnimationClip clip = new AnimationClip();
+		clip.name = a_Name;
+		MissionScenes.SetField(clip, "m_Length", a_Length);
+		SplinePlayer.SplineAnimationSequence sequence = new SplinePlayer.SplineAnimationSequence();
+		sequence.m_AnimationClip = clip;
+		return sequence;
+	}
+
+	/// <summary>Loads a_Mission as the briefing's Play does (MissionLoader.LoadMission) and runs until the
+	/// mission scene has finished loading (the loading screen gone); returns the scene's Squad.</summary>
+	public static Squad Load(PlayableMission a_Mission)
+	{
+		if (!LoadingScreen.DoesInstanceExist())
+		{
+			LoadingScreen.CreateInstance();
+		}
+		MissionLoader.LoadMission(a_Mission);
+		Assert.True(Engine.RunUntil(() => Mission.CurrentMission != null && Mission.CurrentMission.Squad != null && !LoadLevelUtil.CurrentlyLoading, 300), "the mission did not load");
+		return Mission.CurrentMission.Squad;
+	}
+}
