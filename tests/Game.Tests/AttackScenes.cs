@@ -85,7 +85,16 @@ internal static class AttackScenes
 	private static InGameMenu BuildMenu()
 	{
 		GameObject root = new GameObject("InGameMenu");
-		MissionScenes.Child<PlayerInfoBar>(root, "PlayerInfoBar");
+		PlayerInfoBar bar = MissionScenes.Child<PlayerInfoBar>(root, "PlayerInfoBar");
+		MissionScenes.SetField(bar, "m_ScaleAnims", new[] { "ScaleUp", "ScaleDown" });
+		MissionScenes.SetField(bar, "m_AnimatedRankBar", MissionScenes.Child<FilledSpriteAnimator>(bar.gameObject, "RankBar"));
+		bar.gameObject.AddComponent<Animation>();
+		foreach (string field in new[] { "m_CreditsIcon", "m_CoinsIcon", "m_TrophiesIcon" })
+		{
+			UISprite barIcon = MissionScenes.Child<UISprite>(bar.gameObject, field);
+			barIcon.gameObject.AddComponent<UITweenTargetColor>();
+			MissionScenes.SetField(bar, field, barIcon);
+		}
 		HudScreen hud = MissionScenes.Child<HudScreen>(root, "HudScreen");
 		ScreenTextHandler texts = MissionScenes.Child<ScreenTextHandler>(hud.gameObject, "ScreenTexts");
 		MissionScenes.SetField(hud, "m_ScreenTextHandler", texts);
@@ -106,6 +115,10 @@ internal static class AttackScenes
 		MissionScenes.Child<ScoreScreen>(root, "ScoreScreen");
 		CreditsCounter credits = MissionScenes.Child<CreditsCounter>(hud.gameObject, "CreditsCounter");
 		MissionScenes.SetField(credits, "m_ScaleAnims", new[] { "ScaleUp", "ScaleDown" });
+		UISprite icon = MissionScenes.Child<UISprite>(credits.gameObject, "Icon");
+		icon.gameObject.AddComponent<Animation>();
+		icon.gameObject.AddComponent<UITweenTargetColor>();
+		MissionScenes.SetField(credits, "m_Icon", icon);
 		InGameMenu menu = root.AddComponent<InGameMenu>();
 		MissionScenes.SetField(menu, "m_EnergyPopup", MissionScenes.Child<EnergyPopup>(root, "EnergyPopup"));
 		GameObject popups = new GameObject("Popups");
