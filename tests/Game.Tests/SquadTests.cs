@@ -1,0 +1,62 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// J41: the squad in its mission: taps select a unit and toggle its shield, the squad and camera ride the route
+/// splines into the standoff, where the standoff enemies become targetable and the route enemies go; a kill is
+/// counted with its credits, and the last standoff kill wins: the victory banner, then the score screen.
+/// </summary>
+public class SquadTests : GameTestBase
+{
+	public override void Dispose()
+	{
+		if (PauseManager.IsPaused())
+		{
+			PauseManager.Unpause();
+		}
+		base.Dispose();
+	}
+
+	[Fact]
+	public void SquadRidesIntoTheStandoffAndWinsWhenItsEnemiesDie()
+	{
+		Player player;
+		Squad squad = MissionSceneTests.LoadCampaignMission(out player);
+		InGameMenu menu = (InGameMenu)Object.FindObjectOfType(typeof(InGameMenu));
+		Unit laser = squad.SquadUnits[0];
+		AbilityManager abilities = squad.AbilityManagers[0];
+		Transform selection = laser.transform.Find("Selection/Default");
+
+		// First tap selects; with a full charge the second raises the shield.
+		squad.TutorialTapUnit(laser);
+		Assert.True(selection.gameObject.activeSelf);
+		abilities.TutorialSetFullCharge();
+		squad.TutorialTapUnit(laser);
+		Assert.True(abilities.IsShielded);
+
+		bool standoff = false;
+		squad.OnStandoffStarting += () => standoff = true;
+		RunUntil(() => !squad.AbilitiesEnabled);
+		// The standoff intro: the squad is off limits until the camera reaches the standoff.
+		Assert.Equal(UnitShielding.EDamageReceiveMode.IMPERVIOUS, laser.UnitShielding.DamageReceiveMode);
+		RunUntil(() => standoff);
+		Transform[] slots = System.Array.ConvertAll(Object.FindObjectsOfType(typeof(SquadStandoffSlot)), a_Slot => ((SquadStandoffSlot)a_Slot).transform);
+		System.Array.Sort(slots, (a_Left, a_Right) => a_Left.name.CompareTo(a_Right.name));
+		Assert.Equal(slots[2].position, laser.transform.position);
+		Assert.True(squad.AbilitiesEnabled);
+		Assert.Equal(UnitShielding.EDamageReceiveMode.DAMAGE, laser.UnitShielding.DamageReceiveMode);
+		Unit enemy = squad.StandoffEnemies[0];
+		Assert.Equal(Unit.EUnitTargetableState.TARGETABLE, enemy.UnitTargetableState);
+		Assert.All(squad.OtherEnemies, a_Unit => Assert.False(a_Unit.gameObject.activeSelf));
+
+		enemy.UnitShielding.Die();
+		int credits = GameData.GetCreditsRewardForUnitLevel(enemy.AvailableUnit.Level);
+		Assert.Equal(1, squad.EnemiesKilled);
+		Assert.Equal(credits, squad.AccumulatedUnitCredits);
+		Assert.True(squad.Victory);
+		Assert.False(abilities.IsShielded);
+		Assert.Equal(UnitShielding.EDamageReceiveMode.IMPERVIOUS, laser.UnitShielding.DamageReceiveMode);
+		RunUntil(() => menu.ScoreScreen.IsShown, 200);
+		Assert.False(menu.HudScreen.IsShown);
+	}
+}
