@@ -5,6 +5,8 @@ using Xunit;
 /// J41: the squad in its mission: taps select a unit and toggle its shield, the squad and camera ride the route
 /// splines into the standoff, where the standoff enemies become targetable and the route enemies go; a kill is
 /// counted with its credits, and the last standoff kill wins: the victory banner, then the score screen.
+/// J42 (logic part): the squad's targeting choice (its ManualTargetingBehaviour over engage-closest) between the
+/// mission's enemies; finding them needs range triggers, which the engine stand-in has not.
 /// </summary>
 public class SquadTests : GameTestBase
 {
@@ -58,5 +60,35 @@ public class SquadTests : GameTestBase
 		Assert.Equal(UnitShielding.EDamageReceiveMode.IMPERVIOUS, laser.UnitShielding.DamageReceiveMode);
 		RunUntil(() => menu.ScoreScreen.IsShown, 200);
 		Assert.False(menu.HudScreen.IsShown);
+	}
+
+	[Fact]
+	public void SquadUnitsAimAtTheClosestTargetableEnemyUnlessOneIsTapped()
+	{
+		Player player;
+		Squad squad = MissionSceneTests.LoadCampaignMission(out player);
+		Unit unit = squad.SquadUnits[0];
+		TargetingBehaviour targeting = unit.AIController.TargetingBehaviour;
+		Unit near = squad.OtherEnemies[0];
+		Unit far = squad.OtherEnemies[1];
+		// Both in the camera's view (only visible enemies are ranked by distance), one nearer the unit.
+		Transform camera = Camera.main.transform;
+		unit.AIController.transform.position = camera.position + camera.forward * 20f;
+		near.transform.position = camera.position + camera.forward * 25f;
+		far.transform.position = camera.position + camera.forward * 60f;
+		Engine.Tick();
+		System.Func<Unit, Unit, int> evaluate = (a_A, a_B) => targeting.Evaluate(unit.AIController.transform, null,
+			new AIController.TargetableUnit(a_A.transform), new AIController.TargetableUnit(a_B.transform));
+
+		Assert.True(evaluate(near, far) < 0);
+		Assert.True(evaluate(far, near) > 0);
+		// The standoff enemy stays untargetable on the route, so any route enemy comes first.
+		Assert.True(evaluate(far, squad.StandoffEnemies[0]) < 0);
+
+		// A tapped enemy becomes the squad's target, before any closer one; its death gives the choice back.
+		squad.TutorialTapUnit(far);
+		Assert.True(evaluate(far, near) < 0);
+		far.UnitShielding.Die();
+		Assert.True(evaluate(near, far) < 0);
 	}
 }
