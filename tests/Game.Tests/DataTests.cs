@@ -31,7 +31,8 @@ public class DataTests : GameTestBase
 		Assert.Equal(500, GameData.DistrictsMetaData[1].m_Cost);
 		Assert.NotEmpty(GameData.GetPossibleDestructiblePresetIDsForDistrict(1));
 		Assert.Equal(18, GameData.StructureDefinitions.Length);
-		Assert.Equal(12, GameData.GetMaximumRank());
+		// Up to the highest rank the offline server gives its opponents (1-39).
+		Assert.Equal(39, GameData.GetMaximumRank());
 		GameData.UnitDefinition unit;
 		Assert.True(GameData.FindUnitDefinitionForUnitID(0, out unit));
 		Assert.Equal(500, unit.m_EvolveCreditsCost);
