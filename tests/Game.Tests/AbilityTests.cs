@@ -6,17 +6,8 @@ using Xunit;
 /// button; an aimed ability runs from the unit (the laser drones fly out, sweep and are gone); the shield takes
 /// the charge, absorbs hits and drains, and what it leaves comes back as charge.
 /// </summary>
-public class AbilityTests : GameTestBase
+public class AbilityTests : PauseTestBase
 {
-	public override void Dispose()
-	{
-		if (PauseManager.IsPaused())
-		{
-			PauseManager.Unpause();
-		}
-		base.Dispose();
-	}
-
 	private static UIFilledSprite Sprite(AbilityButton a_Button, string a_Name)
 	{
 		return a_Button.transform.Find(a_Name).GetComponent<UIFilledSprite>();

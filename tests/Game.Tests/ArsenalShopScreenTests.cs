@@ -1,7 +1,5 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -16,25 +14,6 @@ public class ArsenalShopScreenTests : GameTestBase
 
 	private MenuBase m_Menu;
 	private GameObject m_Templates;
-
-	private static void Set(object a_Target, string a_Field, object a_Value)
-	{
-		for (Type type = a_Target.GetType(); type != null; type = type.BaseType)
-		{
-			FieldInfo field = type.GetField(a_Field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (field != null)
-			{
-				field.SetValue(a_Target, a_Value);
-				return;
-			}
-		}
-		throw new ArgumentException(a_Field);
-	}
-
-	private static T Get<T>(object a_Target, string a_Field)
-	{
-		return (T)a_Target.GetType().GetField(a_Field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(a_Target);
-	}
 
 	private static GameObject Child(GameObject a_Parent, string a_Name)
 	{
@@ -91,26 +70,14 @@ public class ArsenalShopScreenTests : GameTestBase
 			m_Menu = menu.AddComponent<MenuBase>();
 
 			PopupManager popups = new GameObject("Popups").AddComponent<PopupManager>();
-			GameObject okCancel = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("UI/ErrorOkCancelPopup"));
-			okCancel.SetActive(false);
-			Set(popups, "m_OkCancelPopup", okCancel.GetComponent<OkCancelPopup>());
+			Set(popups, "m_OkCancelPopup", ClosedPopup("UI/ErrorOkCancelPopup"));
 			ShopItemPurchasedPopup gold = Child(popups.gameObject, "GoldPurchased").AddComponent<ShopItemPurchasedPopup>();
 			gold.gameObject.SetActive(false);
 			Set(popups, "m_GoldPurchasedPopup", gold);
 		});
 		Application.LoadLevelAdditive(c_Scene);
 		Engine.Tick();
-		bool loaded = false;
-		m_Menu.StartCoroutine(LoadLanguage(() => loaded = true));
-		RunUntil(() => loaded);
-	}
-
-	/// <summary>The language tables as the start loads them.</summary>
-	private static IEnumerator LoadLanguage(Action a_Done)
-	{
-		yield return Localization.instance.LoadPreLocalisation();
-		yield return Localization.instance.LoadMainLocalisation();
-		a_Done();
+		LoadTexts();
 	}
 
 	public override void Dispose()
@@ -118,11 +85,6 @@ public class ArsenalShopScreenTests : GameTestBase
 		Unibiller.PretendStoreAnswers(StandInPurchaseAnswer.Cancelled);
 		VGLocalization.LocalizationManager.ResetState();
 		base.Dispose();
-	}
-
-	private static void Click(GameObject a_Button)
-	{
-		a_Button.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
 	}
 
 	[Fact]

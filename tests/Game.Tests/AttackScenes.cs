@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static GameTestBase;
 
 /// <summary>
 /// Helpers of the attack tests (J39, J41-J45): the route scene with its scene-placed Mission (the route
@@ -31,7 +32,7 @@ internal static class AttackScenes
 			camera.tag = "MainCamera";
 			camera.AddComponent<Camera>();
 			Mission mission = new GameObject("Mission").AddComponent<Mission>();
-			MissionScenes.SetField(mission, "m_RouteDescription", route);
+			Set(mission, "m_RouteDescription", route);
 		});
 		Engine.RegisterScene(c_GameplayScene, delegate() { BuildGameplay(a_Boss); });
 	}
@@ -45,37 +46,37 @@ internal static class AttackScenes
 			new GameObject("SquadSlot" + i).transform.parent = squadObject.transform;
 		}
 		Squad squad = squadObject.AddComponent<Squad>();
-		MissionScenes.SetField(squad, "m_InGameMenu", menu);
-		MissionScenes.SetField(squad, "m_InputManager", new GameObject("InputManager").AddComponent<InputManager>());
+		Set(squad, "m_InGameMenu", menu);
+		Set(squad, "m_InputManager", new GameObject("InputManager").AddComponent<InputManager>());
 		// Scene references outside the squad, whose children are only its route slots.
-		MissionScenes.SetField(squad, "m_CameraShaker", new GameObject("CameraShaker").AddComponent<CameraShaker>());
-		MissionScenes.SetField(squad, "m_ReticulePrefab", new GameObject("Reticule").AddComponent<VGPoolableObject>());
-		MissionScenes.SetField(squad, "m_BossReticulePrefab", new GameObject("BossReticule").AddComponent<VGPoolableObject>());
+		Set(squad, "m_CameraShaker", new GameObject("CameraShaker").AddComponent<CameraShaker>());
+		Set(squad, "m_ReticulePrefab", new GameObject("Reticule").AddComponent<VGPoolableObject>());
+		Set(squad, "m_BossReticulePrefab", new GameObject("BossReticule").AddComponent<VGPoolableObject>());
 
 		GameObject standoff = new GameObject("standoff");
 		for (int i = 1; i <= 3; i++)
 		{
-			SquadStandoffSlot slot = MissionScenes.Child<SquadStandoffSlot>(standoff, "SquadStandoff" + i);
-			MissionScenes.SetField(slot, "m_StandoffSlotID", i);
+			SquadStandoffSlot slot = Add<SquadStandoffSlot>("SquadStandoff" + i, standoff);
+			Set(slot, "m_StandoffSlotID", i);
 			slot.transform.position = new Vector3(i * 5f, 0f, 100f);
 		}
 		if (a_Boss < 0)
 		{
 			GameObject enemies = new GameObject("enemies");
-			MissionScenes.Child<UnitSlot>(enemies, "Slot0").SlotID = 0;
-			MissionScenes.Child<UnitSlot>(enemies, "Slot1").SlotID = 1;
-			MissionScenes.Child<EnemyStandoffSlot>(standoff, "Slot2").SlotID = 2;
+			Add<UnitSlot>("Slot0", enemies).SlotID = 0;
+			Add<UnitSlot>("Slot1", enemies).SlotID = 1;
+			Add<EnemyStandoffSlot>("Slot2", standoff).SlotID = 2;
 		}
 		else
 		{
-			MissionScenes.Child<BossSlot>(standoff, "BossSlot");
+			Add<BossSlot>("BossSlot", standoff);
 			for (int i = 1; i <= a_Boss; i++)
 			{
-				MinionSpawner spawner = MissionScenes.Child<MinionSpawner>(standoff, "Spawner" + i);
-				MissionScenes.SetField(spawner, "m_SpawnerID", i);
-				MinionSpline spline = MissionScenes.Child<MinionSpline>(spawner.gameObject, "Spline");
-				MissionScenes.SetField(spline, "m_SplineAnimations", new[] { Sequence("MinionRoute", 20f) });
-				MissionScenes.SetField(spawner, "m_MinionSplines", new[] { spline });
+				MinionSpawner spawner = Add<MinionSpawner>("Spawner" + i, standoff);
+				Set(spawner, "m_SpawnerID", i);
+				MinionSpline spline = Add<MinionSpline>("Spline", spawner.gameObject);
+				Set(spline, "m_SplineAnimations", new[] { Sequence("MinionRoute", 20f) });
+				Set(spawner, "m_MinionSplines", new[] { spline });
 			}
 		}
 		new GameObject("AttackGameManager").AddComponent<PickupManager>();
@@ -85,46 +86,46 @@ internal static class AttackScenes
 	private static InGameMenu BuildMenu()
 	{
 		GameObject root = new GameObject("InGameMenu");
-		PlayerInfoBar bar = MissionScenes.Child<PlayerInfoBar>(root, "PlayerInfoBar");
-		MissionScenes.SetField(bar, "m_ScaleAnims", new[] { "ScaleUp", "ScaleDown" });
-		MissionScenes.SetField(bar, "m_AnimatedRankBar", MissionScenes.Child<FilledSpriteAnimator>(bar.gameObject, "RankBar"));
+		PlayerInfoBar bar = Add<PlayerInfoBar>("PlayerInfoBar", root);
+		Set(bar, "m_ScaleAnims", new[] { "ScaleUp", "ScaleDown" });
+		Set(bar, "m_AnimatedRankBar", Add<FilledSpriteAnimator>("RankBar", bar.gameObject));
 		bar.gameObject.AddComponent<Animation>();
 		foreach (string field in new[] { "m_CreditsIcon", "m_CoinsIcon", "m_TrophiesIcon" })
 		{
-			UISprite barIcon = MissionScenes.Child<UISprite>(bar.gameObject, field);
+			UISprite barIcon = Add<UISprite>(field, bar.gameObject);
 			barIcon.gameObject.AddComponent<UITweenTargetColor>();
-			MissionScenes.SetField(bar, field, barIcon);
+			Set(bar, field, barIcon);
 		}
-		HudScreen hud = MissionScenes.Child<HudScreen>(root, "HudScreen");
-		ScreenTextHandler texts = MissionScenes.Child<ScreenTextHandler>(hud.gameObject, "ScreenTexts");
-		MissionScenes.SetField(hud, "m_ScreenTextHandler", texts);
+		HudScreen hud = Add<HudScreen>("HudScreen", root);
+		ScreenTextHandler texts = Add<ScreenTextHandler>("ScreenTexts", hud.gameObject);
+		Set(hud, "m_ScreenTextHandler", texts);
 		AbilityButton[] buttons = new AbilityButton[3];
 		for (int i = 0; i < buttons.Length; i++)
 		{
 			GameObject button = new GameObject("AbilityButton" + i);
 			button.transform.parent = hud.transform;
 			buttons[i] = button.AddComponent<AbilityButton>();
-			MissionScenes.SetField(buttons[i], "m_Icon", MissionScenes.Child<UISprite>(button, "Icon").gameObject);
-			MissionScenes.SetField(buttons[i], "m_Highlight", MissionScenes.Child<UISprite>(button, "Highlight").gameObject);
-			MissionScenes.SetField(buttons[i], "m_Border", MissionScenes.Child<UIFilledSprite>(button, "Border").gameObject);
-			MissionScenes.SetField(buttons[i], "m_Marker", MissionScenes.Child<UISprite>(button, "Marker").gameObject);
-			MissionScenes.SetField(buttons[i], "m_Overlay", MissionScenes.Child<UIFilledSprite>(button, "Overlay").gameObject);
+			Set(buttons[i], "m_Icon", Add<UISprite>("Icon", button).gameObject);
+			Set(buttons[i], "m_Highlight", Add<UISprite>("Highlight", button).gameObject);
+			Set(buttons[i], "m_Border", Add<UIFilledSprite>("Border", button).gameObject);
+			Set(buttons[i], "m_Marker", Add<UISprite>("Marker", button).gameObject);
+			Set(buttons[i], "m_Overlay", Add<UIFilledSprite>("Overlay", button).gameObject);
 		}
-		MissionScenes.SetField(hud, "m_AbilityButtons", buttons);
-		MissionScenes.Child<PauseScreen>(root, "PauseScreen");
-		MissionScenes.Child<ScoreScreen>(root, "ScoreScreen");
-		CreditsCounter credits = MissionScenes.Child<CreditsCounter>(hud.gameObject, "CreditsCounter");
-		MissionScenes.SetField(credits, "m_ScaleAnims", new[] { "ScaleUp", "ScaleDown" });
-		UISprite icon = MissionScenes.Child<UISprite>(credits.gameObject, "Icon");
+		Set(hud, "m_AbilityButtons", buttons);
+		Add<PauseScreen>("PauseScreen", root);
+		Add<ScoreScreen>("ScoreScreen", root);
+		CreditsCounter credits = Add<CreditsCounter>("CreditsCounter", hud.gameObject);
+		Set(credits, "m_ScaleAnims", new[] { "ScaleUp", "ScaleDown" });
+		UISprite icon = Add<UISprite>("Icon", credits.gameObject);
 		icon.gameObject.AddComponent<Animation>();
 		icon.gameObject.AddComponent<UITweenTargetColor>();
-		MissionScenes.SetField(credits, "m_Icon", icon);
+		Set(credits, "m_Icon", icon);
 		InGameMenu menu = root.AddComponent<InGameMenu>();
-		MissionScenes.SetField(menu, "m_EnergyPopup", MissionScenes.Child<EnergyPopup>(root, "EnergyPopup"));
+		Set(menu, "m_EnergyPopup", Add<EnergyPopup>("EnergyPopup", root));
 		GameObject popups = new GameObject("Popups");
 		PopupManager manager = popups.AddComponent<PopupManager>();
-		MissionScenes.SetField(manager, "m_OkPopup", MissionScenes.Child<OkCancelPopup>(popups, "OkPopup"));
-		MissionScenes.SetField(manager, "m_OkCancelPopup", MissionScenes.Child<OkCancelPopup>(popups, "OkCancelPopup"));
+		Set(manager, "m_OkPopup", Add<OkCancelPopup>("OkPopup", popups));
+		Set(manager, "m_OkCancelPopup", Add<OkCancelPopup>("OkCancelPopup", popups));
 		return menu;
 	}
 
@@ -133,7 +134,7 @@ internal static class AttackScenes
 	{
 		AnimationClip clip = new AnimationClip();
 		clip.name = a_Name;
-		MissionScenes.SetField(clip, "m_Length", a_Length);
+		Set(clip, "m_Length", a_Length);
 		SplinePlayer.SplineAnimationSequence sequence = new SplinePlayer.SplineAnimationSequence();
 		sequence.m_AnimationClip = clip;
 		return sequence;

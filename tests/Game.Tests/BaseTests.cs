@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -69,22 +68,20 @@ public class BaseTests : HQTestBase
 		DistrictUnlockPopup popup = BuildPopup();
 		AnalyticsPurchaseFunnel funnel = null;
 		popup.Activate(1, a_Funnel => funnel = a_Funnel, false);
-		GameObject unlockButton = Field<GameObject>(popup, "m_UnlockButton");
-		Assert.True(Field<GameObject>(popup, "m_RankRequiredNode").activeSelf);
+		GameObject unlockButton = Get<GameObject>(popup, "m_UnlockButton");
+		Assert.True(Get<GameObject>(popup, "m_RankRequiredNode").activeSelf);
 		UIEventListener.Get(unlockButton).onClick(unlockButton);
 		Assert.Null(funnel);
 
 		player.Data.SetRank(2, 0);
 		popup.Activate(1, a_Funnel => funnel = a_Funnel, false);
-		Assert.False(Field<GameObject>(popup, "m_RankRequiredNode").activeSelf);
+		Assert.False(Get<GameObject>(popup, "m_RankRequiredNode").activeSelf);
 		UIEventListener.Get(unlockButton).onClick(unlockButton);
 		Assert.NotNull(funnel);
 		Assert.False(popup.IsActive());
 
 		// BaseEditor.PlayMandatoryDistrictStructureAnimations and DoUnlockDistrictQuery.
-		District district = new GameObject("District1").AddComponent<District>();
-		typeof(District).GetField("m_GridCsv", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(district, Resources.Load("Districts/District1"));
-		district.Init(1);
+		District district = DistrictOne();
 		DistrictData unlocked = PlayerFunctions.CreateUnlockedDistrictData<Structure>(1, player.Data.GetDestructiblePresetID(1), district.Grid, district.GridFilled);
 		Assert.Equal(new IntVector2(0, 1), unlocked.m_Structures[0].Position);
 		Assert.Equal(GameData.EStructureType.Generator, unlocked.m_Structures[0].StructureType);
@@ -139,10 +136,5 @@ public class BaseTests : HQTestBase
 		Engine.RegisterScene("popup", () => popup = new GameObject("DistrictUnlockPopup").AddComponent<DistrictUnlockPopup>());
 		Application.LoadLevelAdditive("popup");
 		return popup;
-	}
-
-	private static T Field<T>(object a_Target, string a_Name)
-	{
-		return (T)a_Target.GetType().GetField(a_Name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(a_Target);
 	}
 }

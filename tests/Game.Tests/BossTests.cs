@@ -6,17 +6,8 @@ using Xunit;
 /// in the standoff; when the standoff starts, the spawners send their minions one at a time (a kill counts and
 /// brings the next), the boss aims its ability at a squad unit, and the boss's death gives its credits and victory.
 /// </summary>
-public class BossTests : GameTestBase
+public class BossTests : PauseTestBase
 {
-	public override void Dispose()
-	{
-		if (PauseManager.IsPaused())
-		{
-			PauseManager.Unpause();
-		}
-		base.Dispose();
-	}
-
 	[Fact]
 	public void BossFightSpawnsMinionsInTurnAimsAbilitiesAndPaysOnTheBossDeath()
 	{

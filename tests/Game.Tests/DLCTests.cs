@@ -31,11 +31,6 @@ public class DLCTests : GameTestBase
 		s_DLCManager.GetMethod("OnErrorLogin", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(m_Manager, new object[] { a_Error });
 	}
 
-	private static string Key(OkCancelPopup a_Popup, string a_Label)
-	{
-		return a_Popup.transform.Find(a_Label).GetComponent<UILabel>().localize.key;
-	}
-
 	[Fact]
 	public void StartUpWritesTheAssetTableThenLogsIn()
 	{

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -10,8 +9,6 @@ using Xunit;
 /// </summary>
 public class HQSceneTests : HQTestBase
 {
-	private const BindingFlags c_Fields = BindingFlags.Instance | BindingFlags.NonPublic;
-
 	[Fact]
 	public void BaseEditorAwakeWiresTheInputAndHudButtons()
 	{
@@ -28,7 +25,7 @@ public class HQSceneTests : HQTestBase
 			GameObject rig = new GameObject("CameraRig");
 			BaseEditorCameraController controller = rig.AddComponent<BaseEditorCameraController>();
 			rig.AddComponent<PostRotate>();
-			typeof(BaseEditorCameraController).GetField("m_CameraTransform", c_Fields).SetValue(controller, camera.transform);
+			Set(controller, "m_CameraTransform", camera.transform);
 			GameObject menuObject = new GameObject("BaseEditorMenu");
 			BaseEditorMenu menu = menuObject.AddComponent<BaseEditorMenu>();
 			foreach (Type screen in new[] { typeof(BaseEditorHudScreen), typeof(MissionScreen), typeof(EventBriefingScreen), typeof(ShopScreen), typeof(ManagePlayerScreen), typeof(AlliesScreen), typeof(ChallengesScreen) })
@@ -41,8 +38,8 @@ public class HQSceneTests : HQTestBase
 			GameObject editorObject = new GameObject("BaseEditor");
 			input = editorObject.AddComponent<InputManager>();
 			editor = editorObject.AddComponent<BaseEditor>();
-			typeof(BaseEditor).GetField("m_BaseEditorMenu", c_Fields).SetValue(editor, menu);
-			typeof(BaseEditor).GetField("m_CameraController", c_Fields).SetValue(editor, controller);
+			Set(editor, "m_BaseEditorMenu", menu);
+			Set(editor, "m_CameraController", controller);
 		});
 
 		Application.LoadLevel(LoadLevelUtil.BaseEditorSceneName);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -51,13 +50,44 @@ public abstract class HQTestBase : GameTestBase
 	protected static void UnlockDistrictOne(Player a_Player)
 	{
 		a_Player.Data.SetRank(2, 0);
-		District district = new GameObject("District1").AddComponent<District>();
-		typeof(District).GetField("m_GridCsv", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(district, Resources.Load("Districts/District1"));
-		district.Init(1);
+		District district = DistrictOne();
 		DistrictData unlocked = PlayerFunctions.CreateUnlockedDistrictData<Structure>(1, a_Player.Data.GetDestructiblePresetID(1), district.Grid, district.GridFilled);
 		bool done = false;
 		a_Player.UnlockDistrict(new PlayerData(a_Player.Data), null, unlocked, (a_RankUp, a_Challenges) => done = true);
 		RunUntil(() => done);
 		UnityEngine.Object.Destroy(district.gameObject);
+	}
+
+	/// <summary>District 1 on its own object, its grid read from the shipped CSV (District.Init).</summary>
+	protected static District DistrictOne()
+	{
+		District district = new GameObject("District1").AddComponent<District>();
+		Set(district, "m_GridCsv", Resources.Load("Districts/District1"));
+		district.Init(1);
+		return district;
+	}
+
+	/// <summary>The playerbase01 scene's PlayerBase with its five Districts (grid CSVs, a_DistrictStep apart on X)
+	/// and HQ level prefabs; built inside a scene builder.</summary>
+	protected static PlayerBase NewPlayerBase(float a_DistrictStep)
+	{
+		GameObject root = new GameObject("PlayerBase");
+		PlayerBase playerBase = root.AddComponent<PlayerBase>();
+		District[] districts = new District[5];
+		GameObject[] hqPrefabs = new GameObject[5];
+		for (int i = 0; i < districts.Length; i++)
+		{
+			GameObject go = new GameObject("District" + i);
+			go.transform.parent = root.transform;
+			go.transform.position = new Vector3(a_DistrictStep * i, 0, 0);
+			districts[i] = go.AddComponent<District>();
+			Set(districts[i], "m_GridCsv", Resources.Load("Districts/District" + i));
+			hqPrefabs[i] = new GameObject("HQ" + i);
+			hqPrefabs[i].SetActive(false);
+			hqPrefabs[i].transform.parent = root.transform;
+		}
+		Set(playerBase, "m_Districts", districts);
+		Set(playerBase, "m_HeadQuarterLevelPrefabs", hqPrefabs);
+		return playerBase;
 	}
 }

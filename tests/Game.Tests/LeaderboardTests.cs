@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -8,8 +7,6 @@ using Xunit;
 /// </summary>
 public class LeaderboardTests : GameTestBase
 {
-	private const BindingFlags c_Field = BindingFlags.Instance | BindingFlags.NonPublic;
-
 	private static LeaderboardList LoadList()
 	{
 		Engine.RegisterScene("LeaderboardTestScene", delegate()
@@ -19,7 +16,7 @@ public class LeaderboardTests : GameTestBase
 			row.AddComponent<LeaderboardInfo>();
 			row.SetActive(false);
 			LeaderboardList list = new GameObject("LeaderboardList").AddComponent<LeaderboardList>();
-			typeof(LeaderboardList).GetField("m_ListItemPrefab", c_Field).SetValue(list, row);
+			Set(list, "m_ListItemPrefab", row);
 		});
 		Application.LoadLevel("LeaderboardTestScene");
 		return Object.FindObjectOfType<LeaderboardList>();
@@ -27,7 +24,7 @@ public class LeaderboardTests : GameTestBase
 
 	private static T Row<T>(Transform a_Grid, int a_Index, string a_Field)
 	{
-		return (T)typeof(LeaderboardInfo).GetField(a_Field, c_Field).GetValue(a_Grid.GetChild(a_Index).GetComponent<LeaderboardInfo>());
+		return Get<T>(a_Grid.GetChild(a_Index).GetComponent<LeaderboardInfo>(), a_Field);
 	}
 
 	[Fact]
@@ -45,7 +42,7 @@ public class LeaderboardTests : GameTestBase
 
 		list.Refresh(LeaderboardList.ELeaderboardType.Global, LeaderboardInfo.EMode.Trophies, entries, allies, playerIndex);
 
-		Transform grid = ((UIGrid)typeof(LeaderboardList).GetField("m_Grid", c_Field).GetValue(list)).transform;
+		Transform grid = Get<UIGrid>(list, "m_Grid").transform;
 		Assert.Equal(entries.Length, grid.childCount);
 		Assert.Equal("1", Row<UILabel>(grid, 0, "m_Position").text);
 		Assert.Equal(entries[6].UserName, Row<UILabel>(grid, 6, "m_PlayerName").text);

@@ -7,7 +7,7 @@ using Xunit;
 /// J33-J38: choosing what to attack, starting a campaign mission (buying fuel when short), a PvP raid and a
 /// boss-event stage, retry/next from the in-mission menu, and pausing or abandoning a mission.
 /// </summary>
-public class MissionFlowTests : GameTestBase
+public class MissionFlowTests : PauseTestBase
 {
 	private static MissionScreen ShowBriefing(MenuBase a_Menu, Player a_Player, MissionScreen.EScreenMode a_Mode)
 	{
@@ -16,16 +16,6 @@ public class MissionFlowTests : GameTestBase
 		screen.SetScreenMode(a_Mode);
 		a_Menu.GoToScreen(screen);
 		return screen;
-	}
-
-	/// <summary>A level load pauses the game until the mission scene unpauses it; the pause is static, so it is undone here.</summary>
-	public override void Dispose()
-	{
-		if (PauseManager.IsPaused())
-		{
-			PauseManager.Unpause();
-		}
-		base.Dispose();
 	}
 
 	[Fact]
@@ -37,27 +27,27 @@ public class MissionFlowTests : GameTestBase
 		briefing.Initialise(player.Data.m_AvailableUnits, delegate(int a_Old, int a_New) { }, null);
 		SelectAttackModeScreen select = menu.GoToScreen<SelectAttackModeScreen>();
 
-		MissionScenes.Click(MissionScenes.GetField<GameObject>(select, "m_BattleButton"));
+		Click(Get<GameObject>(select, "m_BattleButton"));
 		Engine.Tick();
 
 		Assert.True(briefing.IsShown);
 		Assert.False(select.IsShown);
 		Opponent opponent = player.GetAvailableMatchmakingOpponent();
 		Assert.NotNull(opponent);
-		Assert.Same(opponent, MissionScenes.GetField<Opponent>(briefing, "m_SelectedOpponent"));
+		Assert.Same(opponent, Get<Opponent>(briefing, "m_SelectedOpponent"));
 		OpponentInfo info = briefing.GetComponentInChildren<OpponentInfo>();
-		Assert.Equal(opponent.UserName, MissionScenes.GetField<UILabel>(info, "m_OpponentName").text);
-		UILabel cost = MissionScenes.GetField<UILabel>(briefing, "m_EnergyCostLabel");
+		Assert.Equal(opponent.UserName, Get<UILabel>(info, "m_OpponentName").text);
+		UILabel cost = Get<UILabel>(briefing, "m_EnergyCostLabel");
 		Assert.Equal(GameData.GetMissionType(GameData.EMissionType.PVP).m_EnergyCost.ToString(), cost.text);
 		Assert.Equal(1f, cost.alpha);
 
 		// Refresh claims the shown opponent: the cache empties, and within the 5 s cooldown none is fetched.
-		MissionScenes.Click(MissionScenes.GetField<Button3D>(briefing, "m_OpponentRefresh").gameObject);
+		Click(Get<Button3D>(briefing, "m_OpponentRefresh").gameObject);
 		Assert.Null(player.GetAvailableMatchmakingOpponent());
-		Assert.Null(MissionScenes.GetField<Opponent>(briefing, "m_SelectedOpponent"));
-		RunUntil(() => MissionScenes.GetField<bool>(briefing, "m_RefreshEnabled"), 200);
-		MissionScenes.Click(MissionScenes.GetField<Button3D>(briefing, "m_OpponentRefresh").gameObject);
-		Assert.NotNull(MissionScenes.GetField<Opponent>(briefing, "m_SelectedOpponent"));
+		Assert.Null(Get<Opponent>(briefing, "m_SelectedOpponent"));
+		RunUntil(() => Get<bool>(briefing, "m_RefreshEnabled"), 200);
+		Click(Get<Button3D>(briefing, "m_OpponentRefresh").gameObject);
+		Assert.NotNull(Get<Opponent>(briefing, "m_SelectedOpponent"));
 	}
 
 	[Fact]
@@ -74,13 +64,13 @@ public class MissionFlowTests : GameTestBase
 		MissionScenes.SetEnergy(player, 0);
 		int coins = player.Coins;
 
-		MissionScenes.Click(MissionScenes.GetField<GameObject>(screen, "m_PlayButton"));
+		Click(Get<GameObject>(screen, "m_PlayButton"));
 		EnergyPopup popup = PopupManager.Get().EnergyPopup;
 		Assert.True(popup.IsActive());
-		GameData.ShopItem fuel = MissionScenes.GetField<GameData.ShopItem>(popup, "m_EnergyItem");
+		GameData.ShopItem fuel = Get<GameData.ShopItem>(popup, "m_EnergyItem");
 		int price;
 		fuel.GetCost(player.NowUTC, GameData.ShopItem.ECURRENCYTYPE.Coins, out price);
-		MissionScenes.Click(MissionScenes.GetField<GameObject>(popup, "m_BuyButton"));
+		Click(Get<GameObject>(popup, "m_BuyButton"));
 		RunUntil(() => routeBuilt);
 
 		Assert.False(popup.IsActive());
@@ -105,10 +95,10 @@ public class MissionFlowTests : GameTestBase
 		Engine.RegisterScene(LoadLevelUtil.PlayerBaseSceneName, delegate() { scenes.Add(LoadLevelUtil.PlayerBaseSceneName); });
 		Engine.RegisterScene(LoadLevelUtil.BaseAttackSceneName, delegate() { scenes.Add(LoadLevelUtil.BaseAttackSceneName); });
 		MissionScreen screen = ShowBriefing(menu, player, MissionScreen.EScreenMode.PVP);
-		Opponent opponent = MissionScenes.GetField<Opponent>(screen, "m_SelectedOpponent");
+		Opponent opponent = Get<Opponent>(screen, "m_SelectedOpponent");
 		int energy = player.Energy;
 
-		MissionScenes.Click(MissionScenes.GetField<GameObject>(screen, "m_PlayButton"));
+		Click(Get<GameObject>(screen, "m_PlayButton"));
 		RunUntil(() => scenes.Count == 2);
 
 		Assert.Equal(new[] { LoadLevelUtil.PlayerBaseSceneName, LoadLevelUtil.BaseAttackSceneName }, scenes);
@@ -131,7 +121,7 @@ public class MissionFlowTests : GameTestBase
 		EventBriefingScreen briefing = menu.GetScreen<EventBriefingScreen>();
 		briefing.Initialise(player.Data.m_AvailableUnits, delegate(int a_Old, int a_New) { }, null);
 		SelectAttackModeScreen select = menu.GoToScreen<SelectAttackModeScreen>();
-		MissionScenes.Click(MissionScenes.GetField<GameObject>(select, "m_EventButton"));
+		Click(Get<GameObject>(select, "m_EventButton"));
 		Engine.Tick();
 
 		Assert.True(briefing.IsShown);
@@ -139,10 +129,10 @@ public class MissionFlowTests : GameTestBase
 		Assert.Equal(1, stage);
 		GameData.BossEvent bossEvent = GameData.GetActiveBossEvent(player.NowUTC);
 		int cost = bossEvent.GetEventStage(stage).m_RequiredEnergy;
-		Assert.Equal(cost.ToString(), MissionScenes.GetField<UILabel>(briefing, "m_EnergyCostLabel").text);
+		Assert.Equal(cost.ToString(), Get<UILabel>(briefing, "m_EnergyCostLabel").text);
 		int energy = player.Energy;
 
-		MissionScenes.Click(MissionScenes.GetField<GameObject>(briefing, "m_PlayButton"));
+		Click(Get<GameObject>(briefing, "m_PlayButton"));
 		RunUntil(() => routeBuilt);
 
 		EventPlayableMission mission = Assert.IsType<EventPlayableMission>(MissionLoader.CurrentMission);
@@ -174,10 +164,10 @@ public class MissionFlowTests : GameTestBase
 		RunUntil(() => finished);
 		Assert.True(flow.OpenMissionScreen(played, true));
 		Assert.True(briefing.IsShown);
-		Assert.Equal(last.MissionID + 1, MissionScenes.GetField<GameData.MissionDefinition>(briefing, "m_SelectedMission").MissionID);
+		Assert.Equal(last.MissionID + 1, Get<GameData.MissionDefinition>(briefing, "m_SelectedMission").MissionID);
 
 		Assert.True(flow.OpenMissionScreen(played, false));
-		Assert.Same(last, MissionScenes.GetField<GameData.MissionDefinition>(briefing, "m_SelectedMission"));
+		Assert.Same(last, Get<GameData.MissionDefinition>(briefing, "m_SelectedMission"));
 
 		GameData.BossEvent bossEvent = GameData.GetActiveBossEvent(player.NowUTC);
 		Assert.True(flow.OpenMissionScreen(new EventPlayableMission(bossEvent, 1, MissionScenes.SquadOf(player), null, null), true));
@@ -198,15 +188,15 @@ public class MissionFlowTests : GameTestBase
 		pause.PauseGame();
 		Assert.True(PauseManager.IsPaused());
 		Assert.Equal(0f, Time.timeScale);
-		Assert.False(MissionScenes.GetField<bool>(input, "m_Enabled"));
+		Assert.False(Get<bool>(input, "m_Enabled"));
 		// Home asks first; the scene's OK/Cancel popup shows the HQ warning.
-		MissionScenes.Click(pause.HomeButton);
+		Click(pause.HomeButton);
 		OkCancelPopup confirm = PopupManager.Get().OkCancelPopup;
 		Assert.True(confirm.IsActive());
 		pause.BackPressed();
 		Assert.False(PauseManager.IsPaused());
 		Assert.Equal(scale, Time.timeScale);
-		Assert.True(MissionScenes.GetField<bool>(input, "m_Enabled"));
+		Assert.True(Get<bool>(input, "m_Enabled"));
 
 		int credits = player.Credits;
 		int unlocked = player.LastUnlockedMissionID;

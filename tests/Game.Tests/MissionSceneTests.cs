@@ -6,18 +6,8 @@ using Xunit;
 /// by its route description, the enemies on their slots (route and standoff), the squad with its abilities and
 /// shields, the HUD, then unpauses.
 /// </summary>
-public class MissionSceneTests : GameTestBase
+public class MissionSceneTests : PauseTestBase
 {
-	/// <summary>A level load pauses the game until the mission scene unpauses it; the pause is static.</summary>
-	public override void Dispose()
-	{
-		if (PauseManager.IsPaused())
-		{
-			PauseManager.Unpause();
-		}
-		base.Dispose();
-	}
-
 	/// <summary>Logs in past the tutorial and loads campaign mission 1 on route01 through MissionLoader.</summary>
 	internal static Squad LoadCampaignMission(out Player a_Player)
 	{

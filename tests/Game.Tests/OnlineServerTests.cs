@@ -203,14 +203,6 @@ public class OnlineServerTests : GameTestBase
 		Player.Get().LogIn(null, a_LoggedIn, a_Error);
 	}
 
-	/// <summary>As a restart of the program on the same persistent data: the game's singletons and world go.</summary>
-	private static void Restart()
-	{
-		ServerAPI.DestroyInstance();
-		Player.DestroyInstance();
-		Engine.Reset();
-	}
-
 	private static void Rename(string a_Name)
 	{
 		bool renamed = false;
@@ -222,11 +214,6 @@ public class OnlineServerTests : GameTestBase
 	{
 		float end = Time.realtimeSinceStartup + a_Seconds;
 		RunUntil(() => Time.realtimeSinceStartup >= end, (int)(a_Seconds * 31));
-	}
-
-	private static string Key(OkCancelPopup a_Popup, string a_Label)
-	{
-		return a_Popup.transform.Find(a_Label).GetComponent<UILabel>().localize.key;
 	}
 
 	private int Count(string a_LogLine)

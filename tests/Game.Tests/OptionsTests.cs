@@ -55,13 +55,6 @@ public class OptionsTests : UiTestBase
 		return player;
 	}
 
-	private static OkCancelPopup ClosedPopup(string a_Path)
-	{
-		GameObject popup = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(a_Path));
-		popup.SetActive(false);
-		return popup.GetComponent<OkCancelPopup>();
-	}
-
 	[Fact]
 	public void OptionsSetGuidesOpenLinksAndSendNotificationSettings()
 	{

@@ -12,9 +12,8 @@ public class PoolingTests : GameTestBase
 	/// <summary>The pools scene loads once a run (from the start-up); other tests' start-ups have already asked for it.</summary>
 	public PoolingTests()
 	{
-		System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-		typeof(ObjectPoolManager).GetField("s_PoolsSceneLoadStarted", flags).SetValue(null, false);
-		typeof(ObjectPoolManager).GetField("s_PoolsSceneLoad", flags).SetValue(null, null);
+		SetStatic(typeof(ObjectPoolManager), "s_PoolsSceneLoadStarted", false);
+		SetStatic(typeof(ObjectPoolManager), "s_PoolsSceneLoad", null);
 	}
 
 	/// <summary>Registers the object_pools builder: one pool of c_PoolSize copies of a poolable prefab.</summary>
@@ -28,16 +27,16 @@ public class PoolingTests : GameTestBase
 		Engine.RegisterScene(LoadLevelUtil.ObjectPoolsSceneName, delegate()
 		{
 			GameObject root = new GameObject("Pools");
-			ObjectPool pool = MissionScenes.Child<ObjectPool>(root, "SparkPool");
+			ObjectPool pool = Add<ObjectPool>("SparkPool", root);
 			pool.PoolablePrefab = prefab;
 			pool.PoolSize = c_PoolSize;
-			MissionScenes.SetField(pool, "m_PreloadPhase", LoadLevelUtil.EGamePhase.GamePlay);
+			Set(pool, "m_PreloadPhase", LoadLevelUtil.EGamePhase.GamePlay);
 			VGPoolableObject[] objects = new VGPoolableObject[c_PoolSize];
 			for (int i = 0; i < c_PoolSize; i++)
 			{
-				objects[i] = MissionScenes.Child<VGPoolableObject>(pool.gameObject, "Spark" + i);
+				objects[i] = Add<VGPoolableObject>("Spark" + i, pool.gameObject);
 			}
-			MissionScenes.SetField(pool, "m_PoolObjects", objects);
+			Set(pool, "m_PoolObjects", objects);
 		});
 		return prefab;
 	}

@@ -1,5 +1,5 @@
-using System.Reflection;
 using UnityEngine;
+using static GameTestBase;
 
 /// <summary>
 /// Test helper: a menu scene's PopupManager with the popups the progress jobs (J48, J50) open, each on its own object
@@ -19,11 +19,11 @@ public static class PopupScene
 		Engine.RegisterScene(c_SceneName, delegate()
 		{
 			PopupManager manager = new GameObject("PopupManager").AddComponent<PopupManager>();
-			Set(manager, "m_RankUpPopup", Add<RankUpPopup>("RankUpPopup"));
+			Set(manager, "m_RankUpPopup", Closed<RankUpPopup>("RankUpPopup"));
 			Set(manager, "m_RankUpRewardPopup", AddRewardPopup("RankUpRewardPopup"));
 			Set(manager, "m_RewardPopup", AddRewardPopup("RewardPopup"));
-			Set(manager, "m_ChallengeCompletePopup", Add<ChallengeCompletePopup>("ChallengeCompletePopup"));
-			UnlockPopup unlock = Add<UnlockPopup>("UnlockPopup");
+			Set(manager, "m_ChallengeCompletePopup", Closed<ChallengeCompletePopup>("ChallengeCompletePopup"));
+			UnlockPopup unlock = Closed<UnlockPopup>("UnlockPopup");
 			GameObject element = new GameObject("UnlockUIElement");
 			element.AddComponent<UnlockUIElement>();
 			element.transform.parent = unlock.transform;
@@ -38,17 +38,12 @@ public static class PopupScene
 	/// <summary>Clicks the popup's button (a serialized field) as NGUI does: the OnClick message to its object.</summary>
 	public static void Click(Component a_Popup, string a_ButtonField)
 	{
-		object button = Get(a_Popup, a_ButtonField);
-		GameObject go = button is Component ? ((Component)button).gameObject : (GameObject)button;
-		go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		object button = Get<object>(a_Popup, a_ButtonField);
+		GameTestBase.Click(button is Component ? ((Component)button).gameObject : (GameObject)button);
 	}
 
-	public static object Get(object a_Target, string a_Field)
-	{
-		return Field(a_Target, a_Field).GetValue(a_Target);
-	}
-
-	private static T Add<T>(string a_Name) where T : Component
+	/// <summary>A popup on its own object, closed, as the scene holds it.</summary>
+	public static T Closed<T>(string a_Name) where T : Component
 	{
 		GameObject go = new GameObject(a_Name);
 		go.SetActive(false);
@@ -64,23 +59,5 @@ public static class PopupScene
 		blocker.SetActive(false);
 		Set(popup, "m_Blocker", blocker);
 		return popup;
-	}
-
-	private static void Set(object a_Target, string a_Field, object a_Value)
-	{
-		Field(a_Target, a_Field).SetValue(a_Target, a_Value);
-	}
-
-	private static FieldInfo Field(object a_Target, string a_Field)
-	{
-		for (System.Type type = a_Target.GetType(); type != null; type = type.BaseType)
-		{
-			FieldInfo field = type.GetField(a_Field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-			if (field != null)
-			{
-				return field;
-			}
-		}
-		throw new System.MissingFieldException(a_Target.GetType().Name, a_Field);
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -26,17 +25,10 @@ public class PopupTests : UiTestBase
 		m_Popups.SetInputManager(m_Input);
 	}
 
-	private static OkCancelPopup ClosedPopup(string a_Path)
-	{
-		GameObject popup = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(a_Path));
-		popup.SetActive(false);
-		return popup.GetComponent<OkCancelPopup>();
-	}
-
 	/// <summary>How many handlers listen to the back key.</summary>
 	private int BackListeners()
 	{
-		Delegate handlers = (Delegate)typeof(InputManager).GetField("BackPressed", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(m_Input);
+		Delegate handlers = Get<Delegate>(m_Input, "BackPressed");
 		return handlers == null ? 0 : handlers.GetInvocationList().Length;
 	}
 

@@ -22,12 +22,7 @@ public class PurchaseTests : GameTestBase
 
 	public override void Dispose()
 	{
-		// The store stand-in is static: back to unpaid, with nothing left owned.
-		Unibiller.PretendStoreAnswers(StandInPurchaseAnswer.Cancelled);
-		foreach (PurchaseEvent purchase in Unibiller.GetUnconsumedPurchases())
-		{
-			Unibiller.ConsumePurchase(purchase.PurchasedItemId);
-		}
+		ResetStore();
 		base.Dispose();
 	}
 

@@ -17,7 +17,7 @@ public class RankupTests : GameTestBase
 		Assert.NotEmpty(unlocks);
 
 		// As in the popup's prefab, the rank labels show the rank placeholder.
-		UILabel newRank = (UILabel)PopupScene.Get(popups.RankUpPopup, "m_NewRankLabel");
+		UILabel newRank = Get<UILabel>(popups.RankUpPopup, "m_NewRankLabel");
 		newRank.localize.key = "Replace_PlayerRank";
 
 		RankupPopupSequence.ShowRankupPopup(1, 3, 2, () => steps.Add("ticker"), () => steps.Add("closed"), () => steps.Add("done"));
@@ -27,7 +27,7 @@ public class RankupTests : GameTestBase
 		PopupScene.Click(popups.RankUpPopup, "m_OKButton");
 		Assert.Equal(new[] { "closed" }, steps);
 		Assert.False(popups.RankUpPopup.IsActive());
-		Assert.Equal("Label_Reward_RankUp", ((UILabel)PopupScene.Get(popups.RankUpRewardPopup, "m_ItemLabel")).localize.key);
+		Assert.Equal("Label_Reward_RankUp", Get<UILabel>(popups.RankUpRewardPopup, "m_ItemLabel").localize.key);
 		PopupScene.Click(popups.RankUpRewardPopup, "m_OKButton");
 		Assert.Equal(new[] { "closed", "ticker" }, steps);
 		for (int i = 0; i < unlocks.Count; i++)
@@ -48,9 +48,9 @@ public class RankupTests : GameTestBase
 		bool done = false;
 
 		Popups.ShowRewardPopups(popups.RewardPopup, "Label_Title", items, () => done = true, shown.Add);
-		Assert.Equal("Label_ContentPopUp_Credits", ((UILabel)PopupScene.Get(popups.RewardPopup, "m_ItemLabel")).localize.key);
+		Assert.Equal("Label_ContentPopUp_Credits", Get<UILabel>(popups.RewardPopup, "m_ItemLabel").localize.key);
 		PopupScene.Click(popups.RewardPopup, "m_OKButton");
-		Assert.Equal("Label_Reward_RankUp", ((UILabel)PopupScene.Get(popups.RewardPopup, "m_ItemLabel")).localize.key);
+		Assert.Equal("Label_Reward_RankUp", Get<UILabel>(popups.RewardPopup, "m_ItemLabel").localize.key);
 		Assert.False(done);
 		PopupScene.Click(popups.RewardPopup, "m_OKButton");
 		Assert.True(done);

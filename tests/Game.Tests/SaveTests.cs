@@ -9,15 +9,6 @@ using Xunit;
 /// </summary>
 public class SaveTests : GameTestBase
 {
-	/// <summary>The next start of the game: a new engine world, server and player on the same persistent data.</summary>
-	private static Player Restart()
-	{
-		ServerAPI.DestroyInstance();
-		Player.DestroyInstance();
-		Engine.Reset();
-		return LogInOffline();
-	}
-
 	[Fact]
 	public void SavedPlayerComesBackOnTheNextStart()
 	{
@@ -42,7 +33,8 @@ public class SaveTests : GameTestBase
 
 		player.SaveToLocalXML(ServerAPI.Get().ServerID);
 		Assert.True(File.Exists(Path.Combine(m_DataPath, "Player.xml")));
-		PlayerData loaded = Restart().Data;
+		Restart();
+		PlayerData loaded = LogInOffline().Data;
 
 		Assert.Equal("Tester", loaded.m_Name);
 		Assert.Equal(new[] { 4321, 77, 3, 120 }, new[] { loaded.m_Credits, loaded.m_Coins, loaded.m_Rank, loaded.m_Experience });
@@ -73,7 +65,8 @@ public class SaveTests : GameTestBase
 		Assert.True(File.Exists(Path.Combine(m_DataPath, "TutorialV1.xml")));
 		Assert.False(File.Exists(Path.Combine(m_DataPath, "Player.xml")));
 
-		player = Restart();
+		Restart();
+		player = LogInOffline();
 
 		Assert.True(player.IsTutorialStageCompleted(Player.ETutorialStages.CoreGame));
 		Assert.False(player.IsTutorialStageCompleted(Player.ETutorialStages.Fuel));

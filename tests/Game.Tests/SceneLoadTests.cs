@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -8,17 +7,8 @@ using Xunit;
 /// J04: LoadLevelUtil's scene change behind the loading screen (the HQ), RestartApplication back to
 /// StartupScene through the host's start, and QuitApplication.
 /// </summary>
-public class SceneLoadTests : GameTestBase
+public class SceneLoadTests : PauseTestBase
 {
-	public override void Dispose()
-	{
-		if (PauseManager.IsPaused())
-		{
-			PauseManager.Unpause();
-		}
-		base.Dispose();
-	}
-
 	/// <summary>What the HQ scene's BaseEditor does once it has started.</summary>
 	private static void FinishHQStart()
 	{
@@ -32,7 +22,7 @@ public class SceneLoadTests : GameTestBase
 		StartupSceneHost.Register(null);
 		LoadingScreen.CreateInstance();
 		// The scene's tips for the menus.
-		typeof(LoadingScreen).GetField("m_MenusLocalisedTips", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(LoadingScreen.Get(), new[] { "Label_Tip_Menus" });
+		Set(LoadingScreen.Get(), "m_MenusLocalisedTips", new[] { "Label_Tip_Menus" });
 		bool loadingScreenUpWhenLoaded = false;
 		Engine.RegisterScene(LoadLevelUtil.BaseEditorSceneName, () => loadingScreenUpWhenLoaded = LoadingScreen.Get().gameObject.activeSelf);
 

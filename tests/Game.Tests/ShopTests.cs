@@ -67,8 +67,7 @@ public class ShopTests : GameTestBase
 	{
 		LogInOffline();
 		ApplicationSettings settings = new GameObject("ApplicationSettings").AddComponent<ApplicationSettings>();
-		typeof(ApplicationSettings).GetField("m_BundleIdentifier", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-			.SetValue(settings, "com.example.game");
+		Set(settings, "m_BundleIdentifier", "com.example.game");
 
 		GameData.ShopItem coins = Item("hc_100");
 		int cost;

@@ -8,17 +8,8 @@ using Xunit;
 /// J42 (logic part): the squad's targeting choice (its ManualTargetingBehaviour over engage-closest) between the
 /// mission's enemies; finding them needs range triggers, which the engine stand-in has not.
 /// </summary>
-public class SquadTests : GameTestBase
+public class SquadTests : PauseTestBase
 {
-	public override void Dispose()
-	{
-		if (PauseManager.IsPaused())
-		{
-			PauseManager.Unpause();
-		}
-		base.Dispose();
-	}
-
 	[Fact]
 	public void SquadRidesIntoTheStandoffAndWinsWhenItsEnemiesDie()
 	{

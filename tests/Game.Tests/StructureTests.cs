@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -12,8 +11,6 @@ using Xunit;
 /// </summary>
 public class StructureTests : HQTestBase
 {
-	private const BindingFlags c_Fields = BindingFlags.Instance | BindingFlags.NonPublic;
-
 	[Fact]
 	public void LoadPlayerBaseLaysOutStructuresDestructiblesAndSilos()
 	{
@@ -177,26 +174,7 @@ public class StructureTests : HQTestBase
 	private static PlayerBase LoadScene()
 	{
 		PlayerBase playerBase = null;
-		Engine.RegisterScene(LoadLevelUtil.PlayerBaseSceneName, () =>
-		{
-			GameObject root = new GameObject("PlayerBase");
-			playerBase = root.AddComponent<PlayerBase>();
-			District[] districts = new District[5];
-			GameObject[] hqPrefabs = new GameObject[5];
-			for (int i = 0; i < districts.Length; i++)
-			{
-				GameObject go = new GameObject("District" + i);
-				go.transform.parent = root.transform;
-				go.transform.position = new Vector3(i * 70, 0, 0);
-				districts[i] = go.AddComponent<District>();
-				typeof(District).GetField("m_GridCsv", c_Fields).SetValue(districts[i], Resources.Load("Districts/District" + i));
-				hqPrefabs[i] = new GameObject("HQ" + i);
-				hqPrefabs[i].SetActive(false);
-				hqPrefabs[i].transform.parent = root.transform;
-			}
-			typeof(PlayerBase).GetField("m_Districts", c_Fields).SetValue(playerBase, districts);
-			typeof(PlayerBase).GetField("m_HeadQuarterLevelPrefabs", c_Fields).SetValue(playerBase, hqPrefabs);
-		});
+		Engine.RegisterScene(LoadLevelUtil.PlayerBaseSceneName, () => playerBase = NewPlayerBase(70));
 		Application.LoadLevelAdditive(LoadLevelUtil.PlayerBaseSceneName);
 		return playerBase;
 	}
