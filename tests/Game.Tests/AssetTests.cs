@@ -9,7 +9,7 @@ public class AssetTests : GameTestBase
 {
 	public AssetTests()
 	{
-		new GameObject("DLCManager").AddComponent(typeof(AssetManager).Assembly.GetType("DLCManager"));
+		AddDLCManager();
 	}
 
 	private static T Load<T>(string a_Path, LoadLevelUtil.EGamePhase a_Phase) where T : Object

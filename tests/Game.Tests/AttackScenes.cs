@@ -132,11 +132,8 @@ internal static class AttackScenes
 	/// <summary>A spline clip of a_Length seconds.</summary>
 	public static SplinePlayer.SplineAnimationSequence Sequence(string a_Name, float a_Length)
 	{
-		AnimationClip clip = new AnimationClip();
-		clip.name = a_Name;
-		Set(clip, "m_Length", a_Length);
 		SplinePlayer.SplineAnimationSequence sequence = new SplinePlayer.SplineAnimationSequence();
-		sequence.m_AnimationClip = clip;
+		sequence.m_AnimationClip = Clip(a_Name, a_Length);
 		return sequence;
 	}
 

@@ -14,7 +14,7 @@ public class DataTests : GameTestBase
 	/// <summary>A fresh GameData.LoadGameData run, as LocalServerAPI.LoginPlayer starts it.</summary>
 	private static void LoadGameData()
 	{
-		new GameObject("DLCManager").AddComponent(typeof(GameData).Assembly.GetType("DLCManager"));
+		AddDLCManager();
 		GameData.ResetState();
 		bool finished = false;
 		CoroutineExecutor.Get().StartCoroutine(GameData.LoadGameData(() => finished = true));

@@ -51,8 +51,7 @@ public abstract class GameTestBase : IDisposable
 		GameObject startup = new GameObject("Startup");
 		ServerInitialiser initialiser = startup.AddComponent<ServerInitialiser>();
 		initialiser.UseLocalPlayerData = true;
-		// DLCManager is internal to the game's assembly; AssetManager needs its instance.
-		new GameObject("DLCManager").AddComponent(typeof(ServerInitialiser).Assembly.GetType("DLCManager"));
+		AddDLCManager();
 
 		ServerAPI.CreateInstance(initialiser);
 		Player.CreateInstance();
@@ -70,6 +69,13 @@ public abstract class GameTestBase : IDisposable
 		ServerAPI.DestroyInstance();
 		Player.DestroyInstance();
 		Engine.Reset();
+	}
+
+	/// <summary>The game's DLCManager on its own object: it is internal to the game's assembly; AssetManager needs its
+	/// instance.</summary>
+	protected static void AddDLCManager()
+	{
+		new GameObject("DLCManager").AddComponent(typeof(ServerInitialiser).Assembly.GetType("DLCManager"));
 	}
 
 	/// <summary>
@@ -150,6 +156,15 @@ public abstract class GameTestBase : IDisposable
 		GameObject popup = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(a_Path));
 		popup.SetActive(false);
 		return popup.GetComponent<OkCancelPopup>();
+	}
+
+	/// <summary>An animation clip a_Length seconds long.</summary>
+	public static AnimationClip Clip(string a_Name, float a_Length)
+	{
+		AnimationClip clip = new AnimationClip();
+		clip.name = a_Name;
+		Set(clip, "m_Length", a_Length);
+		return clip;
 	}
 
 	/// <summary>The text key of the popup's label object a_Label.</summary>

@@ -16,7 +16,7 @@ public class LocalisationTests : GameTestBase
 
 	public LocalisationTests()
 	{
-		new GameObject("DLCManager").AddComponent(typeof(Localization).Assembly.GetType("DLCManager"));
+		AddDLCManager();
 		LocalizationManager.ResetState();
 	}
 

@@ -197,7 +197,7 @@ public class OnlineServerTests : GameTestBase
 	{
 		ServerInitialiser initialiser = new GameObject("Startup").AddComponent<ServerInitialiser>();
 		initialiser.ServerURL = a_URL;
-		new GameObject("DLCManager").AddComponent(typeof(ServerInitialiser).Assembly.GetType("DLCManager"));
+		AddDLCManager();
 		ServerAPI.CreateInstance(initialiser);
 		Player.CreateInstance();
 		Player.Get().LogIn(null, a_LoggedIn, a_Error);

@@ -35,9 +35,7 @@ public class OptionsTests : UiTestBase
 		LoadTexts();
 		BuildScene(() =>
 		{
-			m_Popups = Add<PopupManager>("PopupManager");
-			Set(m_Popups, "m_OkCancelPopup", ClosedPopup("UI/ErrorOkCancelPopup"));
-			Set(m_Popups, "m_OkPopup", ClosedPopup("UI/ErrorOkPopup"));
+			m_Popups = AddPopupManager();
 			m_Options = Add<OptionsScreen>("Options");
 			m_Notifications = Add<NotificationsPopup>("NotificationsPopup", m_Options.gameObject);
 			m_Notifications.gameObject.SetActive(false);

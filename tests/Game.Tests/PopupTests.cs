@@ -17,9 +17,7 @@ public class PopupTests : UiTestBase
 		LoadTexts();
 		BuildScene(() =>
 		{
-			m_Popups = Add<PopupManager>("PopupManager");
-			Set(m_Popups, "m_OkCancelPopup", ClosedPopup("UI/ErrorOkCancelPopup"));
-			Set(m_Popups, "m_OkPopup", ClosedPopup("UI/ErrorOkPopup"));
+			m_Popups = AddPopupManager();
 			m_Input = Add<InputManager>("InputManager");
 		});
 		m_Popups.SetInputManager(m_Input);

@@ -16,4 +16,13 @@ public abstract class UiTestBase : GameTestBase
 		Engine.RegisterScene(c_SceneName, a_Builder);
 		Application.LoadLevel(c_SceneName);
 	}
+
+	/// <summary>The scene's PopupManager with its OK/Cancel and OK popups (the shipped prefabs), closed.</summary>
+	protected static PopupManager AddPopupManager()
+	{
+		PopupManager popups = Add<PopupManager>("PopupManager");
+		Set(popups, "m_OkCancelPopup", ClosedPopup("UI/ErrorOkCancelPopup"));
+		Set(popups, "m_OkPopup", ClosedPopup("UI/ErrorOkPopup"));
+		return popups;
+	}
 }

@@ -153,17 +153,10 @@ public class WidgetTests : UiTestBase
 		Assert.False(second.isPlaying);
 	}
 
-	private static AnimationClip Clip(float a_Length)
-	{
-		AnimationClip clip = new AnimationClip();
-		Set(clip, "m_Length", a_Length);
-		return clip;
-	}
-
 	private static Animation Animated(string a_Name, GameObject a_Parent)
 	{
 		Animation animation = Add<Animation>(a_Name, a_Parent);
-		animation.clip = Clip(0.5f);
+		animation.clip = Clip(string.Empty, 0.5f);
 		animation.playAutomatically = true;
 		return animation;
 	}
