@@ -138,10 +138,6 @@ public class ChallengeProgressTable
 
 	private static int NextDeadline(int a_Deadline, int a_IntervalSeconds, int a_NowUTC)
 	{
-		if (a_IntervalSeconds <= 0)
-		{
-			return a_Deadline;
-		}
 		int periods = (a_NowUTC - a_Deadline) / a_IntervalSeconds + 1;
 		return a_Deadline + periods * a_IntervalSeconds;
 	}

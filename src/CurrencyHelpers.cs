@@ -37,12 +37,7 @@ public static class CurrencyHelpers
 		{
 			return 0;
 		}
-		GameData.CoinToCredit[] table = GameData.CoinsToCredits;
-		if (table == null || table.Length == 0)
-		{
-			return a_Credits;
-		}
-		GameData.CoinToCredit[] steps = (GameData.CoinToCredit[])table.Clone();
+		GameData.CoinToCredit[] steps = (GameData.CoinToCredit[])GameData.CoinsToCredits.Clone();
 		Array.Sort(steps, (a_Left, a_Right) => a_Left.Credits.CompareTo(a_Right.Credits));
 		GameData.CoinToCredit first = steps[0];
 		GameData.CoinToCredit last = steps[steps.Length - 1];

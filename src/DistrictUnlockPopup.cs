@@ -96,11 +96,6 @@ public class DistrictUnlockPopup : Popup
 
 	private void OnUnlockClicked(GameObject a_Button)
 	{
-		if (Player.Get().Rank < m_District.m_UnlockRank)
-		{
-			return;
-		}
-
 		// Copied first: Deactivate clears it.
 		Action<AnalyticsPurchaseFunnel> onUnlock = m_OnUnlock;
 		int cost = m_District.m_Cost;

@@ -219,8 +219,8 @@ public class EvolutionScreen : ScreenBase
 			// Only units sharing the base unit's ID are shown. The base unit and the current
 			// material are marked unavailable through GetEvolutionAvailabilityState.
 			selectScreen.OpenSelectUnitScreen(m_AvailableUnits, m_BaseUnit.m_SlotID, (Action<int>)OnMaterialUnitChosen, GetEvolutionAvailabilityState,
-				string.Empty, SelectUnitScreen.ESortingType.AscendingRarityAndLevel, null, true, false,
-				HasBaseUnitID);
+				string.Empty, SelectUnitScreen.ESortingType.AscendingRarityAndLevel,
+				a_ShowFilterDelegate: HasBaseUnitID);
 			OwnerMenu.GoToScreen(selectScreen);
 		}
 		else

@@ -124,16 +124,10 @@ public class InAppPurchases
 
 	/// <summary>
 	/// a_Purchased gets the store's receipt and transaction id; the purchase stays owned until it is
-	/// consumed. Fails at once when the store is not initialised or another purchase is waiting.
+	/// consumed.
 	/// </summary>
 	public void Purchase(string a_ProductID, string a_Payload, Action<string, string> a_Purchased, Action a_Failed, Action a_Cancelled)
 	{
-		if (!Initialised || m_PendingPurchase != null)
-		{
-			Debug.LogWarning("Cannot purchase " + a_ProductID + " now");
-			Utils.SafeCall(a_Failed);
-			return;
-		}
 		PendingPurchase pending = new PendingPurchase();
 		pending.m_ProductID	= a_ProductID;
 		pending.m_Purchased	= a_Purchased;

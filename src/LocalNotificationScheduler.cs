@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Schedules the game's local notifications when the application goes to the background and
-/// cancels them when it comes back: an inactivity reminder, full fuel, full steel generators, the
-/// next daily reward and the start of the next special and boss events, each as the player's
-/// notification flags allow and at the delays of GameData.NotificationValues. No device
-/// notification service exists here, so the scheduler records what it would schedule.
+/// Schedules the game's local notifications when the application goes to the background: an
+/// inactivity reminder, full fuel, full steel generators, the next daily reward and the start of
+/// the next special and boss events, each as the player's notification flags allow and at the
+/// delays of GameData.NotificationValues. No device notification service exists here, so the
+/// scheduler logs what it would schedule.
 /// </summary>
 public class LocalNotificationScheduler : MonoBehaviour
 {
@@ -16,25 +16,7 @@ public class LocalNotificationScheduler : MonoBehaviour
 	/// </summary>
 	public const string GachaCollectTimeKey = "GachaCollectTime";
 
-	/// <summary>
-	/// One notification that would be shown at m_FireUTC. The labels are text keys; the reminders
-	/// that have no text of their own carry only their name.
-	/// </summary>
-	private sealed class ScheduledNotification
-	{
-		public string						m_Name;
-		public string						m_TitleLabel;
-		public string						m_BodyLabel;
-		public DateTime						m_FireUTC;
-		public NotificationRepeatInterval	m_Repeat;
-	}
-
 	private static LocalNotificationScheduler	s_Instance;
-
-	/// <summary>
-	/// What is scheduled now; empty while the application is in the foreground.
-	/// </summary>
-	private readonly List<ScheduledNotification>	m_Scheduled = new List<ScheduledNotification>();
 
 	/// <summary>
 	/// The scheduler, created (and kept across scenes) on first use.
@@ -56,10 +38,6 @@ public class LocalNotificationScheduler : MonoBehaviour
 		{
 			ScheduleAll();
 		}
-		else
-		{
-			CancelAll();
-		}
 	}
 
 	private void OnApplicationQuit()
@@ -75,14 +53,8 @@ public class LocalNotificationScheduler : MonoBehaviour
 		}
 	}
 
-	private void CancelAll()
-	{
-		m_Scheduled.Clear();
-	}
-
 	private void ScheduleAll()
 	{
-		CancelAll();
 		DateTime nowUTC;
 		GameData.NotificationValueList values = GameData.NotificationValues;
 		if (values == null || !Player.TryGetValidNowUTC(out nowUTC))
@@ -91,14 +63,14 @@ public class LocalNotificationScheduler : MonoBehaviour
 		}
 		Player player = Player.Get();
 
-		Schedule("Inactivity", null, null, nowUTC.AddSeconds(values.InactivityNotificationSeconds), NotificationRepeatInterval.NONE);
+		Schedule("Inactivity", nowUTC.AddSeconds(values.InactivityNotificationSeconds), NotificationRepeatInterval.NONE);
 
 		if (player.FuelNotificationsEnabled)
 		{
 			int secondsToFullFuel = player.GetSecondsUntilEnergyAt(GameData.GameValues.MaxEnergy);
 			if (secondsToFullFuel >= values.MinimalFuelNotificationSeconds)
 			{
-				Schedule("FuelFull", null, null, nowUTC.AddSeconds(secondsToFullFuel), NotificationRepeatInterval.NONE);
+				Schedule("FuelFull", nowUTC.AddSeconds(secondsToFullFuel), NotificationRepeatInterval.NONE);
 			}
 		}
 
@@ -107,7 +79,7 @@ public class LocalNotificationScheduler : MonoBehaviour
 			DateTime? steelFullUTC = GetLastGeneratorFullTime(player.Data);
 			if (steelFullUTC.HasValue && (steelFullUTC.Value - nowUTC).TotalSeconds >= values.MinimalSteelNotificationSeconds)
 			{
-				Schedule("SteelFull", null, null, steelFullUTC.Value, NotificationRepeatInterval.NONE);
+				Schedule("SteelFull", steelFullUTC.Value, NotificationRepeatInterval.NONE);
 			}
 		}
 
@@ -118,12 +90,12 @@ public class LocalNotificationScheduler : MonoBehaviour
 			GameData.SpecialEvent specialEvent = GameData.GetNextSpecialEvent(nowUTC);
 			if (specialEvent != null)
 			{
-				Schedule("SpecialEvent", specialEvent.m_NotificationTitleLabel, specialEvent.m_NotificationBodyLabel, specialEvent.m_StartUTC, NotificationRepeatInterval.NONE);
+				Schedule("SpecialEvent", specialEvent.m_StartUTC, NotificationRepeatInterval.NONE);
 			}
 			GameData.BossEvent bossEvent = GameData.GetNextBossEvent(nowUTC);
 			if (bossEvent != null)
 			{
-				Schedule("BossEvent", bossEvent.m_NotificationTitleLabel, bossEvent.m_NotificationBodyLabel, bossEvent.m_StartUTC, NotificationRepeatInterval.NONE);
+				Schedule("BossEvent", bossEvent.m_StartUTC, NotificationRepeatInterval.NONE);
 			}
 		}
 	}
@@ -142,7 +114,7 @@ public class LocalNotificationScheduler : MonoBehaviour
 		DateTime fireUTC = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(collectedEpoch).AddDays(a_Values.GachaNotificationThreshold);
 		if (fireUTC > a_NowUTC)
 		{
-			Schedule("DailyReward", null, null, fireUTC, NotificationRepeatInterval.DAY);
+			Schedule("DailyReward", fireUTC, NotificationRepeatInterval.DAY);
 		}
 	}
 
@@ -172,15 +144,8 @@ public class LocalNotificationScheduler : MonoBehaviour
 		return lastFullUTC;
 	}
 
-	private void Schedule(string a_Name, string a_TitleLabel, string a_BodyLabel, DateTime a_FireUTC, NotificationRepeatInterval a_Repeat)
+	private void Schedule(string a_Name, DateTime a_FireUTC, NotificationRepeatInterval a_Repeat)
 	{
-		ScheduledNotification notification = new ScheduledNotification();
-		notification.m_Name			= a_Name;
-		notification.m_TitleLabel	= a_TitleLabel;
-		notification.m_BodyLabel	= a_BodyLabel;
-		notification.m_FireUTC		= a_FireUTC;
-		notification.m_Repeat		= a_Repeat;
-		m_Scheduled.Add(notification);
 		Debug.Log("Local notification " + a_Name + " at " + a_FireUTC.ToString("u") + (a_Repeat != NotificationRepeatInterval.NONE ? ", repeating every " + a_Repeat : string.Empty));
 	}
 }

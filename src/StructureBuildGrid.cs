@@ -216,13 +216,9 @@ public class StructureBuildGrid : MonoBehaviour
                     c = new Color32(208, 131, 9, 255);
                     break;
                 case EBuildgridType.Occupied:
-                case EBuildgridType.NotSelected:
-                case EBuildgridType.NotSelectedDestructible:
                     c = new Color32(27, 100, 152, 255);
                     break;
                 case EBuildgridType.Valid:
-                case EBuildgridType.Selected:
-                case EBuildgridType.SelectedDestructible:
                     c = new Color32(33, 186, 62, 255);
                     break;
 

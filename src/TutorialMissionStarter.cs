@@ -22,9 +22,6 @@ public static class TutorialMissionStarter
 				MissionLoader.LoadMission(new PVPPlayableMission(opponent, opponentData,
 					ServerAPIUtils.CreateDistrictGeneratorDataFromPlayerData(opponentData), squad, null));
 				break;
-			default:
-				UnityEngine.Debug.LogError("Unknown tutorial mission " + a_Index);
-				break;
 		}
 	}
 

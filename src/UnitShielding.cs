@@ -185,9 +185,7 @@ public class UnitShielding : MonoBehaviour
 			healthDamage = passed + (a_Damage - passed) * m_AbsorbedDamageMultiplier;
 		}
 
-		// Health is an int: long avoids the overflow of int.MaxValue hits.
-		long newHealth = m_Health - (long)Math.Round(healthDamage);
-		SetHealth(newHealth < 0 ? 0 : (int)newHealth);
+		SetHealth(m_Health - Mathf.RoundToInt(healthDamage));
 		return GetSurfaceType(shieldHit);
 	}
 

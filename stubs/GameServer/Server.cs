@@ -1,5 +1,5 @@
-// Stand-in of the game's online server (see README): the HTTP side. POST of JSON under
-// "GunstormService.svc/", answers in the shapes src/RemoteServerAPI.cs parses through LitJson
+// Stand-in of the game's online server (see README): the HTTP side. POST of JSON under the
+// service's ".svc/" path, answers in the shapes src/RemoteServerAPI.cs parses through LitJson
 // (public fields by name, byte[] as Base64, enums and longs as numbers), errors as an HTTP status
 // with the ASFERRORCODE header (src/ASFRequestHandler.cs).
 using System;
@@ -18,7 +18,7 @@ namespace GameServer
 	/// </summary>
 	public sealed class Server
 	{
-		public const string ServicePath = "GunstormService.svc/";
+		private const string c_ServiceSegment = ".svc/";
 
 		private static readonly JsonSerializerOptions s_JsonOptions = new JsonSerializerOptions { IncludeFields = true };
 
@@ -92,7 +92,8 @@ namespace GameServer
 			HttpListenerRequest request = a_Context.Request;
 			HttpListenerResponse response = a_Context.Response;
 			string path = request.Url.AbsolutePath.TrimStart('/');
-			string route = path.StartsWith(ServicePath, StringComparison.Ordinal) ? path.Substring(ServicePath.Length) : null;
+			int service = path.IndexOf(c_ServiceSegment, StringComparison.Ordinal);
+			string route = service < 0 ? null : path.Substring(service + c_ServiceSegment.Length);
 
 			byte[] body;
 			using (MemoryStream stream = new MemoryStream())

@@ -9,8 +9,6 @@ namespace UnityEngine
 
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
-		public static float unscaledTime { get; internal set; }
-		public static float unscaledDeltaTime { get; internal set; }
 		public static int frameCount { get; internal set; }
 		public static float realtimeSinceStartup { get; internal set; }
 
@@ -18,8 +16,6 @@ namespace UnityEngine
 		{
 			get { return deltaTime; }
 		}
-
-		public static float fixedDeltaTime { get; set; }
 
 		public static float timeSinceLevelLoad
 		{
@@ -38,8 +34,6 @@ namespace UnityEngine
 			frameCount++;
 			deltaTime = c_Step * s_TimeScale;
 			time += deltaTime;
-			unscaledDeltaTime = c_Step;
-			unscaledTime += c_Step;
 			realtimeSinceStartup += c_Step;
 		}
 
@@ -47,12 +41,9 @@ namespace UnityEngine
 		{
 			time = 0f;
 			deltaTime = 0f;
-			unscaledTime = 0f;
-			unscaledDeltaTime = 0f;
 			frameCount = 0;
 			realtimeSinceStartup = 0f;
 			s_TimeScale = 1f;
-			fixedDeltaTime = 0.02f;
 		}
 	}
 }

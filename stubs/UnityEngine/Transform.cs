@@ -24,36 +24,22 @@ namespace UnityEngine
 		{
 		}
 
-		public bool hasChanged { get; set; }
-
 		public Vector3 localPosition
 		{
 			get { return m_LocalPosition; }
-			set
-			{
-				m_LocalPosition = value;
-				hasChanged = true;
-			}
+			set { m_LocalPosition = value; }
 		}
 
 		public Quaternion localRotation
 		{
 			get { return m_LocalRotation; }
-			set
-			{
-				m_LocalRotation = value;
-				hasChanged = true;
-			}
+			set { m_LocalRotation = value; }
 		}
 
 		public Vector3 localScale
 		{
 			get { return m_LocalScale; }
-			set
-			{
-				m_LocalScale = value;
-				hasChanged = true;
-			}
+			set { m_LocalScale = value; }
 		}
 
 		public Vector3 localEulerAngles

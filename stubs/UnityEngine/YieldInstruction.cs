@@ -60,11 +60,8 @@ namespace UnityEngine
 			get { return m_IsDone ? 1f : 0f; }
 		}
 
-		public bool allowSceneActivation { get; set; }
-
 		protected AsyncOperation()
 		{
-			allowSceneActivation = true;
 		}
 
 		internal static AsyncOperation Create()

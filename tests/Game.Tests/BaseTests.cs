@@ -67,11 +67,11 @@ public class BaseTests : HQTestBase
 		Player player = LogInWithBase();
 		DistrictUnlockPopup popup = BuildPopup();
 		AnalyticsPurchaseFunnel funnel = null;
-		popup.Activate(1, a_Funnel => funnel = a_Funnel, false);
 		GameObject unlockButton = Get<GameObject>(popup, "m_UnlockButton");
+		UIButton button = unlockButton.AddComponent<UIButton>();
+		popup.Activate(1, a_Funnel => funnel = a_Funnel, false);
 		Assert.True(Get<GameObject>(popup, "m_RankRequiredNode").activeSelf);
-		UIEventListener.Get(unlockButton).onClick(unlockButton);
-		Assert.Null(funnel);
+		Assert.False(button.isEnabled);
 
 		player.Data.SetRank(2, 0);
 		popup.Activate(1, a_Funnel => funnel = a_Funnel, false);

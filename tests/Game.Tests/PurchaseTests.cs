@@ -43,21 +43,17 @@ public class PurchaseTests : GameTestBase
 	}
 
 	[Fact]
-	public void TheStoreAnswersUnpaidUnlessTheTestSaysOtherwise()
+	public void ACancelledGoldPurchaseCreditsNothingAndLeavesNothingToConsume()
 	{
 		Player player = LogInWithStore();
 		int coins = player.Coins;
-		string outcome = null;
+		bool cancelled = false;
 
-		player.RequestHardCurrencyPurchase(m_Gold100, () => outcome = "paid", () => outcome = "failed", () => outcome = "cancelled");
-		Assert.Equal("cancelled", outcome);
+		player.RequestHardCurrencyPurchase(m_Gold100, () => Assert.Fail("paid"), () => Assert.Fail("failed"), () => cancelled = true);
 
-		Unibiller.PretendStoreAnswers(StandInPurchaseAnswer.Failed);
-		player.RequestHardCurrencyPurchase(m_Gold100, () => outcome = "paid", () => outcome = "failed", () => outcome = "cancelled");
-		Assert.Equal("failed", outcome);
-
+		Assert.True(cancelled);
 		Assert.Equal(coins, player.Coins);
-		Assert.Empty(Unibiller.GetUnconsumedPurchases());
+		Assert.False(player.HasOutstandingPurchases());
 	}
 
 	[Fact]

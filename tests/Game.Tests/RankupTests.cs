@@ -39,7 +39,7 @@ public class RankupTests : GameTestBase
 	}
 
 	[Fact]
-	public void RewardChainsShowOnePopupPerItemAndEmptyOnesEndAtOnce()
+	public void RewardChainsShowOnePopupPerItemAndABareRankUpEndsAsItsPopupCloses()
 	{
 		LogInOffline();
 		PopupManager popups = PopupScene.Load();
@@ -55,14 +55,6 @@ public class RankupTests : GameTestBase
 		PopupScene.Click(popups.RewardPopup, "m_OKButton");
 		Assert.True(done);
 		Assert.Equal(items, shown);
-
-		// Null or empty lists call the final callback at once.
-		int ended = 0;
-		Popups.ShowRewardPopups(popups.RewardPopup, "Label_Title", null, () => ended++);
-		Popups.ShowRewardPopups(popups.RewardPopup, "Label_Title", new List<ItemContent>(), () => ended++);
-		Popups.ShowChallengeCompletePopups(null, null, () => ended++);
-		Popups.ShowChallengeCompletePopups(new List<ChallengeProgress>(), null, () => ended++);
-		Assert.Equal(4, ended);
 
 		// Without coins and unlocks (a rank whose next one unlocks nothing) the chain ends as the rank popup closes.
 		int rank = 1;

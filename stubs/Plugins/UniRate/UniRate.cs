@@ -3,7 +3,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The app-rating prompt: what the player answered so far and how often the prompt was shown.
+/// The app-rating prompt: what the player answered so far.
 /// </summary>
 public class UniRate
 {
@@ -29,14 +29,8 @@ public class UniRate
 
 	public float leftRemindDays { get; set; }
 
-	/// <summary>
-	/// How many times the prompt was shown.
-	/// </summary>
-	public int PromptCount { get; private set; }
-
 	public void ShowPrompt()
 	{
-		++PromptCount;
 		Debug.Log("UniRate stand-in: rating prompt shown");
 	}
 }

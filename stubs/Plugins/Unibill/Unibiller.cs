@@ -53,11 +53,6 @@ public static class Unibiller
 	private static readonly List<PurchaseEvent>	s_Unconsumed = new List<PurchaseEvent>();
 	private static int						s_TransactionCount;
 
-	/// <summary>
-	/// How many times the account picker was asked for.
-	/// </summary>
-	public static int AccountPickerRequests { get; private set; }
-
 	public static event Action<UnibillState>	onBillerReady;
 	public static event Action<PurchaseEvent>	onPurchaseCompleteEvent;
 	public static event Action<string>			onPurchaseFailed;
@@ -65,7 +60,6 @@ public static class Unibiller
 
 	public static void showAccountPicker()
 	{
-		++AccountPickerRequests;
 		Debug.Log("Unibiller stand-in: no store accounts to pick from");
 	}
 
