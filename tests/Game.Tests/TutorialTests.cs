@@ -176,6 +176,35 @@ public class TutorialTests : UiTestBase
 		Engine.Tick();
 		Assert.Empty(UnityEngine.Object.FindObjectsOfType(typeof(Guide)));
 
+		// Every guide the game triggers ships as a prefab; those shown in a mission pause it until they close, and
+		// the supply crate's points at the campaign's reward, not the raid's.
+		MissionScenes.HoldMission(player, 1);
+		// (The pause is static: an earlier test's level load may have left it on.)
+		SetStatic(typeof(PauseManager), "m_Paused", false);
+		foreach (Player.EGuides shipped in Enum.GetValues(typeof(Player.EGuides)))
+		{
+			// (Nothing triggers the rank-up guide.)
+			if (shipped == Player.EGuides.None || shipped == Player.EGuides.MainTutorial || shipped == Player.EGuides.RankUp || shipped == Player.EGuides.All)
+			{
+				continue;
+			}
+			TutorialUtils.TriggerGuide(shipped);
+			Guide guide = (Guide)UnityEngine.Object.FindObjectOfType(typeof(Guide));
+			bool inMission = shipped == Player.EGuides.BossBattle || shipped == Player.EGuides.Shields || shipped == Player.EGuides.SupplyCrate;
+			Assert.Equal(inMission ? 0f : 1f, Time.timeScale);
+			if (shipped == Player.EGuides.SupplyCrate)
+			{
+				Assert.False(Get<GameObject>(guide, "m_PvPArrow").activeSelf);
+				Assert.True(Get<GameObject>(guide, "m_CampaignArrow").activeSelf);
+			}
+			Engine.Tick();
+			Click(Popup(guide).transform.Find("Next").gameObject);
+			Assert.True(player.IsGuideCompleted(shipped));
+			Assert.Equal(1f, Time.timeScale);
+			Engine.Tick();
+			Assert.True(guide == null);
+		}
+
 		// Guides switched off in the options: none are offered.
 		TutorialUtils.EnableGuides(false);
 		Assert.False(TutorialUtils.AreGuidesEnabled());
