@@ -16,7 +16,7 @@ public static class StartupSceneHost
 
 	private static readonly List<string> s_LoadedScenes = new List<string>();
 
-	/// <summary>The scenes registered here (StartupScene, the pools scene, the HQ scenes) in the order they loaded since Register.</summary>
+	/// <summary>The scenes registered here (StartupScene, the pools scene, the HQ and attack scenes) in the order they loaded since Register.</summary>
 	public static IList<string> LoadedScenes
 	{
 		get { return s_LoadedScenes; }
@@ -34,7 +34,7 @@ public static class StartupSceneHost
 			s_LoadedScenes.Add(LoadLevelUtil.StartupSceneName);
 			BuildStartupScene(a_ServerURL);
 		});
-		foreach (string name in new string[] { LoadLevelUtil.ObjectPoolsSceneName, LoadLevelUtil.PlayerBaseSceneName, LoadLevelUtil.BaseEditorSceneName })
+		foreach (string name in new string[] { LoadLevelUtil.ObjectPoolsSceneName, LoadLevelUtil.PlayerBaseSceneName, LoadLevelUtil.BaseEditorSceneName, LoadLevelUtil.BaseAttackSceneName })
 		{
 			string scene = name;
 			Engine.RegisterScene(scene, delegate()
@@ -75,8 +75,8 @@ public static class StartupSceneHost
 	}
 
 	/// <summary>
-	/// Loads StartupScene and ticks until a scene other than StartupScene and the pools scene is loaded (for the HQ, both
-	/// of its scenes) or a_MaxFrames pass. Returns the scene reached, or null.
+	/// Loads StartupScene and ticks until a scene other than StartupScene and the pools scene is loaded (for the HQ or
+	/// the tutorial raid, playerbase01 and its additive scene) or a_MaxFrames pass. Returns the scene reached, or null.
 	/// </summary>
 	public static string Run(int a_MaxFrames)
 	{
@@ -95,7 +95,8 @@ public static class StartupSceneHost
 		{
 			return false;
 		}
-		return level != LoadLevelUtil.PlayerBaseSceneName || s_LoadedScenes.Contains(LoadLevelUtil.BaseEditorSceneName);
+		return level != LoadLevelUtil.PlayerBaseSceneName || s_LoadedScenes.Contains(LoadLevelUtil.BaseEditorSceneName)
+			|| s_LoadedScenes.Contains(LoadLevelUtil.BaseAttackSceneName);
 	}
 
 	/// <summary>A game script that is internal to the game's assembly, by name (as a scene names its scripts).</summary>

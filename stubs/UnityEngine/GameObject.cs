@@ -300,10 +300,11 @@ namespace UnityEngine
 			SendMessage(methodName, null, options);
 		}
 
-		/// <summary>Calls the method of that name (public or not, with no or one parameter) on every script of this object.</summary>
+		/// <summary>Calls the method of that name (public or not, with no or one parameter) on every script of this object,
+		/// enabled or not; an inactive object receives nothing, as in Unity.</summary>
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			bool received = Messages.Send(this, methodName, value);
+			bool received = activeInHierarchy && Messages.Send(this, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 			{
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");

@@ -71,9 +71,15 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Awake (once) and OnEnable (if enabled) of a component whose object is active.</summary>
+		/// <summary>Awake (once) and OnEnable (if enabled) of a component whose object is active; an Animation plays
+		/// its default clip if it plays automatically.</summary>
 		public static void Activate(Component a_Component)
 		{
+			Animation animation = a_Component as Animation;
+			if (animation != null && animation.enabled && animation.playAutomatically)
+			{
+				animation.Play();
+			}
 			MonoBehaviour mb = a_Component as MonoBehaviour;
 			if (mb == null)
 			{
@@ -154,6 +160,10 @@ namespace UnityEngine
 
 		public static void EnabledChanged(Behaviour a_Behaviour)
 		{
+			if (a_Behaviour is Animation && a_Behaviour.enabled && a_Behaviour.gameObject.activeInHierarchy && !a_Behaviour.gameObject.m_IsTemplate)
+			{
+				Activate(a_Behaviour);
+			}
 			MonoBehaviour mb = a_Behaviour as MonoBehaviour;
 			if (mb == null || !mb.m_Awoken || mb.m_Destroyed || !mb.gameObject.activeInHierarchy)
 			{

@@ -6,8 +6,8 @@ using Xunit;
 
 /// <summary>
 /// J15 (sync base edits: Player.UpdateBase / RequiredUpdateBase with the BaseUpdateInput diff on the offline
-/// server), J16 (unlock a district: DistrictUnlockPopup, PlayerFunctions.CreateUnlockedDistrictData on District.Init's
-/// grid, Player.UnlockDistrict) and J17 (news, daily gifts and invites: Player.GetNews).
+/// server), J16 (unlock a district in the opened HQ: DistrictUnlocker, DistrictUnlockPopup, the unlocking sequence,
+/// BaseEditor's HQ level-up and structures, Player.UnlockDistrict) and J17 (news, daily gifts and invites: Player.GetNews).
 /// </summary>
 public class BaseTests : HQTestBase
 {
@@ -62,46 +62,38 @@ public class BaseTests : HQTestBase
 	}
 
 	[Fact]
-	public void UnlockingDistrictOneChecksRankThenPaysAndPlacesItsStructures()
+	public void UnlockingDistrictOneChecksRankThenPaysPlacesItsStructuresAndLevelsUpTheHQ()
 	{
-		Player player = LogInWithBase();
-		DistrictUnlockPopup popup = BuildPopup();
-		AnalyticsPurchaseFunnel funnel = null;
-		popup.Activate(1, a_Funnel => funnel = a_Funnel, false);
-		GameObject unlockButton = Get<GameObject>(popup, "m_UnlockButton");
+		PlayerBase playerBase = OpenHQ(string.Empty);
+		Player player = Player.Get();
+		// A tap on district 1's in-world button (InputManager calls it on a raycast hit) offers it; below the district's
+		// rank the offer shows the rank needed.
+		InWorldButton lockedButton = playerBase.Districts[1].GetComponentInChildren<InWorldButton>();
+		DistrictUnlockPopup popup = m_Popups.DistrictUnlockPopup;
+		lockedButton.OnClicked();
+		Assert.True(popup.IsActive());
 		Assert.True(Get<GameObject>(popup, "m_RankRequiredNode").activeSelf);
-		UIEventListener.Get(unlockButton).onClick(unlockButton);
-		Assert.Null(funnel);
 
 		player.Data.SetRank(2, 0);
-		popup.Activate(1, a_Funnel => funnel = a_Funnel, false);
+		lockedButton.OnClicked();
 		Assert.False(Get<GameObject>(popup, "m_RankRequiredNode").activeSelf);
-		UIEventListener.Get(unlockButton).onClick(unlockButton);
-		Assert.NotNull(funnel);
+		PopupScene.Click(popup, "m_UnlockButton");
 		Assert.False(popup.IsActive());
 
-		// BaseEditor.PlayMandatoryDistrictStructureAnimations and DoUnlockDistrictQuery.
-		District district = DistrictOne();
-		DistrictData unlocked = PlayerFunctions.CreateUnlockedDistrictData<Structure>(1, player.Data.GetDestructiblePresetID(1), district.Grid, district.GridFilled);
-		Assert.Equal(new IntVector2(0, 1), unlocked.m_Structures[0].Position);
-		Assert.Equal(GameData.EStructureType.Generator, unlocked.m_Structures[0].StructureType);
-		Assert.Equal(GameData.EStructureType.Roadblock, unlocked.m_Structures[1].StructureType);
-		Assert.Equal(new IntVector2(0, 0), unlocked.m_Structures[1].Position);
-		List<ChallengeProgress> challenges = null;
-		RankUpData rankUp = null;
-		player.UnlockDistrict(new PlayerData(player.Data), null, new DistrictData(unlocked), (a_RankUp, a_Challenges) =>
-		{
-			rankUp = a_RankUp;
-			challenges = a_Challenges;
-		});
-		RunUntil(() => rankUp != null);
-
-		Assert.Equal(2, player.Districts.Count);
+		// The fog, collapse and HQ level-up sequence, then the district's structures and the server's unlock.
+		RunUntil(() => player.Districts.Count == 2, 900);
+		// The level-up clip has run past the swap time and ended: level 1's model alone stands in the socket.
+		Assert.Equal(1, playerBase.HQSocket.childCount);
+		Assert.Equal("HQ1(Clone)", playerBase.HQSocket.GetChild(0).name);
 		Assert.Equal(1000 - GameData.DistrictsMetaData[1].m_Cost, player.Data.m_Credits);
 		Assert.Equal(3, player.Rank);
-		Assert.Equal(3, rankUp.NewRank);
 		StructurePlacement turret = player.Data.m_Districts[0].m_Structures.FindLast(a_Placement => a_Placement.StructureType == GameData.EStructureType.Turret);
 		Assert.Equal(1, turret.Index);
+		List<StructurePlacement> unlocked = player.Data.m_Districts[1].m_Structures;
+		Assert.Equal(GameData.EStructureType.Generator, unlocked[0].StructureType);
+		Assert.Equal(new IntVector2(0, 1), unlocked[0].Position);
+		Assert.Equal(GameData.EStructureType.Roadblock, unlocked[1].StructureType);
+		Assert.Equal(new IntVector2(0, 0), unlocked[1].Position);
 		Assert.Contains("<DistrictID>1</DistrictID>", File.ReadAllText(SaveFile));
 	}
 
@@ -128,13 +120,5 @@ public class BaseTests : HQTestBase
 		Assert.Single(allies);
 		Assert.Equal(5, invites);
 		Assert.False(player.HasNews);
-	}
-
-	private static DistrictUnlockPopup BuildPopup()
-	{
-		DistrictUnlockPopup popup = null;
-		Engine.RegisterScene("popup", () => popup = new GameObject("DistrictUnlockPopup").AddComponent<DistrictUnlockPopup>());
-		Application.LoadLevelAdditive("popup");
-		return popup;
 	}
 }

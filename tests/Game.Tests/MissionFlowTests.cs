@@ -180,11 +180,12 @@ public class MissionFlowTests : PauseTestBase
 	{
 		Player player = LogInOffline();
 		MenuBase menu = MissionScenes.LoadMenu();
-		PauseScreen pause = menu.GetScreen<PauseScreen>();
 		InputManager input = GameObject.Find("PauseManager").GetComponent<InputManager>();
 		CampaignPlayableMission mission = MissionScenes.HoldMission(player, 1);
 		float scale = Time.timeScale;
 
+		// HudScreen's pause button.
+		PauseScreen pause = menu.GoToScreen<PauseScreen>();
 		pause.PauseGame();
 		Assert.True(PauseManager.IsPaused());
 		Assert.Equal(0f, Time.timeScale);

@@ -72,4 +72,18 @@ public class StartupTests : IDisposable
 		Assert.Contains(LoadLevelUtil.BaseEditorSceneName, StartupSceneHost.LoadedScenes);
 		Assert.Null(MissionLoader.CurrentMission);
 	}
+
+	[Fact]
+	public void SaveAtThePvPBriefingStartsTheTutorialRaid()
+	{
+		string save = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "Player.AllTutorialStages.xml"));
+		File.WriteAllText(Path.Combine(s_DataPath, "Player.xml"), save.Replace(">All<", ">TutorialStart CoreGame Fusion Fuel Mission01 District01 Foundry PvPBriefing<"));
+		StartupSceneHost.Register(null);
+
+		string reached = StartupSceneHost.Run(c_MaxFrames);
+
+		Assert.Equal(LoadLevelUtil.PlayerBaseSceneName, reached);
+		Assert.Contains(LoadLevelUtil.BaseAttackSceneName, StartupSceneHost.LoadedScenes);
+		Assert.IsType<PVPPlayableMission>(MissionLoader.CurrentMission);
+	}
 }
