@@ -4,12 +4,13 @@ using Xunit;
 /// <summary>
 /// J44: a boss-event stage in its mission: the boss on its slot with its shield and abilities, the squad starting
 /// in the standoff; when the standoff starts, the spawners send their minions one at a time (a kill counts and
-/// brings the next), the boss aims its ability at a squad unit, and the boss's death gives its credits and victory.
+/// brings the next), the boss aims its ability at a squad unit, and the boss's death gives its credits and victory;
+/// the next stage then loads with its own boss.
 /// </summary>
 public class BossTests : PauseTestBase
 {
 	[Fact]
-	public void BossFightSpawnsMinionsInTurnAimsAbilitiesAndPaysOnTheBossDeath()
+	public void BossFightSpawnsMinionsInTurnAimsAbilitiesAndPaysOnTheBossDeathThenStageTwoLoads()
 	{
 		Player player = LogInOffline();
 		player.CompleteTutorialStage(Player.ETutorialStages.PvPMission);
@@ -59,5 +60,13 @@ public class BossTests : PauseTestBase
 		Assert.Equal(credits + manager.BossCreditsReward, squad.AccumulatedUnitCredits);
 		// The fight's end takes the living minion with it.
 		Assert.True(next.UnitShielding.IsDead);
+
+		// Stage 2 loads with its boss, 901, its turrets and the two abilities its definition lists.
+		AttackScenes.Load(new EventPlayableMission(bossEvent, 2, MissionScenes.SquadOf(player), null, null));
+		boss = ((BossSlot)Object.FindObjectOfType(typeof(BossSlot))).SpawnedUnit;
+		Assert.Equal(901, boss.AvailableUnit.m_UnitDefinition.m_UnitID);
+		Assert.Equal(2, boss.GetComponentsInChildren<Turret>().Length);
+		Assert.NotNull(boss.GetComponentInChildren<RocketAbility>());
+		Assert.NotNull(boss.GetComponentInChildren<LineAbility>());
 	}
 }

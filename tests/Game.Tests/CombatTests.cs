@@ -2,8 +2,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J40, J42, J43: units made by UnitCreator from the Units/* prefabs on a mission's unit slot, their turrets and
-/// targeting, and damage through UnitShielding (shields, damage modes, attack-type multipliers, death once).
+/// J40, J42, J43: units made by UnitCreator from the Units/* prefabs on a mission's unit slot and as the squad makes
+/// them, their turrets and targeting, a volley of pooled projectiles at a unit entering range, and damage through
+/// UnitShielding (shields, damage modes, attack-type multipliers, death once).
 /// </summary>
 public class CombatTests : GameTestBase
 {
@@ -24,12 +25,13 @@ public class CombatTests : GameTestBase
 	}
 
 	[Fact]
-	public void AnEnemyOnItsSlotGetsScaledHealthRangeAndOneTurretPerSocket()
+	public void AnEnemyOnItsSlotGetsScaledHealthAndTurretsThatFireAtAUnitEnteringItsRange()
 	{
 		Player player = LogInOffline();
 		CampaignPlayableMission mission = MissionScenes.HoldMission(player, 1);
 		AvailableUnit enemy;
-		Assert.True(mission.GetAvailableUnitOnSlot(0, out enemy));
+		// Slot 1 holds a rockets unit: its targeting needs no line of sight (a raycast, which finds nothing here).
+		Assert.True(mission.GetAvailableUnitOnSlot(1, out enemy));
 
 		Unit unit = SpawnEnemy(enemy);
 		Engine.Tick();
@@ -47,6 +49,60 @@ public class CombatTests : GameTestBase
 		Turret[] guns = turrets.GetComponentsInChildren<Turret>();
 		Assert.Equal(new[] { "Turret1", "Turret2" }, System.Array.ConvertAll(guns, a_Gun => a_Gun.name));
 		Assert.NotNull(unit.AIController.TargetingBehaviour);
+
+		// Tier-2 units as the squad creates them, ahead of the enemy: model, weapon, shield and ability from their own prefabs.
+		GameObject created = null;
+		foreach (int id in new[] { 11, 810 })
+		{
+			GameData.UnitDefinition definition;
+			Assert.True(GameData.FindUnitDefinitionForUnitID(id, out definition));
+			created = null;
+			GameObject squadSlot = new GameObject("SquadSlot");
+			squadSlot.transform.position = new Vector3(0f, 0f, 15f);
+			CoroutineExecutor.Get().StartCoroutine(UnitCreator.CreatePlayerUnit(AvailableUnit.CreateWithLevel(definition, 1, -1), squadSlot, a_Unit => created = a_Unit));
+			RunUntil(() => created != null);
+			Assert.Equal(2, created.GetComponentsInChildren<Turret>().Length);
+			Assert.NotNull(created.GetComponentInChildren<Ability>());
+			Assert.NotNull(created.GetComponentInChildren<Shield>());
+		}
+
+		// J42: unit 810 enters the enemy's range (the trigger that physics would send); the enemy takes it as its
+		// target and at its first volley each turret fires a projectile of its weapon's prefab from the pools.
+		ObjectPool[] pools = LoadPools("Projectiles/Bullet", "Effects/MuzzleFlash");
+		Collider collider = created.AddComponent<SphereCollider>();
+		unit.AIController.transform.Find("MaxRangeCollider").SendMessage("OnTriggerEnter", collider);
+		RunUntil(() => pools[0].UsedObjects.Count == 2, 100);
+		Assert.Equal(2, pools[1].UsedObjects.Count);
+		Engine.Tick();
+		foreach (Projectile projectile in pools[0].UsedObjects)
+		{
+			Assert.Equal(Mathf.RoundToInt(guns[0].BaseDamage), projectile.Damage);
+			Assert.True(projectile.transform.position.z > 0f);
+		}
+	}
+
+	/// <summary>The object_pools scene, loaded as the start-up loads it, with a pool of two copies of each shipped prefab.</summary>
+	private static ObjectPool[] LoadPools(params string[] a_Prefabs)
+	{
+		ObjectPool[] pools = new ObjectPool[a_Prefabs.Length];
+		Engine.RegisterScene(LoadLevelUtil.ObjectPoolsSceneName, delegate()
+		{
+			for (int p = 0; p < pools.Length; p++)
+			{
+				pools[p] = new GameObject("Pool").AddComponent<ObjectPool>();
+				pools[p].PoolablePrefab = (GameObject)Resources.Load(a_Prefabs[p]);
+				VGPoolableObject[] objects = new VGPoolableObject[2];
+				for (int i = 0; i < objects.Length; i++)
+				{
+					objects[i] = ((GameObject)Object.Instantiate(pools[p].PoolablePrefab)).GetComponent<VGPoolableObject>();
+					objects[i].transform.parent = pools[p].transform;
+				}
+				Set(pools[p], "m_PoolObjects", objects);
+			}
+		});
+		Application.LoadLevelAdditive(LoadLevelUtil.ObjectPoolsSceneName);
+		Engine.Tick();
+		return pools;
 	}
 
 	[Fact]
