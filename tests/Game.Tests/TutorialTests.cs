@@ -4,8 +4,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J57 (the tutorial missions: TutorialMissionStarter 1 and 2 through MissionLoader to their scenes, the stages
-/// saved to TutorialV1), J58 (finishing the tutorial: TutorialUtils.CompleteTutorial with LoginPopup name entry,
+/// J57 (the tutorial missions: TutorialMissionStarter 1 and 2 through MissionLoader to their scenes, 0 in its route
+/// scene with the first step of the shipped CoreGameTutorial, the stages saved to TutorialV1), J58 (the HQ opened
+/// with the tutorial pending starts the shipped MenusTutorial; finishing the tutorial:
+/// TutorialUtils.CompleteTutorial with LoginPopup name entry,
 /// Rename and CompleteTutorial on the offline server) and J59 (one-step guides: the guide queue, the
 /// "Tutorial/Guides/name" prefab, TutorialGlowButton).
 /// </summary>
@@ -31,7 +33,7 @@ public class TutorialTests : UiTestBase
 	}
 
 	[Fact]
-	public void TutorialMissionsLoadTheFirstCampaignMissionAndTheScriptedRaid()
+	public void TutorialMissionsLoadTheFirstCampaignMissionTheScriptedRaidAndTheCoreTutorial()
 	{
 		Player player = LogInOffline();
 		LoadTexts();
@@ -52,6 +54,23 @@ public class TutorialTests : UiTestBase
 		Assert.Equal(Localization.Localize(scripted.m_Name), raid.OpponentUserName);
 		Assert.Equal(scripted.m_Rank, raid.OpponentRank);
 		RunUntil(() => Application.loadedLevelName == LoadLevelUtil.PlayerBaseSceneName, 3000);
+
+		// Mission 0 in its route scene: the shipped CoreGameTutorial starts its first step (Intro) over the paused play;
+		// the step halves the standoff enemy's health. Closing its popup resumes play.
+		AttackScenes.Register(scene);
+		// StartupScreen loads the story screens for a player before the core-game stage.
+		LoadingScreen.Get().LoadTutorialScreens();
+		TutorialMissionStarter.StartTutorialMission(0);
+		RunUntil(() => Mission.CurrentMission != null && Mission.CurrentMission.Squad != null && !LoadLevelUtil.CurrentlyLoading, 300);
+		Transform tutorial = ((CoreGameTutorial)UnityEngine.Object.FindObjectOfType(typeof(CoreGameTutorial))).transform;
+		Assert.True(tutorial.Find("Intro/Popup").gameObject.activeInHierarchy);
+		Assert.True(tutorial.Find("Blocker").gameObject.activeSelf);
+		Assert.True(PauseManager.IsPaused());
+		Unit standoff = Assert.Single(Mission.CurrentMission.Squad.StandoffEnemies);
+		Assert.Equal(Mathf.CeilToInt(standoff.AvailableUnit.Health * GameData.GameValues.StandoffHPMultiplier) / 2, standoff.UnitShielding.MaxHealth);
+		Engine.Tick();
+		Click(tutorial.Find("Intro/Popup/Next").gameObject);
+		Assert.False(PauseManager.IsPaused());
 
 		// The stage the tutorial completes at the raid's score screen goes to the tutorial save.
 		player.CompleteTutorialStage(Player.ETutorialStages.PvPMission);
@@ -111,7 +130,7 @@ public class TutorialTests : UiTestBase
 	}
 
 	[Fact]
-	public void HqTutorialSetsFusionCreditsAndTheScriptedOpponent()
+	public void HqTutorialSetsFusionCreditsAndTheScriptedOpponentAndStartsWhenTheHQOpens()
 	{
 		Player player = LogInOffline();
 		LoadTexts();
@@ -134,6 +153,23 @@ public class TutorialTests : UiTestBase
 		}
 		// The loot counts the stealable credits and, on top, the base's structures and units.
 		Assert.True(opponent.AvailableCredits > MathFunctions.GetPercent(scripted.m_Credits, GameData.GameValues.PVPHQStealPercentage));
+
+		// The HQ as J13 opens it, on a save past the core-game mission: BaseEditor.Start runs the shipped MenusTutorial,
+		// which turns pinch zoom off and shows the first popup of its first step (GoToFuse) over the blocker.
+		using (HQOpenTests hq = new HQOpenTests())
+		{
+			hq.OpenHQ(string.Empty, "None", "TutorialStart CoreGame");
+			Transform tutorial = ((MenusTutorial)UnityEngine.Object.FindObjectOfType(typeof(MenusTutorial))).transform;
+			Assert.True(tutorial.Find("GoToFuse/Popup0").gameObject.activeInHierarchy);
+			Assert.True(tutorial.Find("Blocker").gameObject.activeSelf);
+			BaseEditor editor = (BaseEditor)UnityEngine.Object.FindObjectOfType(typeof(BaseEditor));
+			Assert.False(editor.GetComponent<InputManager>().EnablePinch);
+			// Its highlight selects the captain and the step's second popup follows.
+			Engine.Tick();
+			tutorial.Find("GoToFuse/Popup0/Highlight").SendMessage("OnPress", true);
+			Assert.True(tutorial.Find("GoToFuse/Popup1").gameObject.activeInHierarchy);
+			Assert.IsType<StructureUnitSlot>(editor.TutorialSelectedStructure());
+		}
 	}
 
 	[Fact]
