@@ -106,13 +106,14 @@ public abstract class HQTestBase : GameTestBase
 	}
 
 	/// <summary>Starts the game from StartupScene on the saved player; its LoadHQ loads playerbase01 then base_editor
-	/// (built here); runs frames until BaseEditor.Start has loaded the base.</summary>
-	protected PlayerBase OpenHQ(string a_SaveExtras, string a_Guides = "MainTutorial")
+	/// (built here); runs frames until BaseEditor.Start has loaded the base. J58 opens it with the tutorial pending.</summary>
+	internal PlayerBase OpenHQ(string a_SaveExtras, string a_Guides = "MainTutorial", string a_Stages = "All")
 	{
 		BaseEditor.ResetState();
 		// The saved player (named, as the tutorial leaves it) with the test's extra fields.
 		string save = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "Player.HQ.xml"));
 		save = save.Replace("<Rank>", "<Name>Commander</Name>" + a_SaveExtras + "<Rank>");
+		save = save.Replace(">All</CompletedTutorialStages>", ">" + a_Stages + "</CompletedTutorialStages>");
 		File.WriteAllText(SaveFile, save.Replace("<CompletedGuides>MainTutorial<", "<CompletedGuides>" + a_Guides + "<"));
 		StartupSceneHost.Register(null);
 		PlayerBase playerBase = null;
