@@ -45,6 +45,10 @@ namespace UnityEngine
 					{
 						f.SetValue(copy, CopyValue(f.GetValue(c), map, 0));
 					}
+					if (c is MonoBehaviour)
+					{
+						((MonoBehaviour)copy).m_NoneFields = ((MonoBehaviour)c).m_NoneFields;
+					}
 					Behaviour behaviour = c as Behaviour;
 					if (behaviour != null)
 					{

@@ -8,8 +8,9 @@ using System.Reflection;
 namespace UnityEngine
 {
 	/// <summary>For scripts of a built scene or an instantiated prefab: each serialized GameObject or Component reference
-	/// still null gets a blank child GameObject named after the field (carrying that component); such arrays and lists
-	/// become empty, strings empty, [Serializable] class fields new instances (filled the same way).</summary>
+	/// still null (unless its prefab sets it to null: None) gets a blank child GameObject named after the field (carrying
+	/// that component); such arrays and lists become empty, strings empty, [Serializable] class fields new instances
+	/// (filled the same way).</summary>
 	internal static class Placeholders
 	{
 		private const int c_MaxDepth = 1;
@@ -46,6 +47,11 @@ namespace UnityEngine
 			{
 				Type type = f.FieldType;
 				object value = f.GetValue(a_Target);
+				MonoBehaviour script = a_Target as MonoBehaviour;
+				if (value == null && script != null && script.m_NoneFields != null && script.m_NoneFields.Contains(f.Name))
+				{
+					continue;
+				}
 				if (value == null)
 				{
 					if (type == typeof(string))

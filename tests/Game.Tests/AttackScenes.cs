@@ -33,6 +33,9 @@ internal static class AttackScenes
 			camera.AddComponent<Camera>();
 			Mission mission = new GameObject("Mission").AddComponent<Mission>();
 			Set(mission, "m_RouteDescription", route);
+			// The splines that a raid's scene (base_attack) holds: a PvP mission plays them instead of the route's.
+			Set(mission, "m_CameraSpline", ((GameObject)Object.Instantiate(Resources.Load("Splines/Route01Camera"))).GetComponent<SplinePlayer>());
+			Set(mission, "m_SquadSpline", ((GameObject)Object.Instantiate(Resources.Load("Splines/Route01Squad"))).GetComponent<SplinePlayer>());
 		});
 		Engine.RegisterScene(c_GameplayScene, delegate() { BuildGameplay(a_Boss); });
 	}

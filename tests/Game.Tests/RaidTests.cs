@@ -3,12 +3,13 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J45 (logic part): a raid on a matchmade opponent's base started on the offline server (the opponent's data and
-/// raid districts), then finished through Player.MissionCompleted (FinishPVP): the stolen, structure and unit
-/// credits are paid, a lost raid keeps AttackLostCreditsPercentage of them. The base, its routes and the silo
-/// stealing are scene objects of the attack (playerbase01 + base_attack) that stay unrun here.
+/// J45: a raid on a matchmade opponent's base started on the offline server (the opponent's data and raid
+/// districts), loaded as the mission loads it (the opponent's base in playerbase01 with its structures from their
+/// prefabs, under base_attack), then finished through Player.MissionCompleted (FinishPVP): the stolen, structure and
+/// unit credits are paid, a lost raid keeps AttackLostCreditsPercentage of them. The routes and the silo stealing
+/// stay unrun here.
 /// </summary>
-public class RaidTests : GameTestBase
+public class RaidTests : HQTestBase
 {
 	private static PVPPlayableMission StartRaid(Player a_Player)
 	{
@@ -33,14 +34,21 @@ public class RaidTests : GameTestBase
 	}
 
 	[Fact]
-	public void RaidPaysEveryStolenCreditAndALostRaidItsShare()
+	public void RaidLoadsTheOpponentsBaseThenPaysEveryStolenCreditAndALostRaidItsShare()
 	{
-		Player player = LogInOffline();
-		player.CompleteGuide(Player.EGuides.MainTutorial);
+		Player player = LogInWithBase();
 		PVPPlayableMission raid = StartRaid(player);
 		Assert.NotNull(raid.OpponentPlayerData);
 		Assert.NotNull(raid.RaidDistricts);
 		int credits = player.Credits;
+
+		// The opponent's base, loaded under the raid scene as the mission loads it.
+		PlayerBase playerBase = null;
+		Engine.RegisterScene(LoadLevelUtil.PlayerBaseSceneName, () => playerBase = NewPlayerBase(-80));
+		AttackScenes.Register(LoadLevelUtil.BaseAttackSceneName);
+		AttackScenes.Load(raid);
+		Assert.Equal(3, playerBase.HQDistrict.Structures.Count);
+		Assert.All(playerBase.HQDistrict.Structures, a_Structure => Assert.NotNull(a_Structure.UnitShielding.HealthBar));
 
 		Finish(player, raid, true);
 		Assert.Equal(credits + 200, player.Credits);
