@@ -110,8 +110,8 @@ public abstract class HQTestBase : GameTestBase
 	internal PlayerBase OpenHQ(string a_SaveExtras, string a_Guides = "MainTutorial", string a_Stages = "All")
 	{
 		BaseEditor.ResetState();
-		// The saved player (named, as the tutorial leaves it) with the test's extra fields.
-		string save = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "Player.HQ.xml"));
+		// The saved player (the test's own save if it wrote one; named, as the tutorial leaves it) with the test's extra fields.
+		string save = File.ReadAllText(File.Exists(SaveFile) ? SaveFile : Path.Combine(AppContext.BaseDirectory, "Data", "Player.HQ.xml"));
 		save = save.Replace("<Rank>", "<Name>Commander</Name>" + a_SaveExtras + "<Rank>");
 		save = save.Replace(">All</CompletedTutorialStages>", ">" + a_Stages + "</CompletedTutorialStages>");
 		File.WriteAllText(SaveFile, save.Replace("<CompletedGuides>MainTutorial<", "<CompletedGuides>" + a_Guides + "<"));
@@ -190,6 +190,7 @@ public abstract class HQTestBase : GameTestBase
 		Deep(gold, "m_ShopItemInfo");
 		Set(m_Popups, "m_GoldPurchasedPopup", gold);
 		Set(m_Popups, "m_ChallengeCompletePopup", PopupScene.Closed<ChallengeCompletePopup>("ChallengeCompletePopup"));
+		Set(m_Popups, "m_SpendHCPopup", PopupScene.Closed<SpendHCPopup>("SpendHCPopup"));
 		Set(m_Popups, "m_DistrictUnlockPopup", PopupScene.Closed<DistrictUnlockPopup>("DistrictUnlockPopup"));
 
 		GameObject menuObject = new GameObject("BaseEditorMenu");
