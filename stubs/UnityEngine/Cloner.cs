@@ -45,10 +45,7 @@ namespace UnityEngine
 					{
 						f.SetValue(copy, CopyValue(f.GetValue(c), map, 0));
 					}
-					if (c is MonoBehaviour)
-					{
-						((MonoBehaviour)copy).m_NoneFields = ((MonoBehaviour)c).m_NoneFields;
-					}
+					Placeholders.CopyNone(c, copy);
 					Behaviour behaviour = c as Behaviour;
 					if (behaviour != null)
 					{
@@ -151,6 +148,7 @@ namespace UnityEngine
 				{
 					f.SetValue(copy, CopyValue(f.GetValue(a_Value), a_Map, a_Depth + 1));
 				}
+				Placeholders.CopyNone(a_Value, copy);
 				return copy;
 			}
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))

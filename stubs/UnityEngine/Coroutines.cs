@@ -45,6 +45,14 @@ namespace UnityEngine
 			if (!more || a_Coroutine.m_Done)
 			{
 				Finish(a_Coroutine);
+				// As in Unity, a coroutine that waits for this one goes on in the same frame.
+				foreach (Coroutine waiting in s_Running.ToArray())
+				{
+					if (waiting.m_WaitFor == a_Coroutine && !waiting.m_Done && !waiting.m_Owner.m_Destroyed && Time.frameCount >= waiting.m_ResumeFrame)
+					{
+						Step(waiting);
+					}
+				}
 				return;
 			}
 			object current = a_Coroutine.m_Routine.Current;

@@ -10,8 +10,6 @@ namespace UnityEngine
 		internal bool m_Awoken;
 		internal bool m_Started;
 		internal bool m_EnableCalled;
-		/// <summary>References that a prefab sets to null (None in Unity): placeholders leave them null.</summary>
-		internal System.Collections.Generic.HashSet<string> m_NoneFields;
 
 		/// <summary>Runs the routine up to its first yield now and then once a frame (or when what it waits for is done).</summary>
 		public Coroutine StartCoroutine(IEnumerator routine)

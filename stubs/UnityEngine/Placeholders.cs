@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -14,6 +15,24 @@ namespace UnityEngine
 	internal static class Placeholders
 	{
 		private const int c_MaxDepth = 1;
+
+		/// <summary>The references that a prefab sets to null (None in Unity), by script or [Serializable] instance.</summary>
+		private static readonly ConditionalWeakTable<object, HashSet<string>> s_None = new ConditionalWeakTable<object, HashSet<string>>();
+
+		public static void MarkNone(object a_Target, string a_Field)
+		{
+			s_None.GetOrCreateValue(a_Target).Add(a_Field);
+		}
+
+		/// <summary>A copy keeps the original's None references.</summary>
+		public static void CopyNone(object a_Original, object a_Copy)
+		{
+			HashSet<string> none;
+			if (s_None.TryGetValue(a_Original, out none) && !a_Copy.GetType().IsValueType)
+			{
+				s_None.AddOrUpdate(a_Copy, none);
+			}
+		}
 
 		/// <summary>Fills the scripts of the list; placeholders' own scripts, appended to it, are filled too, to a few levels.</summary>
 		public static void Fill(List<Component> a_Components)
@@ -47,8 +66,8 @@ namespace UnityEngine
 			{
 				Type type = f.FieldType;
 				object value = f.GetValue(a_Target);
-				MonoBehaviour script = a_Target as MonoBehaviour;
-				if (value == null && script != null && script.m_NoneFields != null && script.m_NoneFields.Contains(f.Name))
+				HashSet<string> none;
+				if (value == null && s_None.TryGetValue(a_Target, out none) && none.Contains(f.Name))
 				{
 					continue;
 				}

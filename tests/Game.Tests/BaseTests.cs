@@ -89,6 +89,12 @@ public class BaseTests : HQTestBase
 		Assert.Equal(3, player.Rank);
 		StructurePlacement turret = player.Data.m_Districts[0].m_Structures.FindLast(a_Placement => a_Placement.StructureType == GameData.EStructureType.Turret);
 		Assert.Equal(1, turret.Index);
+		// The new HQ turret is set up (StructureTurret.OnInit: its gun on the model's socket) before its AI starts, which
+		// then gets its range trigger.
+		List<Structure> turrets;
+		Assert.True(playerBase.HQDistrict.FindStructures(GameData.EStructureType.Turret, out turrets));
+		Assert.NotNull(turrets[0].GetComponentInChildren<Turret>());
+		Assert.NotNull(turrets[0].transform.Find("AI/MaxRangeCollider"));
 		List<StructurePlacement> unlocked = player.Data.m_Districts[1].m_Structures;
 		Assert.Equal(GameData.EStructureType.Generator, unlocked[0].StructureType);
 		Assert.Equal(new IntVector2(0, 1), unlocked[0].Position);

@@ -72,6 +72,15 @@ public class TutorialTests : UiTestBase
 		Click(tutorial.Find("Intro/Popup/Next").gameObject);
 		Assert.False(PauseManager.IsPaused());
 
+		// Mission 1 with the core-game stage done: the tutorial skips that stage's steps and waits, with play running,
+		// in its step without an object (PreRPSWait) for the standoff.
+		player.CompleteTutorialStage(Player.ETutorialStages.CoreGame);
+		TutorialMissionStarter.StartTutorialMission(1);
+		RunUntil(() => Mission.CurrentMission != null && Mission.CurrentMission.Squad != null && !LoadLevelUtil.CurrentlyLoading, 300);
+		Engine.Tick();
+		Assert.NotNull(UnityEngine.Object.FindObjectOfType(typeof(CoreGameTutorial)));
+		Assert.False(PauseManager.IsPaused());
+
 		// The stage the tutorial completes at the raid's score screen goes to the tutorial save.
 		player.CompleteTutorialStage(Player.ETutorialStages.PvPMission);
 		Assert.True(player.IsTutorialStageCompleted(Player.ETutorialStages.PvPMission));
