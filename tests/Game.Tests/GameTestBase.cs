@@ -81,6 +81,24 @@ public abstract class GameTestBase : IDisposable
 	/// <summary>
 	/// Ticks the engine until the condition holds; fails the test when it does not within the frames.
 	/// </summary>
+	/// <summary>What the game logs while a_Action runs; the log is written on to the console too.</summary>
+	protected static string CaptureLog(Action a_Action)
+	{
+		StringWriter log = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(log);
+		try
+		{
+			a_Action();
+		}
+		finally
+		{
+			Console.SetOut(console);
+			console.Write(log.ToString());
+		}
+		return log.ToString();
+	}
+
 	protected static void RunUntil(Func<bool> a_Done, int a_MaxFrames = 600)
 	{
 		Assert.True(Engine.RunUntil(a_Done, a_MaxFrames), "the engine ran out of frames");

@@ -63,20 +63,13 @@ public class OptionsTests : UiTestBase
 		Assert.Equal(0, PlayerPrefs.GetInt("EnabledGuides", 1));
 		Assert.False(TutorialUtils.IsGuidesFlagEnabled());
 
-		StringWriter log = new StringWriter();
-		TextWriter console = Console.Out;
-		Console.SetOut(log);
-		try
+		string log = CaptureLog(() =>
 		{
 			Click(Get<Button3D>(m_Options, "m_PrivacyPolicyButton").gameObject);
 			Click(Get<Button3D>(m_Options, "m_CustomerSupportButton").gameObject);
-		}
-		finally
-		{
-			Console.SetOut(console);
-		}
-		Assert.Contains("Application.OpenURL: " + GameData.OptionsScreenURLs.PrivacyPolicyURL, log.ToString());
-		Assert.Contains("Application.OpenURL: " + GameData.OptionsScreenURLs.CustomerSupportURL, log.ToString());
+		});
+		Assert.Contains("Application.OpenURL: " + GameData.OptionsScreenURLs.PrivacyPolicyURL, log);
+		Assert.Contains("Application.OpenURL: " + GameData.OptionsScreenURLs.CustomerSupportURL, log);
 
 		Click(Get<GameObject>(m_Options, "m_NotificationsButton"));
 		Assert.True(m_Notifications.IsActive());
