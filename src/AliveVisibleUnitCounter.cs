@@ -29,8 +29,8 @@ public class AliveVisibleUnitCounter
     }
 
     /// <summary>
-    /// Every registered unit must have a UnitShielding component. The count starts at zero, so a
-    /// unit already visible at registration is counted only after its next visibility change.
+    /// Every registered unit must have a UnitShielding component. A unit already visible at
+    /// registration is counted immediately.
     /// </summary>
     public void RegisterUnit(Unit a_Unit)
     {
@@ -38,6 +38,11 @@ public class AliveVisibleUnitCounter
 
         a_Unit.VisibilityChecker.VisibilityChangedEvent += VisibilityChanged;
         unitShielding.EventUnitDied += UnitDied;
+
+        if (a_Unit.VisibilityChecker.Visible)
+        {
+            UnitCount++;
+        }
     }
 
     void VisibilityChanged(bool a_Visible)
