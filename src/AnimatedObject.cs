@@ -74,6 +74,7 @@ public sealed class AnimatedObject : MonoBehaviour
 	private SplinePlayer 				m_Owner 			= null;
 	private List<AnimationState> 	m_AnimationStates 	= null;
 	private int 					m_CurrentAnimationIndex = -1;
+	private int 					m_StartAnimationIndex = 0;
 	private Animation 				m_Animation 		= null;
 
 	float 							m_SpeedBeforeStop = 0f;
@@ -136,9 +137,10 @@ public sealed class AnimatedObject : MonoBehaviour
 			// clips never hand over to another clip.
 			l_State.wrapMode = 	a_SplineAnimations[i].m_Loop ? WrapMode.Loop : WrapMode.ClampForever;
 		}
-		// Steps back one so that the PlayNext in Play advances onto the clip that contains the
-		// offset. With a zero offset this gives -1, and Play starts clip 0.
-		m_CurrentAnimationIndex--;
+		// The clip that contains the offset is kept for Play, which steps onto it; until then no
+		// clip is current.
+		m_StartAnimationIndex = Mathf.Min( m_CurrentAnimationIndex, a_SplineAnimations.Length - 1 );
+		m_CurrentAnimationIndex = -1;
 
 		m_AnimationStates = new List<AnimationState>();
 		foreach( AnimationState state in m_Animation ) {
@@ -167,8 +169,13 @@ public sealed class AnimatedObject : MonoBehaviour
 	{
 		if ( m_IsPlaying == false ) {
 			if ( CurrentAnimationState == null ) {
+				m_CurrentAnimationIndex = m_StartAnimationIndex - 1;
 				PlayNext();
-				CurrentAnimationState.time = m_TimeOffset;
+				var l_Offset = m_TimeOffset;
+				for ( var i = 0; i < m_CurrentAnimationIndex; ++i ) {
+					l_Offset -= m_AnimationStates[i].length;
+				}
+				CurrentAnimationState.time = l_Offset;
 			}
 			else {
 				CurrentAnimationState.speed = m_SpeedBeforeStop;
@@ -183,7 +190,7 @@ public sealed class AnimatedObject : MonoBehaviour
 	private void Update()
 	{
 		if ( CurrentAnimationState != null && m_IsPlaying ) {
-			if ( (!CurrentAnimationState.enabled || CurrentAnimationState.normalizedTime >= 1f) && CurrentAnimationState.wrapMode != WrapMode.Loop ) {
+			if ( (!CurrentAnimationState.enabled || (Speed > 0f ? CurrentAnimationState.normalizedTime >= 1f : CurrentAnimationState.normalizedTime <= 0f)) && CurrentAnimationState.wrapMode != WrapMode.Loop ) {
 				if ( Speed > 0f ) {
 					if ( !PlayNext() && OnFinishedPlaying != null ) {
 						OnFinishedPlaying();
