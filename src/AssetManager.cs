@@ -241,10 +241,9 @@ public class AssetManager : MonoBehaviour
                                     loadedAsset = (loadedAsset as GameObject).GetComponent(typeToLoad);
                                 }
                                 
-                                // Dictionary.Add throws if the key was cached meanwhile, for
-                                // example by a parallel load through a different path sharing this
-                                // file name.
-                                m_LoadedAssetHash.Add (assetNameToLoad, new CachedAsset(loadedAsset, a_KeepForGamePhase));
+                                // The indexer replaces an entry cached meanwhile, for example by a
+                                // parallel load through a different path sharing this file name.
+                                m_LoadedAssetHash[assetNameToLoad] = new CachedAsset(loadedAsset, a_KeepForGamePhase);
                                 
                                 if (loadFromContainer) {
                                     loadedAsset = TryLoadFromObjectContainer(loadedAsset as ObjectContainer, Path.GetFileName(a_AssetName));
@@ -277,6 +276,20 @@ public class AssetManager : MonoBehaviour
                             }
                         }
                     );
+                }
+                else if (loadFromContainer)
+                {
+                	// Each queued container caller picks its own entry from the cached container.
+                	requests.AddRequest<UnityEngine.Object>(delegate(UnityEngine.Object a_Asset)
+                	{
+                		CachedAsset container;
+                		T entry = null;
+                		if (m_LoadedAssetHash.TryGetValue(assetNameToLoad, out container))
+                		{
+                			entry = TryLoadFromObjectContainer(container.Asset as ObjectContainer, Path.GetFileName(a_AssetName)) as T;
+                		}
+                		if (a_Callback != null) a_Callback(entry);
+                	});
                 }
                 else
                 {
@@ -409,7 +422,9 @@ public class AssetManager : MonoBehaviour
         
         public void Dispatch(UnityEngine.Object a_Asset)
         {
-            if (Requests != null) Requests(a_Asset);
+            Action<UnityEngine.Object> requests = Requests;
+            Requests = null;
+            if (requests != null) requests(a_Asset);
         }
     }
     
