@@ -97,11 +97,12 @@ public sealed class AudioPlayer : MonoBehaviour
 
   /// <summary>
   /// Follows this object each frame until the reference is cleared or now points at a different or
-  /// finished audio object, then drops the reference.
+  /// finished audio object, then drops the reference if it is still its own.
   /// </summary>
   private IEnumerator UpdatePosition(AudioObject retrievedAudioObject)
   {
     Transform audioTransform = retrievedAudioObject.transform;
+    PoolableReference<AudioObject> ownReference = m_PlayingAudio;
 
     while (m_PlayingAudio != null)
     {
@@ -118,7 +119,10 @@ public sealed class AudioPlayer : MonoBehaviour
       yield return null;
     }
 
-    m_PlayingAudio = null;
+    if (m_PlayingAudio == ownReference)
+    {
+      m_PlayingAudio = null;
+    }
   }
 
   private void OnDisable()
