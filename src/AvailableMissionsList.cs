@@ -242,7 +242,7 @@ public sealed class AvailableMissionsList : MonoBehaviour
 
 		m_ScrollingPagesList.Reposition();
 
-		foreach (GameData.MissionDefinition selectedMission in m_SelectedMissions)
+		foreach (GameData.MissionDefinition selectedMission in new List<GameData.MissionDefinition>(m_SelectedMissions))
 		{
 			SelectMissionOnPage(selectedMission);
 		}
