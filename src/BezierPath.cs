@@ -77,7 +77,7 @@ public class BezierPath : MonoBehaviour
 	public BezierFrame getPoint(float _len)
 	{
 		//return BezierFrame that is at pivot point
-		if(m_segments.Length > 1 && _len >= 0 && _len < m_totalLength)
+		if(m_segments.Length > 0 && _len >= 0 && _len < m_totalLength)
 		{
 			int i0 = 0;
 			// Binary search over half-open [i0, i1); the start distances are sorted in ascending
