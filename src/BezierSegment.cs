@@ -197,10 +197,10 @@ public class BezierSegment : MonoBehaviour
                             float dist = _len - lenBefore;
                             // A zero-length piece gives 0/0 here, which is NaN.
                             float percent = dist / axisSeg.m_length;
-                            // m_time is the t at the end of the sample, so adding tLength reaches
-                            // one step past it. For example, 32 pieces, piece 10, halfway along: t
-                            // = 10/32 + 0.5/32, which is about 0.328.
-                            float lenTime = axisSeg.m_time + tLength * percent;
+                            // m_time is the t at the end of the sample, so the piece starts one
+                            // step before it. For example, 32 pieces, piece 10, halfway along: t
+                            // = 9/32 + 0.5/32, which is about 0.297.
+                            float lenTime = axisSeg.m_time - tLength * (1.0f - percent);
 
                             found = true;
                             return lenTime;
