@@ -7,6 +7,8 @@ public class CameraLookAtSquad : MonoBehaviour
 	Transform[] m_Transforms;
 
 	Transform m_CachedTransform;
+
+	Vector3 m_AppliedOffset;
 	
 	public void LookAt(Transform[] a_Transforms) {
 		m_Transforms = a_Transforms;
@@ -34,7 +36,7 @@ public class CameraLookAtSquad : MonoBehaviour
 			}
 			
 			// Move to a fixed line - outside the box. 
-			Vector3 cameraPos = m_CachedTransform.position;
+			Vector3 cameraPos = m_CachedTransform.position - m_AppliedOffset;
 			// Only X follows the squad, so the camera slides along a fixed line.
 			cameraPos.x = targetCenter.x;
 			m_CachedTransform.position = cameraPos;
@@ -43,6 +45,7 @@ public class CameraLookAtSquad : MonoBehaviour
 			m_CachedTransform.LookAt(targetCenter);	
 			// The offset is added after LookAt, so it shifts the camera without re-aiming it.
 			m_CachedTransform.position += m_Offset;
+			m_AppliedOffset = m_Offset;
 		}
 	}
 	
