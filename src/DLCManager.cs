@@ -773,14 +773,18 @@ class DLCManager : MonoBehaviour
             {
                 string path = GetFilePathFromFilename(filename);
 
+                bool written;
                 using (var stream = new FileStream(path, FileMode.Create, FileAccess.Write))
                 {
-                    if (!stream.TryWrite(decrypted, 0, decrypted.Length))
-                    {
-                        NoDiskStorageErrorPopup();
-                        SetState(EDLCState.ERROR);
-                        return;
-                    }
+                    written = stream.TryWrite(decrypted, 0, decrypted.Length);
+                }
+                if (!written)
+                {
+                    // A partly written file would be taken as whole by CheckForOrGetFile on the next start.
+                    File.Delete(path);
+                    NoDiskStorageErrorPopup();
+                    SetState(EDLCState.ERROR);
+                    return;
                 }
 
                 ProcessFile(filename, decrypted, computedHash);
