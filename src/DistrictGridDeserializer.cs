@@ -118,7 +118,7 @@ public static class DistrictGridDeserializer
 			string stripped = StripComment(line);
             
 			if(!string.IsNullOrEmpty(stripped)){
-				string[] symbols = stripped.Split(',');
+				string[] symbols = stripped.TrimEnd(',').Split(',');
 				parsedLines[i] = new ParsedCsvLine() { a_Symbols = symbols };
 				i++;
 			}
