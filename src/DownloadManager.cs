@@ -173,6 +173,10 @@ public class DownloadManager : MonoBehaviour
       
       m_Queue.Dequeue();
     }
+    else
+    {
+      m_wwwData.Dispose();
+    }
     
     m_wwwData = null;
     m_Busy = false;
