@@ -41,6 +41,7 @@ public static class FileStreamExtensions
     }
     catch (Exception ex)
     {
+      succeess = true;
       LogManager.Log(LogManager.LMLevel.CRITICAL, LogManager.LMContext.FILE_STREAM, "FileStream: Critical unhandled error writing: " + wfs.Name + " : " + ex.Message);
     }
     
