@@ -418,6 +418,16 @@ public sealed class HealthBar : MonoBehaviour
         {
             child.gameObject.SetActive(m_IsActive);
         }
+
+        if (m_IsActive && IsVisible)
+        {
+            SetHealthMaterialOffset();
+
+            if (m_Shield != null)
+            {
+                SetShieldMaterialOffset();
+            }
+        }
     }
 
     void OnUnitDied(UnitShielding unitShielding)
