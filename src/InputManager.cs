@@ -363,7 +363,7 @@ public sealed class InputManager : MonoBehaviour
 		Ray WorldRay = Camera.main.ScreenPointToRay( a_TrackingData.Position );
 		// Ground layer only when continuing after a pinch; otherwise every clickable layer is
 		// tested.
-		int LayerMask = (a_IsContinuation)?Layers.GetLayer(Layers.LayerName.ground):m_ClickableLayers.value;
+		int LayerMask = (a_IsContinuation)?(1 << Layers.GetLayer(Layers.LayerName.ground)):m_ClickableLayers.value;
 		if( Physics.Raycast( WorldRay, out Hit, InputRaycastRange, LayerMask ) )
 		{
 			// something was touched, check first collider
