@@ -67,6 +67,7 @@ public class LocalServerAPI : ServerAPI
 		// GetInitialPlayerData and the deadlines below read GameData.
 		CoroutineExecutor.Get().StartCoroutine(GameData.LoadGameData(delegate
 		{
+			bool callbackInvoked = false;
 			try
 			{
 				// ServerID is empty, so the save is keyed by an empty server ID; Save() writes
@@ -85,16 +86,20 @@ public class LocalServerAPI : ServerAPI
 				AnalyticsManager.Get().InitialiseAnalytics(-1, false);
 				// The player data goes to the caller first; the cache updates after it are applied
 				// to the player it has just received.
+				callbackInvoked = true;
 				a_Callback(playerData, System.DateTime.UtcNow);
 				// SecondsPerEnergy * MaxEnergy gives a full energy bar: for example, 300 s * 10 =
 				// 3000 s.
 				this.m_PlayerUpdateCache.UpdateEnergy(GameData.GameValues.SecondsPerEnergy * GameData.GameValues.MaxEnergy);
 				this.m_PlayerUpdateCache.UpdateNews(true);
 			}
-			catch (System.Exception)
+			catch (System.Exception e)
 			{
-				a_Callback(LocalServerAPI.GetInitialPlayerData(), System.DateTime.UtcNow);
-				this.m_PlayerUpdateCache.UpdateEnergy(GameData.GameValues.SecondsPerEnergy * GameData.GameValues.MaxEnergy);
+				Debug.LogException(e);
+				if (!callbackInvoked && a_ErrorCallback != null)
+				{
+					a_ErrorCallback(ServerAPI.EErrorCode.Error_RetryCanceled);
+				}
 			}
 		}));
 	}
