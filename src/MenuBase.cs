@@ -128,7 +128,7 @@ public class MenuBase : MonoBehaviour
 		}
 
 		ScreenBase[] previousScreensArray = m_PreviousScreens.ToArray();
-		for(int screenIndex = previousScreensArray.Length - 1; screenIndex >= 0; screenIndex--)
+		for(int screenIndex = 0; screenIndex < previousScreensArray.Length; screenIndex++)
 		{
 			previousScreensArray[screenIndex].Hide();
 			if(!previousScreensArray[screenIndex].IsModal)
@@ -146,7 +146,7 @@ public class MenuBase : MonoBehaviour
 		}
 
 		ScreenBase[] previousScreensArray = m_PreviousScreens.ToArray();
-		for(int screenIndex = previousScreensArray.Length - 1; screenIndex >= 0; screenIndex--)
+		for(int screenIndex = 0; screenIndex < previousScreensArray.Length; screenIndex++)
 		{
 			if(!previousScreensArray[screenIndex].IsModal)
 			{
