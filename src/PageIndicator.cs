@@ -52,9 +52,9 @@ public class PageIndicator : MonoBehaviour
 				{
 					CreateSprites(m_PagesCount);
 				}
-				// Clamps the active page into range; with 0 pages this passes -1, which the setter
+				// Clamps the active page into range, never below 0; with 0 pages this passes 0, which the setter
 				// accepts because the range check needs a positive count.
-				ActivePage = Mathf.Min(ActivePage, m_PagesCount - 1);
+				ActivePage = Mathf.Max(0, Mathf.Min(ActivePage, m_PagesCount - 1));
 			}
 		}
 	}
