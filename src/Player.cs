@@ -418,7 +418,7 @@ public class Player
 			// tutorial save takes over if one exists.
 			if (a_Data.m_TutorialMask == 0 && HasTutorialData(saveID))
 			{
-				a_Data = LoadTutorialDataFromXML(a_Data.m_UserId, a_Data.m_FBLinked, saveID);
+				a_Data = LoadTutorialDataFromXML(a_Data.m_UserId, a_Data.m_FBLinked, saveID) ?? a_Data;
 			}
 
 			Data = a_Data;
