@@ -43,7 +43,7 @@ public class PlayerUpdateCache
     public int GetEnergySeconds()
     {
         TimeSpan timeGone = Player.Get().NowUTC - m_EnergyStartTime;
-        int secondsSince = (int)Math.Floor(timeGone.TotalSeconds);
+        int secondsSince = (int)Math.Floor(Math.Min(timeGone.TotalSeconds, int.MaxValue));
         // Example: 5 max energy at 600 seconds each gives a 3000-second cap.
         int energyCapacitySeconds = GameData.GameValues.MaxEnergy * GameData.GameValues.SecondsPerEnergy;
 
