@@ -91,7 +91,8 @@ public class ProjectionUtility
 		// lower left = (-1, -1), upper left = (-1,1), upper right = (1,1), lower right = (1,-1)
 		int i = 0;
 		foreach (Vector2 corner in s_ScreenCorners) {
-				corners[i] = GetWorldGroundPosition( corner );
+				Vector3 ScreenPointWithZ = new Vector3(SignedUnitToUnit(corner.x) * a_Camera.pixelWidth, SignedUnitToUnit(corner.y) * a_Camera.pixelHeight, 10f);
+				corners[i] = ProjectPointOnXZPlane(a_Camera.ScreenToWorldPoint(ScreenPointWithZ), a_Camera.transform.position, 0f);
 			i++;
 		}
 		return corners;
