@@ -20,7 +20,8 @@ public class QuitPopup : Popup
 		// Handlers are attached before base.Awake so they exist before the base popup runs its own
 		// setup.
 		UIEventListener.Get(m_OKButton).onClick += OnOkClicked;
-		UIEventListener.Get(m_CancelButton).onClick += OnCancelClicked;
+		if (m_CancelButton != null)
+			UIEventListener.Get(m_CancelButton).onClick += OnCancelClicked;
 		base.Awake();
 	}
 
