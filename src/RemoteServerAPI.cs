@@ -540,9 +540,9 @@ public class RemoteServerAPI : ServerAPI
 
                             // A sent challenge counts as claimed when the refreshed table no
                             // longer shows an unclaimed reward for it. Indices that are unknown
-                            // locally are dropped.
+                            // in the refreshed table are dropped.
                             var syncedChallenges = new List<int>(a_ChallengeIndices.Length);
-                            ChallengeProgressTable challenges = player.Challenges;
+                            ChallengeProgressTable challenges = syncedPlayerData.m_ChallengeProgress;
                             foreach(var index in a_ChallengeIndices)
                             {
                                 var challenge = challenges.GetByServerIndex(index);
