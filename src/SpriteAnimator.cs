@@ -51,12 +51,15 @@ public sealed class SpriteAnimator : VGPoolableObject
 			else
 			{
 				// Clamping to the last frame keeps the counter below the total, so a non-looping
-				// sheet holds its last frame.
-				m_FrameCounter = Mathf.Min(m_FrameCounter, m_TotalFrames - 1);
+				// sheet holds its last frame; a sheet that deactivates after its run may reach the
+				// total.
+				m_FrameCounter = Mathf.Min(m_FrameCounter, m_DeactivateAfterRun ? m_TotalFrames : m_TotalFrames - 1);
 			}
 		}
 		else if (m_DeactivateAfterRun)
 		{
+			// Rewound so the sheet plays from its first frame when its pool hands it out again.
+			m_FrameCounter = 0;
 			Disable(true);
 		}
 	}
