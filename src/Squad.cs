@@ -419,8 +419,8 @@ public sealed class Squad : MonoBehaviour
 			AvailableUnit availableUnit = a_SquadUnits[i];
 			GameObject gObj = null;
 			// Unit creation is a coroutine whose result arrives through the callback. When no
-			// object comes back, the unit is left out of squadUnits, and index i of the manager
-			// and behaviour arrays stays null.
+			// object comes back, the unit is left out of squadUnits, and the manager and
+			// behaviour arrays are shrunk to match it after the loop.
 			yield return StartCoroutine(UnitCreator.CreatePlayerUnit(availableUnit, gameObject, delegate(GameObject result)
 			{
 				gObj = result;
@@ -430,17 +430,18 @@ public sealed class Squad : MonoBehaviour
 			{
 				Unit unit = gObj.GetComponent<Unit>();
 				squadUnits.Add(unit);
+				int index = squadUnits.Count - 1;
 				unit.UnitShielding.EventUnitDied += OnSquadUnitDied;
 
-				m_SquadBehaviours[i] = unit.AIController.TargetingBehaviour as ManualTargetingBehaviour;
+				m_SquadBehaviours[index] = unit.AIController.TargetingBehaviour as ManualTargetingBehaviour;
 				// Every squad behaviour shares this one list instance. Swipe targeting therefore
 				// retargets the whole squad, and clearing the list clears it for all of them.
-				m_SquadBehaviours[i].Targets = m_CurrentTargets;
+				m_SquadBehaviours[index].Targets = m_CurrentTargets;
 				
 				AbilityManager abilityManager = gObj.GetComponent<AbilityManager>();
 				abilityManager.UnavailableEvent += OnAbilityUnavailable;
 				abilityManager.ExecuteEvent += OnAbilityExecute;
-				m_AbilityManagers[i] = abilityManager;
+				m_AbilityManagers[index] = abilityManager;
 
 				VehicleAnimations[] vehicleAnims = gObj.GetComponentsInChildren<VehicleAnimations>();
 				foreach(VehicleAnimations vehicleAnim in vehicleAnims)
@@ -452,11 +453,13 @@ public sealed class Squad : MonoBehaviour
 			yield return null;
 		}
 
+		Array.Resize(ref m_AbilityManagers, squadUnits.Count);
+		Array.Resize(ref m_SquadBehaviours, squadUnits.Count);
+		m_SquadUnits = squadUnits.ToArray();
+
 		AbilitiesEnabled = false;
 		ShieldingEnabled = false;
 		PickupsEnabled = false;
-		
-		m_SquadUnits = squadUnits.ToArray();
 		
 		// set up squad standoff slots
 		m_SquadStandoffSlots = new Transform[a_SquadStandoffSlots.Length];
