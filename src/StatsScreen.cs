@@ -37,8 +37,8 @@ public sealed class StatsScreen : ScreenBase
 	private void UpdateDefenseResults()
 	{
 		var results = Player.Get().Data.m_RecentRaids;
-		// With 7 results and 5 elements this is 4, so elements 0 to 4 show results 4 down to 0.
-		int resultToShowIdx = Mathf.Min(results.Length, m_Elements.Length) - 1;
+		// With 7 results and 5 elements this is 6, so elements 0 to 4 show results 6 down to 2.
+		int resultToShowIdx = results.Length - 1;
 
 		int length = Mathf.Min(results.Length, m_Elements.Length);
 		for(int i = 0; i < length; ++i)
