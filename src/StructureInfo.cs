@@ -68,9 +68,9 @@ public class StructureInfo : MonoBehaviour {
 		m_EnableDisableNodes = GetComponentsInChildren<StructurePlacementEnableDisable>(true);
 		m_StructureNameStyle = m_StructureName.GetComponent<ElementStyle>();
 
-		// The built-this-district style is cached only when both labels exist, so SetAvailable's
-		// OK path relies on both being assigned.
-		if (m_BuiltThisDistrict != null && m_CannotBuildReason != null)
+		// The built-this-district style is cached whenever that label exists; SetAvailable's OK
+		// path skips it when the label is missing.
+		if (m_BuiltThisDistrict != null)
 		{
 			m_BuiltThisDistrictStyle = m_BuiltThisDistrict.GetComponent<ElementStyle>();
 		}
@@ -260,14 +260,23 @@ public class StructureInfo : MonoBehaviour {
 		if (!available)
 		{
 			m_StructureName.color = ElementStyle.StructureUnavailableColor;
-			m_CannotBuildReason.color = ElementStyle.NotEnoughCreditsColor;
-			m_BuiltThisDistrict.color = ElementStyle.NotEnoughCreditsColor;
+			if (m_CannotBuildReason != null)
+			{
+				m_CannotBuildReason.color = ElementStyle.NotEnoughCreditsColor;
+			}
+			if (m_BuiltThisDistrict != null)
+			{
+				m_BuiltThisDistrict.color = ElementStyle.NotEnoughCreditsColor;
+			}
 		}
 		else
 		{
 			// Reapplying the styles brings back the normal colours when an item that was
 			// unavailable becomes available again.
-			m_BuiltThisDistrictStyle.ApplyStyle();
+			if (m_BuiltThisDistrictStyle != null)
+			{
+				m_BuiltThisDistrictStyle.ApplyStyle();
+			}
 			m_StructureNameStyle.ApplyStyle();
 		}
 	}
