@@ -135,11 +135,14 @@ public class StructureTurret : Structure
 
             DisableTurret( false );
 
-            // This assumes the district has a generator; a null result throws here.
-            generator.OnStructureDestroyed += ()=>
-                {
-                    DisableTurret( true );
-                };
+            // The district may have no generator; then nothing is wired here.
+            if ( generator != null )
+            {
+                generator.OnStructureDestroyed += ()=>
+                    {
+                        DisableTurret( true );
+                    };
+            }
         }
     }
 
