@@ -49,6 +49,10 @@ public sealed class TickableCounter
                 // until the next change.
                 m_OldValue = m_CurrentValue = a_Value;
                 m_CurrentTime = m_TickingDuration;
+                if (m_PlayingAudio != null && m_PlayingAudio.Get() != null)
+                {
+                    m_PlayingAudio.Get().Stop();
+                }
             }
             else
             {
