@@ -259,6 +259,8 @@ public sealed class Turret : MonoBehaviour
 	private void OnDisable()
 	{
 		StopAllCoroutines();
+		m_FiringVolley = false;
+		m_ResetVolley = false;
 
 		m_TurretMode = ETurretMode.IDLE;
 	}
