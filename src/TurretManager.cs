@@ -226,7 +226,7 @@ public sealed class TurretManager : MonoBehaviour {
                 int numRight = 0;
                 int.TryParse(a_Left.name.Replace(turretSocketName, string.Empty), out numLeft);
                 int.TryParse(a_Right.name.Replace(turretSocketName, string.Empty), out numRight);
-                return numLeft < numRight ? -1 : 1;
+                return numLeft.CompareTo(numRight);
             });
         }
         
@@ -367,7 +367,7 @@ public sealed class TurretManager : MonoBehaviour {
     /// <summary>
     /// List of turrets
     /// </summary>
-    List<Turret> m_Turrets;
+    List<Turret> m_Turrets = new List<Turret>();
     /// <summary>
     /// Faction of the unit this turret is attached to.
     /// </summary>
