@@ -70,7 +70,14 @@ public class TutorialFacebookButton : MonoBehaviour
                             m_Blocker.SetActive(false);
                         });
                     }, 
-                    null);
+                    (ServerAPI.EErrorCode tokenlessErrorCode) =>
+                    {
+                        // As on any other login error below, the half-applied Facebook login is
+                        // dropped and the app restarts.
+                        FB.Logout();
+                        PauseManager.Unpause();
+                        LoadLevelUtil.RestartApplication();
+                    });
 
                 }
                 else
