@@ -162,6 +162,7 @@ public abstract class TutorialManager : MonoBehaviour
 
     IEnumerator WaitAndGotoNextStep()
     {
+        m_StepRepeated = false;
         m_StepSucceeded = EvaluateStepSuccess();
         while (!m_StepSucceeded)
         {
