@@ -39,15 +39,23 @@ public sealed class TweenTickPair
 
     public void SetValue(int a_Value, bool a_Snap)
     {
-        // Compared with the shown value, not the target, so setting the same target again while
+        // Compared with both the shown value and the target, so setting the same target again while
         // ticking still restarts the highlight.
-        if (a_Value != m_LabelTicker.CurrentValue)
+        if (a_Value != m_LabelTicker.CurrentValue || a_Value != m_LabelTicker.TargetValue)
         {
-            m_LabelTicker.SetValue(a_Value, a_Snap);
+            bool wasTicking = m_LabelTicker.CurrentValue != m_LabelTicker.TargetValue;
+            // Back to the shown value there is nothing to tick, so it is snapped: the counter stops
+            // its loop there and the highlight is reverted.
+            bool snap = a_Snap || a_Value == m_LabelTicker.CurrentValue;
+            m_LabelTicker.SetValue(a_Value, snap);
 
-            if (a_Snap)
+            if (snap)
             {
                 m_ApplyValueToLabel(m_Label, a_Value);
+                if (wasTicking)
+                {
+                    IconHighlight(false);
+                }
             }
             else
             {
