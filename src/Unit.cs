@@ -404,6 +404,7 @@ public sealed class Unit : MonoBehaviour
 
 	private IEnumerator TrackPositionForVelocity()
 	{
+		m_CurrentPosition = m_Transform.position;
 		while (true)
 		{
 			m_PreviousPosition = m_CurrentPosition;
