@@ -359,7 +359,12 @@ public static class UnitCreator
 			
 			if (decalTexture == null)
 			{
-				textureFailedToLoadName += def.m_DecalTexture;
+				textureFailedToLoadName += decalTextureName;
+			}
+
+			if (!string.IsNullOrEmpty(textureFailedToLoadName))
+			{
+				Debug.LogError("UnitCreator.CreateUnitModel(): Unable to load textures " + textureFailedToLoadName);
 			}
 			
 			Renderer[] meshRenderers = modelInstance.GetComponentsInChildren<Renderer>();
@@ -370,7 +375,7 @@ public static class UnitCreator
 				material = new Material(Shader.Find(m_VehicleShaderName));
 				// The cache count is appended so materials with the same texture pair still get
 				// distinct names.
-				material.name = baseTexture.name + "_" + decalTexture.name + m_UsedMaterials.Count;
+				material.name = (baseTexture != null ? baseTexture.name : string.Empty) + "_" + (decalTexture != null ? decalTexture.name : string.Empty) + m_UsedMaterials.Count;
 				if (a_Usage == PlayerBase.EUsage.AttackMode)
 				{
 					m_UsedMaterials.Add(pair, material);
