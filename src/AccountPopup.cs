@@ -139,7 +139,12 @@ public class AccountPopup : Popup
                               OkCancelPopup popup = PopupManager.Get().OkPopup;
                               popup.ActivateWithTitle("Label_FacebookAlreadyLinkedTitle", "Label_FacebookAlreadyLinked", string.Empty, (System.Action)null);
                            }
-                        }, null);
+                        },
+                     (ServerAPI.EErrorCode a_TokenlessErrorCode) =>
+                        {
+                           // As on any other error below, the app restarts.
+                           LoadLevelUtil.RestartApplication();
+                        });
                }
                else
                {
