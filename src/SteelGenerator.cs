@@ -42,7 +42,7 @@ public class SteelGenerator
 
 		// calculate the number of seconds it would take to generate steel that is fully accumulated in the
 		// generator. this may or may not be capped.
-		int diffInSeconds = Mathf.FloorToInt( ( float )diff.TotalSeconds );
+		int diffInSeconds = (int)Math.Floor( Math.Min( diff.TotalSeconds, int.MaxValue ) );
 
 		// now determine if this value is capped or not (depends on if we hit max capacity). if there is excess time,
 		// our next generation start time is actually time progressed up to the capacity time. one can picture a
@@ -103,7 +103,7 @@ public class SteelGenerator
 
 		// calculate the number of seconds it would take to generate steel that is fully accumulated in the
 		// generator. this may or may not be capped.
-		int diffInSeconds = Mathf.FloorToInt( ( float )diff.TotalSeconds );
+		int diffInSeconds = (int)Math.Floor( Math.Min( diff.TotalSeconds, int.MaxValue ) );
 
 		// now determine if this value is capped or not (depends on if we hit max capacity). if there is excess time,
 		// our next generation start time is actually time progressed up to the capacity time. one can picture a
