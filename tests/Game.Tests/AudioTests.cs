@@ -167,4 +167,50 @@ public class AudioTests : UiTestBase
 		go.SetActive(true);
 		return listener;
 	}
+
+	[Fact]
+	public void PlayingAgainKeepsTheNewSoundStoppable()
+	{
+		AudioPlayer source = null;
+		BuildScene(() =>
+		{
+			LoadController(5f);
+			source = Add<AudioPlayer>("Unit");
+			source.AudioItemName = c_Sound;
+		});
+		Engine.Tick();
+		source.Play();
+		Engine.Tick();
+		Assert.Equal(2, Playing());
+		source.Stop();
+		Assert.Equal(1, Playing());
+	}
+
+	[Fact]
+	public void ASnapOrAReturnToTheShownValueStopsTheTickLoop()
+	{
+		BuildScene(() => LoadController(5f));
+		// A snap while the loop plays stops it (TickableCounter).
+		TickableCounter counter = new TickableCounter(1f, 0, c_Sound, c_LoopEnd, true);
+		counter.SetValue(100, false);
+		Assert.Equal(50, counter.Update(0.5f));
+		counter.SetValue(20, true);
+		Assert.Equal(20, counter.Update(0.1f));
+		Assert.Equal(0, Playing());
+
+		// The player bar's pair, set back to the value it shows while ticking: it stays there and the loop stops.
+		UISprite icon = Add<UISprite>("Icon");
+		icon.gameObject.AddComponent<Animation>();
+		icon.gameObject.AddComponent<UITweenTargetColor>();
+		UILabel label = Add<UILabel>("Label");
+		TweenTickPair pair = new TweenTickPair(icon, label, 0, 1f, c_Sound, c_LoopEnd, (a_Label, a_Value) => a_Label.text = a_Value.ToString(), new[] { "ScaleUp", "ScaleDown" });
+		pair.SetValue(100, false);
+		Assert.Equal(1, Playing());
+		pair.Update(0.5f);
+		Assert.Equal("50", label.text);
+		pair.SetValue(50, false);
+		pair.Update(0.75f);
+		Assert.Equal("50", label.text);
+		Assert.Equal(0, Playing());
+	}
 }

@@ -147,4 +147,24 @@ public class CombatTests : GameTestBase
 		Assert.Equal(0, health.Health);
 		Assert.Equal(1, deaths);
 	}
+
+	[Fact]
+	public void AnEnemyOnScreenWhenRegisteredCountsAsVisibleUntilItDies()
+	{
+		Player player = LogInOffline();
+		CampaignPlayableMission mission = MissionScenes.HoldMission(player, 1);
+		AvailableUnit enemy;
+		Assert.True(mission.GetAvailableUnitOnSlot(1, out enemy));
+		Unit unit = SpawnEnemy(enemy);
+		// With no main camera, CheckFrustum counts the unit as on screen.
+		Assert.True(unit.VisibilityChecker.Visible);
+
+		AliveVisibleUnitCounter counter = new AliveVisibleUnitCounter();
+		int count = 0;
+		counter.UnitCountChanged += a_Count => count = a_Count;
+		counter.RegisterUnit(unit);
+		Assert.Equal(1, count);
+		unit.UnitShielding.Die();
+		Assert.Equal(0, count);
+	}
 }

@@ -216,4 +216,44 @@ public class MenuTests : UiTestBase
 		Assert.Equal(10f, m_HelpTexts[0].transform.localPosition.y);
 		Assert.Equal(-10f, m_HelpTexts[1].transform.localPosition.y);
 	}
+
+	[Fact]
+	public void LeavingAModalHidesTheScreenUnderItAndGoingBackShowsThatScreen()
+	{
+		BuildMenu();
+		m_Menu.GoToScreen(m_Manage);
+		m_Menu.GoToScreen(m_Stats);
+		m_Menu.GoToScreen(m_Help);
+		Assert.True(m_Stats.IsShown);
+
+		// A non-modal screen from the modal hides the modal and the screen right under it.
+		m_Menu.GoToScreen(m_Manage);
+		Assert.True(m_Manage.IsShown);
+		Assert.False(m_Help.IsShown);
+		Assert.False(m_Stats.IsShown);
+
+		// Back to the modal: the screen under it comes back, not the oldest one.
+		m_Menu.GoToPreviousScreen();
+		Assert.True(m_Help.IsShown);
+		Assert.True(m_Stats.IsShown);
+		Assert.False(m_Manage.IsShown);
+	}
+
+	[Fact]
+	public void StatsScreenShowsTheNewestRaidsWhenThereAreMoreThanItsRows()
+	{
+		Player player = BuildMenu();
+		Set(player.Data, "m_RecentRaids", new[]
+		{
+			new RecentRaidResult("Oldest", 1, (int)EMedalType.Bronze, 10, 1, PackedRaidSquad.CreateDummySquad(), new DistrictAttackInfo[0]),
+			new RecentRaidResult("Middle", 2, (int)EMedalType.Bronze, 20, 2, PackedRaidSquad.CreateDummySquad(), new DistrictAttackInfo[0]),
+			new RecentRaidResult("Newest", 3, (int)EMedalType.Bronze, 30, 3, PackedRaidSquad.CreateDummySquad(), new DistrictAttackInfo[0]),
+		});
+
+		m_Menu.GoToScreen(m_Stats);
+
+		// Two rows, three raids: the two newest, newest first.
+		Assert.Equal("Newest", Get<UILabel>(m_Rows[0], "m_NameLabel").text);
+		Assert.Equal("Middle", Get<UILabel>(m_Rows[1], "m_NameLabel").text);
+	}
 }

@@ -208,4 +208,48 @@ public class MissionFlowTests : PauseTestBase
 		Assert.Equal(unlocked, player.LastUnlockedMissionID);
 		Assert.Empty(result.m_MissionRewards);
 	}
+
+	[Fact]
+	public void TheChapterGridBuildsAndSelectsTheLastUnlockedMissionOfEachPage()
+	{
+		Player player = LogInOffline();
+		AvailableMissionsList list = null;
+		Engine.RegisterScene("test_missions", delegate()
+		{
+			GameObject root = new GameObject("SelectMission");
+			UIGrid grid = Add<UIGrid>("Grid", root);
+			ElementPage page = Add<ElementPage>("ChapterPagePrefab", root);
+			Set(page, "m_Capacity", 20);
+			Set(page, "m_Grid", Add<UIGrid>("PageGrid", page.gameObject));
+			ChapterPage chapter = page.gameObject.AddComponent<ChapterPage>();
+			MeshRenderer background = Add<MeshRenderer>("ChapterBG", page.gameObject);
+			background.sharedMaterial = new Material(Shader.Find("Diffuse"));
+			Set(chapter, "m_ChapterBGGraphic", background.gameObject);
+			GameObject item = new GameObject("MissionItem");
+			item.AddComponent<UICheckbox>();
+			item.AddComponent<MedalItem>();
+			Add<UILabel>("Label", item);
+			PageIndicator indicator = Add<PageIndicator>("PageIndicator", root);
+			foreach (string field in new[] { "m_BeginSpritePrefab", "m_EndSpritePrefab", "m_MiddleSpritePrefab", "m_IndicatorSpritePrefab" })
+			{
+				Set(indicator, field, Add<UISprite>(field, indicator.gameObject));
+			}
+			list = root.AddComponent<AvailableMissionsList>();
+			Set(list, "m_PageIndicator", indicator);
+			Set(list, "m_CampaignList", grid);
+			Set(list, "m_MissionPagePrefab", page);
+			Set(list, "m_MissionItemPrefab", item);
+		});
+		Application.LoadLevel("test_missions");
+		Engine.Tick();
+
+		// As SelectMissionScreen.OnShown does.
+		list.RecreateGridMissions();
+
+		// A fresh player has mission 1 unlocked: one chapter page, mission 1 selected and checked on it.
+		GameData.MissionDefinition first;
+		Assert.True(GameData.FindMissionForID(1, out first));
+		Assert.Same(first, Assert.Single(Get<List<GameData.MissionDefinition>>(list, "m_SelectedMissions")));
+		Assert.True(Get<Dictionary<GameData.MissionDefinition, UICheckbox>>(list, "m_MissionToCheckbox")[first].isChecked);
+	}
 }

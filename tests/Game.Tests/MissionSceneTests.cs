@@ -73,4 +73,25 @@ public class MissionSceneTests : PauseTestBase
 		Assert.True(camera.NormalizedTime > time);
 		Assert.True(squad.GetNormalizedMissionProgress > 0f);
 	}
+
+	[Fact]
+	public void HealthBarShowsDamageTakenWhileUntargetableOnceTheUnitIsTargetable()
+	{
+		Player player;
+		Squad squad = LoadCampaignMission(out player);
+		// A squad unit, as the standoff intro leaves it: untargetable, while its health still changes (the tutorial's damage).
+		Unit unit = squad.SquadUnits[0];
+		Material bar = Get<Material[]>(unit.UnitShielding.HealthBar, "m_HealthBarMaterials")[0];
+		Assert.Equal(0f, bar.mainTextureOffset.x);
+		// In the camera's view, so the bar is drawn.
+		Transform camera = Camera.main.transform;
+		unit.transform.position = camera.position + camera.forward * 20f;
+		Engine.Tick();
+		unit.SetUnitUntargetable();
+		unit.UnitShielding.TutorialDamageUnit(unit.UnitShielding.MaxHealth / 2);
+		unit.SetUnitTargetable();
+
+		float fraction = (float)unit.UnitShielding.Health / unit.UnitShielding.MaxHealth;
+		Assert.Equal(0.5f - fraction / 2f, bar.mainTextureOffset.x, 3);
+	}
 }

@@ -84,4 +84,40 @@ public class SaveTests : GameTestBase
 		Assert.Equal(GameData.InitialPlayerData.m_Rank, player.Rank);
 		Assert.Equal(0, (int)player.Data.m_TutorialMask);
 	}
+
+	[Fact]
+	public void AnErrorAfterTheOfflineLoginKeepsTheSavedPlayer()
+	{
+		Player player = LogInOffline();
+		player.Data.m_Credits = 4321;
+		player.SaveToLocalXML(ServerAPI.Get().ServerID);
+		Restart();
+
+		GameObject startup = new GameObject("Startup");
+		ServerInitialiser initialiser = startup.AddComponent<ServerInitialiser>();
+		initialiser.UseLocalPlayerData = true;
+		AddDLCManager();
+		ServerAPI.CreateInstance(initialiser);
+		Player.CreateInstance();
+		int logins = 0;
+		// The first step after the login fails, as a scene load or a popup may.
+		Player.Get().LogIn(null, () => { logins++; throw new InvalidOperationException("after login"); }, null);
+		RunUntil(() => logins > 0);
+		Engine.Tick();
+
+		Assert.Equal(1, logins);
+		Assert.Equal(4321, Player.Get().Credits);
+	}
+
+	[Fact]
+	public void UnreadableTutorialSaveLeavesTheServersPlayer()
+	{
+		File.WriteAllText(Path.Combine(m_DataPath, "TutorialV1.xml"), "<PlayerData><Rank>not a number</Rank>");
+
+		// The unreadable tutorial save is left aside and the login goes on with the server's player.
+		Player player = LogInOffline();
+
+		Assert.Equal(GameData.InitialPlayerData.m_Credits, player.Credits);
+		Assert.Equal(0, (int)player.Data.m_TutorialMask);
+	}
 }

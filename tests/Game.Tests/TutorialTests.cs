@@ -259,4 +259,56 @@ public class TutorialTests : UiTestBase
 	{
 		return a_Guide.GetComponentsInChildren<TutorialPopup>(true)[0];
 	}
+
+	/// <summary>A tutorial whose first step is repeated once (its prompt timed out) and then succeeds.</summary>
+	private sealed class RepeatOnceTutorial : TutorialManager
+	{
+		public int Repeats;
+		public int Successes;
+		protected override bool EvaluateStepSuccess()
+		{
+			return Repeats > 0;
+		}
+		protected override bool EvaluateStepRepeat()
+		{
+			return Repeats == 0;
+		}
+		protected override void OnStepRepeat()
+		{
+			Repeats++;
+		}
+		protected override void OnStepSuccess()
+		{
+			Successes++;
+		}
+		// Caps a runaway repeat, which would otherwise re-enter the step without end.
+		protected override void StartStep()
+		{
+			if (Repeats < 5)
+			{
+				base.StartStep();
+			}
+		}
+		protected override void OnHighlightClicked(GameObject a_3DGO, GameObject a_2DGO)
+		{
+		}
+	}
+
+	[Fact]
+	public void AStepRepeatedOnceGoesOnWhenItThenSucceeds()
+	{
+		RepeatOnceTutorial tutorial = null;
+		BuildScene(() =>
+		{
+			tutorial = Add<RepeatOnceTutorial>("Tutorial");
+			// Two steps; the scene gives each a blank step object with no popups.
+			Set(tutorial, "m_TutorialSteps", new[] { new TutorialManager.TutorialStep(), new TutorialManager.TutorialStep() });
+		});
+		tutorial.StartTutorial();
+		Engine.RunUntil(() => tutorial == null || tutorial.Repeats > 1, 30);
+		Assert.Equal(1, tutorial.Repeats);
+		Assert.Equal(1, tutorial.Successes);
+		// The second step ran and, being the last, ended the tutorial.
+		Assert.True(tutorial == null);
+	}
 }

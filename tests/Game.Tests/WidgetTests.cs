@@ -195,4 +195,30 @@ public class WidgetTests : UiTestBase
 		}
 		Assert.Equal(new Vector2(0.5f, 0f), material.mainTextureOffset);
 	}
+
+	[Fact]
+	public void SpriteSheetThatDeactivatesAfterItsRunGoesAwayAndStartsOverWhenReused()
+	{
+		SpriteAnimator animator = null;
+		BuildScene(() =>
+		{
+			animator = Add<MeshRenderer>("Explosion").gameObject.AddComponent<SpriteAnimator>();
+			Set(animator, "m_Columns", 2);
+			Set(animator, "m_Rows", 2);
+			Set(animator, "m_FramesPerSecond", 30f);
+		});
+		Material material = animator.renderer.material;
+		// Four frames at one a tick, then the run is over and the object goes (m_DeactivateAfterRun is on by default).
+		for (int i = 0; i < 8; i++)
+		{
+			Engine.Tick();
+		}
+		Assert.False(animator.gameObject.activeSelf);
+
+		// Handed out again, as its pool does: the sheet plays from its first frame.
+		animator.Enable();
+		Engine.Tick();
+		Assert.True(animator.gameObject.activeSelf);
+		Assert.Equal(new Vector2(0f, 0.5f), material.mainTextureOffset);
+	}
 }
