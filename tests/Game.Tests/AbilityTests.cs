@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J43: a squad unit's AbilityManager in its mission: the charge fills over time and drives the unit's HUD
+/// A squad unit's AbilityManager in its mission: the charge fills over time and drives the unit's HUD
 /// button; an aimed ability runs from the unit (the laser drones fly out, sweep and are gone); the shield takes
 /// the charge, absorbs hits and drains, and what it leaves comes back as charge.
 /// </summary>

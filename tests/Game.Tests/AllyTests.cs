@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J51/J52: the ally calls on the offline server (search, invite, the allies list, accept, decline, remove) and
+/// The ally calls on the offline server (search, invite, the allies list, accept, decline, remove) and
 /// gifting a unit, as AlliesScreen calls them through Player and ServerAPI.
 /// </summary>
 public class AllyTests : GameTestBase

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J60: analytics events and their parameters, as AnalyticsManager hands them to the Omniata, Zaltebex and Adjust
+/// Analytics events and their parameters, as AnalyticsManager hands them to the Omniata, Zaltebex and Adjust
 /// stand-ins once analytics are enabled as the remote server enables them.
 /// </summary>
 public class AnalyticsTests : UiTestBase

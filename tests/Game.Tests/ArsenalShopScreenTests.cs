@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J26 picking a unit on SelectUnitScreen (AvailableUnitList), J29 browsing ShopScreen (ShopItemList) and J30 its
+/// Picking a unit on SelectUnitScreen (AvailableUnitList), browsing ShopScreen (ShopItemList) and its
 /// buy button, with the screens built as the HQ's menu holds them: a MenuBase with the screen, its paged tab list,
 /// the page and card templates and a PopupManager; the engine's placeholders fill the art.
 /// </summary>

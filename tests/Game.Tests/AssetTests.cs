@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J11: AssetManager loads from Resources (DLCManager holds no bundles here), picks container entries by file
+/// AssetManager loads from Resources (DLCManager holds no bundles here), picks container entries by file
 /// name, caches assets for the game phase they were loaded for, and answers null for what it cannot find.
 /// </summary>
 public class AssetTests : GameTestBase

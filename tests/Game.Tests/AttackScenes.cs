@@ -3,7 +3,7 @@ using Xunit;
 using static GameTestBase;
 
 /// <summary>
-/// Helpers of the attack tests (J39, J41-J45): the route scene with its scene-placed Mission (the route
+/// Helpers of the attack tests: the route scene with its scene-placed Mission (the route
 /// description and spline names it would hold from scene serialisation) and the attack_gameplay scene (Squad
 /// with its three route slots, standoff slots, enemy slots or the boss slot with minion spawners,
 /// AttackGameManager with the PickupManager, the in-mission menu with the HUD's ability buttons, the main

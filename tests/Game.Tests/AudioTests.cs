@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J69: music and sounds through the AudioController prefab "Sounds/GSAudioController" (AudioPlayer, MusicPlayer,
+/// Music and sounds through the AudioController prefab "Sounds/GSAudioController" (AudioPlayer, MusicPlayer,
 /// UIButtonAudioPlayer, TickableCounter, AudioListenerChecker) and volumes set by VolumeSlider, stored in
 /// PlayerPrefs "CategoryVolume" and restored by the start.
 /// </summary>

@@ -5,9 +5,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J15 (sync base edits: Player.UpdateBase / RequiredUpdateBase with the BaseUpdateInput diff on the offline
-/// server), J16 (unlock a district in the opened HQ: DistrictUnlocker, DistrictUnlockPopup, the unlocking sequence,
-/// BaseEditor's HQ level-up and structures, Player.UnlockDistrict) and J17 (news, daily gifts and invites: Player.GetNews).
+/// Sync base edits (Player.UpdateBase / RequiredUpdateBase with the BaseUpdateInput diff on the offline
+/// server), unlock a district in the opened HQ (DistrictUnlocker, DistrictUnlockPopup, the unlocking sequence,
+/// BaseEditor's HQ level-up and structures, Player.UnlockDistrict) and news, daily gifts and invites (Player.GetNews).
 /// </summary>
 public class BaseTests : HQTestBase
 {

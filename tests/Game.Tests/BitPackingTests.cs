@@ -1,7 +1,7 @@
 using Xunit;
 
 /// <summary>
-/// J10: the bit fields that the saves and the server protocol rest on.
+/// The bit fields that the saves and the server protocol rest on.
 /// </summary>
 public class BitPackingTests
 {

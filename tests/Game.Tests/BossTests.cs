@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J44: a boss-event stage in its mission: the boss on its slot with its shield and abilities, the squad starting
+/// A boss-event stage in its mission: the boss on its slot with its shield and abilities, the squad starting
 /// in the standoff; when the standoff starts, the spawners send their minions one at a time (a kill counts and
 /// brings the next), the boss aims its ability at a squad unit, and the boss's death gives its credits and victory;
 /// the next stage then loads with its own boss.

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Xunit;
 
 /// <summary>
-/// J49/J50: challenge progress on the shipped Challenges table (server updates, deadlines, server indices, the
+/// Challenge progress on the shipped Challenges table (server updates, deadlines, server indices, the
 /// predicates BaseEditor asks) and claiming rewards on the offline server.
 /// </summary>
 public class ChallengeTests : GameTestBase

@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J40, J42, J43: units made by UnitCreator from the Units/* prefabs on a mission's unit slot and as the squad makes
+/// Units made by UnitCreator from the Units/* prefabs on a mission's unit slot and as the squad makes
 /// them, their turrets and targeting, a volley of pooled projectiles at a unit entering range, and damage through
 /// UnitShielding (shields, damage modes, attack-type multipliers, death once).
 /// </summary>
@@ -66,7 +66,7 @@ public class CombatTests : GameTestBase
 			Assert.NotNull(created.GetComponentInChildren<Shield>());
 		}
 
-		// J42: unit 810 enters the enemy's range (the trigger that physics would send); the enemy takes it as its
+		// Unit 810 enters the enemy's range (the trigger that physics would send); the enemy takes it as its
 		// target and at its first volley each turret fires a projectile of its weapon's prefab from the pools.
 		ObjectPool[] pools = LoadPools("Projectiles/Bullet", "Effects/MuzzleFlash");
 		Collider collider = created.AddComponent<SphereCollider>();

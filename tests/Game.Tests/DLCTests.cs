@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J02: DLCManager.StartUp on the offline server (an empty file list, then the login) and its login error
+/// DLCManager.StartUp on the offline server (an empty file list, then the login) and its login error
 /// path (the error popup from Resources, retry, and the delay before a repeated error's popup).
 /// </summary>
 public class DLCTests : GameTestBase

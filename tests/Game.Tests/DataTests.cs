@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J08 (game data load from TextAssetContainer: every table, GameValues read) and J09 (rule look-ups on the
-/// shipped data: XP, medals, damage, upgrade cost, shop price windows, chapters, rank unlocks, fusion and
+/// Game data load from TextAssetContainer (every table, GameValues read) and rule look-ups on the
+/// shipped data (XP, medals, damage, upgrade cost, shop price windows, chapters, rank unlocks, fusion and
 /// evolution costs).
 /// </summary>
 public class DataTests : GameTestBase

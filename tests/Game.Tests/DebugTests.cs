@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J68: the debug cheats (Player.DebugAddCredits/Coins/Rank, DebugResetAllChallenges/DebugCompleteAllChallenges) on
+/// The debug cheats (Player.DebugAddCredits/Coins/Rank, DebugResetAllChallenges/DebugCompleteAllChallenges) on
 /// the offline server, and PerformanceTracker's PerformanceTracking.txt.
 /// </summary>
 public class DebugTests : UiTestBase

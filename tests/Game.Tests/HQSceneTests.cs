@@ -3,8 +3,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J13 (open the HQ: BaseEditor.Awake in a base_editor scene built as the scene holds it; Start needs the scene's
-/// art and stops early, see the report) and J14 (move around the base: SwipeTracker and CameraBehaviourPanning, the
+/// Open the HQ (BaseEditor.Awake in a base_editor scene built as the scene holds it; Start needs the scene's
+/// art and stops early, see the report) and move around the base (SwipeTracker and CameraBehaviourPanning, the
 /// plain classes BaseEditor and its camera controller drive).
 /// </summary>
 public class HQSceneTests : HQTestBase

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Base of the HQ tests (J13-J22): the offline login on a saved player who has finished the tutorial and owns
+/// Base of the HQ tests: the offline login on a saved player who has finished the tutorial and owns
 /// district 0 (tests/Game.Tests/Data/Player.HQ.xml: every tutorial stage and the main tutorial guide done),
 /// helpers for the base edits the HQ makes on its copy, and the HQ opened from StartupScene with its two scenes built
 /// as they hold PlayerBase, BaseEditor, its menu, HUD panels and popups.
@@ -106,7 +106,7 @@ public abstract class HQTestBase : GameTestBase
 	}
 
 	/// <summary>Starts the game from StartupScene on the saved player; its LoadHQ loads playerbase01 then base_editor
-	/// (built here); runs frames until BaseEditor.Start has loaded the base. J58 opens it with the tutorial pending.</summary>
+	/// (built here); runs frames until BaseEditor.Start has loaded the base. The tutorial tests open it with the tutorial pending.</summary>
 	internal PlayerBase OpenHQ(string a_SaveExtras, string a_Guides = "MainTutorial", string a_Stages = "All")
 	{
 		BaseEditor.ResetState();

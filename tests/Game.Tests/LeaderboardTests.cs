@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J53: the offline server's leaderboards shown by a LeaderboardList as the leaderboards screen holds it (rows made
+/// The offline server's leaderboards shown by a LeaderboardList as the leaderboards screen holds it (rows made
 /// from its row prefab).
 /// </summary>
 public class LeaderboardTests : GameTestBase

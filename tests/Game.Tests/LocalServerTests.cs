@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Xunit;
 
 /// <summary>
-/// J05: operations of the offline server that change the player (rename, district unlock, challenge claim),
+/// Operations of the offline server that change the player (rename, district unlock, challenge claim),
 /// run through Player as the screens call them, checked in PlayerData, the server's answer and Player.xml.
 /// </summary>
 public class LocalServerTests : GameTestBase

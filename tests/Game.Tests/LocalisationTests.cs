@@ -4,7 +4,7 @@ using VGLocalization;
 using Xunit;
 
 /// <summary>
-/// J12: the pre and main text tables loaded as StartupScreen loads them (coroutines through
+/// The pre and main text tables loaded as StartupScreen loads them (coroutines through
 /// Localization.instance), labels that follow the table, placeholders filled through
 /// UILocalize.ReplacekeyWithString, and "$" keys shown as literal text.
 /// </summary>

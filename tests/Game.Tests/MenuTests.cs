@@ -2,9 +2,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J61 (menu screens: MenuBase with ScreenBase screens, GoToScreen, back, titles, the player bar), J63 (the player
-/// status bar: PlayerInfoBar's values from the player, ticking on unscaled time) and J56 (the combat log, stats and
-/// help screens opened from ManagePlayerScreen).
+/// Menu screens (MenuBase with ScreenBase screens, GoToScreen, back, titles, the player bar), the player
+/// status bar (PlayerInfoBar's values from the player, ticking on unscaled time) and the combat log, stats and
+/// help screens opened from ManagePlayerScreen.
 /// </summary>
 public class MenuTests : UiTestBase
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J33-J38: choosing what to attack, starting a campaign mission (buying fuel when short), a PvP raid and a
+/// Choosing what to attack, starting a campaign mission (buying fuel when short), a PvP raid and a
 /// boss-event stage, retry/next from the in-mission menu, and pausing or abandoning a mission.
 /// </summary>
 public class MissionFlowTests : PauseTestBase

@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J39: the route scene's Mission builds the mission: it loads attack_gameplay, the camera and squad splines named
+/// The route scene's Mission builds the mission: it loads attack_gameplay, the camera and squad splines named
 /// by its route description, the enemies on their slots (route and standoff), the squad with its abilities and
 /// shields, the HUD, then unpauses.
 /// </summary>

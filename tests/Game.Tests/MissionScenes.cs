@@ -3,7 +3,7 @@ using Xunit;
 using static GameTestBase;
 
 /// <summary>
-/// Helpers of the mission tests (J33-J46): the menu scene that holds the briefing screens and the popups, as the HQ
+/// Helpers of the mission tests: the menu scene that holds the briefing screens and the popups, as the HQ
 /// scene holds them (the engine gives the other references blank placeholders), the mission held and the squad.
 /// </summary>
 internal static class MissionScenes

@@ -1,7 +1,7 @@
 using Xunit;
 
 /// <summary>
-/// J03/J05/J08: the offline login as the program runs it, on the shipped game data.
+/// The offline login as the program runs it, on the shipped game data.
 /// </summary>
 public class OfflineLoginTests : GameTestBase
 {

@@ -8,7 +8,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// J06/J07: the online path against the stand-in of the game's server (stubs/GameServer) started in-process on
+/// The online path against the stand-in of the game's server (stubs/GameServer) started in-process on
 /// a free loopback port: the device handshake and login through RemoteServerAPI, a changing operation, the
 /// stored client record, server error codes, the session signature, connection errors and the session timeout.
 /// </summary>

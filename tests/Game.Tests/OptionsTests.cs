@@ -4,9 +4,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J54 (options and notification settings: OptionsScreen and NotificationsPopup down to
-/// Player.ApplyDisabledNotifications on the offline server, guides in PlayerPrefs "EnabledGuides") and J55 (link or
-/// reset the account: AccountPopup with the Facebook stand-in).
+/// Options and notification settings (OptionsScreen and NotificationsPopup down to
+/// Player.ApplyDisabledNotifications on the offline server, guides in PlayerPrefs "EnabledGuides") and link or
+/// reset the account (AccountPopup with the Facebook stand-in).
 /// </summary>
 public class OptionsTests : UiTestBase
 {

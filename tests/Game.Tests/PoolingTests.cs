@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J46: the object_pools scene as it holds a pool (an ObjectPool with its pre-instantiated objects), loaded by
+/// The object_pools scene as it holds a pool (an ObjectPool with its pre-instantiated objects), loaded by
 /// ObjectPoolManager.LoadPoolsScene, objects handed out by GetObject and taken back by Disable(true).
 /// </summary>
 public class PoolingTests : GameTestBase

@@ -2,7 +2,7 @@ using UnityEngine;
 using static GameTestBase;
 
 /// <summary>
-/// Test helper: a menu scene's PopupManager with the popups the progress jobs (J48, J50) open, each on its own object
+/// Test helper: a menu scene's PopupManager with the popups that the rank-up and challenge tests open, each on its own object
 /// as the scene holds it (the engine fills their other references with blank placeholders); and the clicks NGUI sends.
 /// </summary>
 public static class PopupScene

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J62: the scene's PopupManager with its shared popups and waiting screens; OkCancelPopup's texts, buttons and
+/// The scene's PopupManager with its shared popups and waiting screens; OkCancelPopup's texts, buttons and
 /// callbacks, and its hold on the InputManager's back key while open.
 /// </summary>
 public class PopupTests : UiTestBase

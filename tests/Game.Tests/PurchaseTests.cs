@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using Xunit;
 
 /// <summary>
-/// J31 gold bought with real money and unconsumed purchases replayed (Player with InAppPurchases on the Unibill
-/// stand-in and the offline server), J32 the split of a steel price into steel and gold (CurrencyHelpers on
+/// Gold bought with real money and unconsumed purchases replayed (Player with InAppPurchases on the Unibill
+/// stand-in and the offline server), the split of a steel price into steel and gold (CurrencyHelpers on
 /// GameData.CoinsToCredits).
 /// </summary>
 public class PurchaseTests : GameTestBase

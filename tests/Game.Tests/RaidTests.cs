@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J45: a raid on a matchmade opponent's base started on the offline server (the opponent's data and raid
+/// A raid on a matchmade opponent's base started on the offline server (the opponent's data and raid
 /// districts), loaded as the mission loads it (the opponent's base in playerbase01 with its structures from their
 /// prefabs, under base_attack), then finished through Player.MissionCompleted (FinishPVP): the stolen, structure and
 /// unit credits are paid, a lost raid keeps AttackLostCreditsPercentage of them. The routes and the silo stealing

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Xunit;
 
 /// <summary>
-/// J48: the rank-up popup chain (rank-up, coin reward, one unlock popup per unlock) and the reward popup chains, on
+/// The rank-up popup chain (rank-up, coin reward, one unlock popup per unlock) and the reward popup chains, on
 /// the popups as a menu scene holds them, clicked through as NGUI does.
 /// </summary>
 public class RankupTests : GameTestBase

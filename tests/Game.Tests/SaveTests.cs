@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J10: the player's local save (Player.SaveToLocalXML, read back by the offline login through
+/// The player's local save (Player.SaveToLocalXML, read back by the offline login through
 /// LoadLocalDataFromXML) and the tutorial save (TutorialV1, used when the server holds no tutorial progress).
 /// </summary>
 public class SaveTests : GameTestBase

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J04: LoadLevelUtil's scene change behind the loading screen (the HQ), RestartApplication back to
+/// LoadLevelUtil's scene change behind the loading screen (the HQ), RestartApplication back to
 /// StartupScene through the host's start, and QuitApplication.
 /// </summary>
 public class SceneLoadTests : PauseTestBase

@@ -3,7 +3,7 @@ using System.IO;
 using Xunit;
 
 /// <summary>
-/// J47/J48: a finished campaign mission scored on the offline server.
+/// A finished campaign mission scored on the offline server.
 /// </summary>
 public class ScoreTests : GameTestBase
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J28 shop prices by time window on the shipped Shop.xml, and J30 buying soft-currency items through
+/// Shop prices by time window on the shipped Shop.xml, and buying soft-currency items through
 /// Player.RequestItemPurchase on the offline server.
 /// </summary>
 public class ShopTests : GameTestBase

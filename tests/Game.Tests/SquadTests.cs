@@ -2,10 +2,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J41: the squad in its mission: taps select a unit and toggle its shield, the squad and camera ride the route
+/// The squad in its mission: taps select a unit and toggle its shield, the squad and camera ride the route
 /// splines into the standoff, where the standoff enemies become targetable and the route enemies go; a kill is
 /// counted with its credits, and the last standoff kill wins: the victory banner, then the score screen.
-/// J42 (logic part): the squad's targeting choice (its ManualTargetingBehaviour over engage-closest) between the
+/// The squad's targeting choice (its ManualTargetingBehaviour over engage-closest) between the
 /// mission's enemies; finding them needs range triggers, which the engine stand-in has not.
 /// </summary>
 public class SquadTests : PauseTestBase

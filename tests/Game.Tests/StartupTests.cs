@@ -7,7 +7,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// J01/J02/J04 through the start: the host's StartupScene builder on the offline server, ticked until the game
+/// Through the start: the host's StartupScene builder on the offline server, ticked until the game
 /// loads its next scene.
 /// </summary>
 public class StartupTests : IDisposable

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using Xunit;
 
 /// <summary>
-/// J21 (steel production: SteelGenerator on the shipped silo definitions and Player.NowUTC) and J22 (collecting a
-/// silo as BaseEditor.CollectGeneratedSteel does on its PlayerData copy, then the base sync that reports it).
+/// Steel production (SteelGenerator on the shipped silo definitions and Player.NowUTC) and collecting a
+/// silo as BaseEditor.CollectGeneratedSteel does on its PlayerData copy, then the base sync that reports it.
 /// </summary>
 public class SteelTests : HQTestBase
 {

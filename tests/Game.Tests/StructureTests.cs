@@ -4,10 +4,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J18 (lay out a player base: PlayerBase.LoadPlayerBase in a playerbase01 scene built as the scene holds it, with
-/// its Districts reading the shipped CSVs and StructureCreator making the structures from their prefabs), J19
-/// (select and move a structure: District Lift/Move/Place and BaseEditorFunctions.IsPositionValidForStructure) and
-/// J20 (build, upgrade, clear: PlayerData.AddStructure/UpgradeStructure/DestroyDestructible + RequiredUpdateBase).
+/// Lay out a player base (PlayerBase.LoadPlayerBase in a playerbase01 scene built as the scene holds it, with
+/// its Districts reading the shipped CSVs and StructureCreator making the structures from their prefabs), select and
+/// move a structure (District Lift/Move/Place and BaseEditorFunctions.IsPositionValidForStructure) and
+/// build, upgrade, clear (PlayerData.AddStructure/UpgradeStructure/DestroyDestructible + RequiredUpdateBase).
 /// </summary>
 public class StructureTests : HQTestBase
 {

@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J67 (format and validate text: UICommon's name checks and label helpers, DistrictHelper, ServerDataUtils) and
-/// J64 (label style presets: ElementStyle/LS_* through UICommon.UpdateColor, fonts from "UI/Fonts/name").
+/// Format and validate text (UICommon's name checks and label helpers, DistrictHelper, ServerDataUtils) and
+/// label style presets (ElementStyle/LS_* through UICommon.UpdateColor, fonts from "UI/Fonts/name").
 /// </summary>
 public class TextTests : UiTestBase
 {

@@ -4,11 +4,11 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J57 (the tutorial missions: TutorialMissionStarter 1 and 2 through MissionLoader to their scenes, 0 in its route
-/// scene with the first step of the shipped CoreGameTutorial, the stages saved to TutorialV1), J58 (the HQ opened
-/// with the tutorial pending starts the shipped MenusTutorial; finishing the tutorial:
+/// The tutorial missions (TutorialMissionStarter 1 and 2 through MissionLoader to their scenes, 0 in its route
+/// scene with the first step of the shipped CoreGameTutorial, the stages saved to TutorialV1), the HQ opened
+/// with the tutorial pending (it starts the shipped MenusTutorial; finishing the tutorial:
 /// TutorialUtils.CompleteTutorial with LoginPopup name entry,
-/// Rename and CompleteTutorial on the offline server) and J59 (one-step guides: the guide queue, the
+/// Rename and CompleteTutorial on the offline server) and one-step guides (the guide queue, the
 /// "Tutorial/Guides/name" prefab, TutorialGlowButton).
 /// </summary>
 public class TutorialTests : UiTestBase
@@ -163,7 +163,7 @@ public class TutorialTests : UiTestBase
 		// The loot counts the stealable credits and, on top, the base's structures and units.
 		Assert.True(opponent.AvailableCredits > MathFunctions.GetPercent(scripted.m_Credits, GameData.GameValues.PVPHQStealPercentage));
 
-		// The HQ as J13 opens it, on a save past the core-game mission: BaseEditor.Start runs the shipped MenusTutorial,
+		// The HQ as the HQ tests open it, on a save past the core-game mission: BaseEditor.Start runs the shipped MenusTutorial,
 		// which turns pinch zoom off and shows the first popup of its first step (GoToFuse) over the blocker.
 		using (HQOpenTests hq = new HQOpenTests())
 		{

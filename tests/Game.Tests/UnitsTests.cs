@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using Xunit;
 
 /// <summary>
-/// J23 fuse, J24 evolve, J25 sell (Player's operations on the offline server, with the base editor's copy of the
-/// profile as the program passes it), J27 unit slots and the squad (PlayerData swaps sent with a base update, the
-/// slot rules of BaseEditorFunctions), J32 through PlayerData's spend.
+/// Fuse, evolve, sell (Player's operations on the offline server, with the base editor's copy of the
+/// profile as the program passes it), unit slots and the squad (PlayerData swaps sent with a base update, the
+/// slot rules of BaseEditorFunctions), and steel and gold spent through PlayerData.
 /// </summary>
 public class UnitsTests : GameTestBase
 {

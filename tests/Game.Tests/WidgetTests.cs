@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J65 (paged lists, tabs and small widgets: ScrollingPagesList with ElementPage and PageIndicator, UITabControl with
-/// UITabPage) and J66 (animations and effects: AnimationSequence with its sounds, SpriteAnimator).
+/// Paged lists, tabs and small widgets (ScrollingPagesList with ElementPage and PageIndicator, UITabControl with
+/// UITabPage) and animations and effects (AnimationSequence with its sounds, SpriteAnimator).
 /// </summary>
 public class WidgetTests : UiTestBase
 {
