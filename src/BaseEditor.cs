@@ -958,9 +958,9 @@ public class BaseEditor : MonoBehaviour, IPlayerInfoBarController
         m_ManualPlayerInfoBar.SyncCoinsWithPlayerData();
         m_ManualPlayerInfoBar.Update(false);
         // Progress toward the next rank, before and after, drives the bar animation.
-        float oldRank = PlayerFunctions.GetProgressToNextRank(a_OldRank, a_OldXP);
-        float newRank = PlayerFunctions.GetProgressToNextRank(a_NewRank, a_NewXP);
-        m_BaseEditorMenu.PlayerInfoBar.UpdateRankbar(a_OldRank, a_NewRank, oldRank, newRank, m_RankbarAnimationTime, onSequenceFinished);
+        float oldRankProgress = PlayerFunctions.GetProgressToNextRank(a_OldRank, a_OldXP);
+        float newRankProgress = PlayerFunctions.GetProgressToNextRank(a_NewRank, a_NewXP);
+        m_BaseEditorMenu.PlayerInfoBar.UpdateRankbar(a_OldRank, a_NewRank, oldRankProgress, newRankProgress, m_RankbarAnimationTime, onSequenceFinished);
       }
     }
 
@@ -1063,14 +1063,14 @@ public class BaseEditor : MonoBehaviour, IPlayerInfoBarController
     {
       int districtID = m_SelectedStructure.DistrictID;
       District district = m_PlayerBase.Districts[districtID];
-      List<StructurePlacement> districtData = m_PlayerData.m_Districts[districtID].m_Structures;
+      List<StructurePlacement> districtStructures = m_PlayerData.m_Districts[districtID].m_Structures;
 
       // Looks up by structure ID; -1 (no match) would throw on the indexer below.
-      int structureIndex = districtData.FindIndex(s => { return s.m_StructureID == m_SelectedStructure.Placement.m_StructureID; });
+      int structureIndex = districtStructures.FindIndex(s => { return s.m_StructureID == m_SelectedStructure.Placement.m_StructureID; });
       district.MoveStructure(m_SelectedStructure, a_NewGridPosition);
-      StructurePlacement placement = districtData[structureIndex];
+      StructurePlacement placement = districtStructures[structureIndex];
       placement.Position = a_NewGridPosition;
-      districtData[structureIndex] = placement;
+      districtStructures[structureIndex] = placement;
 
       bool isInValidPosition = district.IsStructureInValidPosition(a_Structure);
       a_Structure.OnMove(isInValidPosition);
@@ -1318,11 +1318,11 @@ public class BaseEditor : MonoBehaviour, IPlayerInfoBarController
         break;
 
       }
-      float lenPerSec;
-      Vector3 averageVelocity;
-      m_AverageVectorTracker.GetTotalsForPastPeriod(m_MomentumMeasurePeriod, out averageVelocity, out lenPerSec);
+      float totalDuration;
+      Vector3 totalDistance;
+      m_AverageVectorTracker.GetTotalsForPastPeriod(m_MomentumMeasurePeriod, out totalDistance, out totalDuration);
       // Any movement in the last 0.25 s keeps the pan's momentum; a still finger stops it dead.
-      if (lenPerSec > 0.0f)
+      if (totalDuration > 0.0f)
       {
         m_CameraController.StopManualPanning();
       }
@@ -1430,7 +1430,7 @@ public class BaseEditor : MonoBehaviour, IPlayerInfoBarController
     private StructureInfo.EStructurePlacementState CanPlaceStructure(GameData.EStructureType a_StructureType, DistrictData a_DistrictData)
     {
       GameData.StructureDefinition structureDefinition;
-      bool result = GameData.FindStructureDefinition(a_StructureType, 1, out structureDefinition);
+      GameData.FindStructureDefinition(a_StructureType, 1, out structureDefinition);
 
       int unlockRank = structureDefinition.m_UnlockRank;
       if (Player.Get().Rank < unlockRank)
@@ -1756,10 +1756,9 @@ public class BaseEditor : MonoBehaviour, IPlayerInfoBarController
             if (m_SelectedStructure != null)
             {
                 m_SelectedStructure.SetInteractionState(InteractionAnimations.EInteractionState.None);
-                // Names are swapped: "old" holds the new structure's mode. The comparison does not
-                // depend on the order.
-                District.EDisplayMode oldDisplayMode = GetDisplayModeForStructureType(a_Structure.Definition.m_StructureType);
-                District.EDisplayMode newDisplayMode = GetDisplayModeForStructureType(m_SelectedStructure.Definition.m_StructureType);
+                // "new" is the mode of the structure being selected, "old" that of the one selected before.
+                District.EDisplayMode newDisplayMode = GetDisplayModeForStructureType(a_Structure.Definition.m_StructureType);
+                District.EDisplayMode oldDisplayMode = GetDisplayModeForStructureType(m_SelectedStructure.Definition.m_StructureType);
                 bool sameDisplayMode = oldDisplayMode == newDisplayMode;
                 if (m_SelectedStructure.DistrictID != a_Structure.DistrictID || !destructibleSelected || !sameDisplayMode)
                 {
@@ -2178,12 +2177,10 @@ public class BaseEditor : MonoBehaviour, IPlayerInfoBarController
     /// </summary>
     private IEnumerator UpgradeHeadquarters(int a_NewLevel)
     {
-        int districtsUnlocked = a_NewLevel;
-
         //Add new turret
         DistrictData hqDistrictData = m_PlayerData.m_Districts[0];
         District hqDistrict = m_PlayerBase.HQDistrict;
-        int turretsInHQ = hqDistrictData.GetStructureCount(GameData.EStructureType.Turret);
+        hqDistrictData.GetStructureCount(GameData.EStructureType.Turret);
 
         StructurePlacement structure = new StructurePlacement(GameData.EStructureType.Turret);
         structure.Index = a_NewLevel;
