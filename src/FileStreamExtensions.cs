@@ -10,7 +10,7 @@ public static class FileStreamExtensions
   
   public static bool TryWrite(this FileStream wfs, byte[] array, int offset, int count)
   {
-    bool succeess = false;
+    bool failed = false;
     
     try
     {
@@ -19,7 +19,7 @@ public static class FileStreamExtensions
     }
     catch (IOException ex)
     {
-      succeess = true;    
+      failed = true;    
       
       // The low 16 bits of the HRESULT hold the Win32 error code, which is compared against the
       // disk-full codes.
@@ -41,10 +41,10 @@ public static class FileStreamExtensions
     }
     catch (Exception ex)
     {
-      succeess = true;
+      failed = true;
       LogManager.Log(LogManager.LMLevel.CRITICAL, LogManager.LMContext.FILE_STREAM, "FileStream: Critical unhandled error writing: " + wfs.Name + " : " + ex.Message);
     }
     
-    return !succeess;
+    return !failed;
   }
 }
