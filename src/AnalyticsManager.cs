@@ -403,7 +403,7 @@ public class AnalyticsManager
         int numRarities = GameData.GameValues.NumRarities;
         // Indexed [class, rarity - 1]; each cell holds the unit count as Key and the summed levels
         // as Value.
-        KeyValuePair<int, int>[,] unitTypeMissions = new KeyValuePair<int, int>[numClasses, numRarities];
+        KeyValuePair<int, int>[,] countAndLevelsByClassRarity = new KeyValuePair<int, int>[numClasses, numRarities];
         foreach (AvailableUnit unit in localPlayer.AvailableUnits)
         {
             if (unit != null)
@@ -411,14 +411,14 @@ public class AnalyticsManager
                 GameData.UnitDefinition definition = unit.m_UnitDefinition;
 
                 int classIndex = definition.m_Class.m_ClassIndex;
-                int rarityIndex = definition.m_Rarity;
+                int rarity = definition.m_Rarity;
                 // Rarity values run from 1, so a rarity of 0 or above NumRarities would fall
                 // outside the array.
-                int rarity = rarityIndex - 1;
-                KeyValuePair<int, int> currentValue = unitTypeMissions[classIndex, rarity];
+                int rarityIndex = rarity - 1;
+                KeyValuePair<int, int> currentValue = countAndLevelsByClassRarity[classIndex, rarityIndex];
                 int newCount = currentValue.Key + 1;
                 int newTotalLevel = currentValue.Value + unit.Level;
-                unitTypeMissions[classIndex, rarity] = new KeyValuePair<int, int>(newCount, newTotalLevel);
+                countAndLevelsByClassRarity[classIndex, rarityIndex] = new KeyValuePair<int, int>(newCount, newTotalLevel);
             }
         }
 
@@ -427,7 +427,7 @@ public class AnalyticsManager
             string baseName = GameData.Classes[unitClass].m_Name.ToLower();
             for (int rarity = 0; rarity < numRarities; rarity++)
             {
-                KeyValuePair<int, int> category = unitTypeMissions[unitClass, rarity];
+                KeyValuePair<int, int> category = countAndLevelsByClassRarity[unitClass, rarity];
                 if (category.Key > 0)
                 {
                     // Produces names such as "<class>_2_count" and "<class>_2_levels"; empty
@@ -471,10 +471,10 @@ public class AnalyticsManager
     {
         if( IsAnalyticsPackageEnabled(AnalyticsPackages.Omniata) == true )
         {
-            GameObject component = new GameObject("AnalyticsOmniata");
+            GameObject analyticsObject = new GameObject("AnalyticsOmniata");
             // Kept across scene loads; only DisableAnalytics destroys it.
-            UnityEngine.Object.DontDestroyOnLoad(component);
-            m_OmniataComponent = component.AddComponent<OmniataComponent>();
+            UnityEngine.Object.DontDestroyOnLoad(analyticsObject);
+            m_OmniataComponent = analyticsObject.AddComponent<OmniataComponent>();
             m_OmniataComponent.LogLevel(omniata.LogLevel.ERROR);
             m_OmniataComponent.InitializeComponent();
             m_OmniataComponent.Initialize("YOUR_OMNIATA_API_KEY", m_UserId.ToString());
@@ -485,9 +485,9 @@ public class AnalyticsManager
     {
         if (IsAnalyticsPackageEnabled(AnalyticsPackages.Zaltebex) == true)
         {
-            GameObject component = new GameObject("AnalyticsZaltebex");
-            UnityEngine.Object.DontDestroyOnLoad(component);
-            m_ZaltebexComponent = component.AddComponent<ZaltebexComponent>();
+            GameObject analyticsObject = new GameObject("AnalyticsZaltebex");
+            UnityEngine.Object.DontDestroyOnLoad(analyticsObject);
+            m_ZaltebexComponent = analyticsObject.AddComponent<ZaltebexComponent>();
             m_ZaltebexComponent.InitializeComponent();
             m_ZaltebexComponent.Initialize("YOUR_ZALTEBEX_API_KEY", m_UserId.ToString());
         }
