@@ -91,16 +91,16 @@ public sealed class AvailableUnit
         // Progress from the current level threshold to the next, from 0 up to below 1. With
         // thresholds 100 and 250, 175 points gives 0.5.
         get {
-            int lvl = LevelToUnitPoints (Level);
-            int nextLvl = LevelToUnitPoints (Level + 1);
-            return (UnitPoints - lvl) / (float)(nextLvl - lvl);
+            int levelUnitPoints = LevelToUnitPoints (Level);
+            int nextLevelUnitPoints = LevelToUnitPoints (Level + 1);
+            return (UnitPoints - levelUnitPoints) / (float)(nextLevelUnitPoints - levelUnitPoints);
         }
         set {
-            int lvl = LevelToUnitPoints (Level);
-            int nextLvl = LevelToUnitPoints (Level + 1);
+            int levelUnitPoints = LevelToUnitPoints (Level);
+            int nextLevelUnitPoints = LevelToUnitPoints (Level + 1);
             // FloorToInt rounds down, so reading the value back can give slightly less than was
             // written.
-            UnitPoints = Mathf.FloorToInt(lvl + value * (nextLvl - lvl));
+            UnitPoints = Mathf.FloorToInt(levelUnitPoints + value * (nextLevelUnitPoints - levelUnitPoints));
         }
     }
 
@@ -295,8 +295,8 @@ public sealed class AvailableUnit
     public void MakeEvolutionExample()
     {
         int rarity = Rarity;
-        int imax_len = GameData.GameValues.NumRarities - 1;
-        if (rarity < imax_len) {
+        int maxRarity = GameData.GameValues.NumRarities - 1;
+        if (rarity < maxRarity) {
             int newAttack = EvolutionAttackOffsetBonus;
             int newDefense = EvolutionDefenseOffsetBonus;
 
@@ -385,14 +385,14 @@ public sealed class AvailableUnit
     private int MaxEnemyLevel()
     {
         int rarity = Rarity;
-        int imax_idx = GameData.MaxLevelForRarity.Length - 1;
+        int lastMaxLevelIndex = GameData.MaxLevelForRarity.Length - 1;
 
         // With a table of length 5, rarities 0 to 2 use their own cap, while rarities 3 and 4 use
         // the last entry.
-        if (rarity < (imax_idx - 1)) {
+        if (rarity < (lastMaxLevelIndex - 1)) {
             return GameData.MaxLevelForRarity[rarity];
         } else {
-            return GameData.MaxLevelForRarity[imax_idx];
+            return GameData.MaxLevelForRarity[lastMaxLevelIndex];
 		}
     }
 
