@@ -14,15 +14,15 @@ public static class BaseEditorFunctions
 	{
 		// Mandatory slots are the three IDs right after the player units; with 10 player units
 		// these are 10, 11 and 12.
-		int maxPlayerSquadUnits = GameData.GameValues.MaxPlayerUnits;
-		return ( a_SlotID >= maxPlayerSquadUnits && a_SlotID < maxPlayerSquadUnits + 3 );
+		int firstSquadSlotID = GameData.GameValues.MaxPlayerUnits;
+		return ( a_SlotID >= firstSquadSlotID && a_SlotID < firstSquadSlotID + NumSquadSlots );
 	}
 
 	public static int GetSquadUnitIndexForUnitSlot( int a_SlotID )
 	{
 		// Inverse of GetUnitSlotForSquadIndex; IDs outside the three squad slots give -1.
 		int index = a_SlotID - GameData.GameValues.MaxPlayerUnits;
-		if ( index >= 0 && index < 3 )
+		if ( index >= 0 && index < NumSquadSlots )
 		{
 			return index;
 		}
@@ -51,12 +51,12 @@ public static class BaseEditorFunctions
 
 	public static int GetDistrictForSlot( int a_SlotID )
 	{
-		int maxPlayerSquadUnits = GameData.GameValues.MaxPlayerUnits;
-		if ( a_SlotID >= maxPlayerSquadUnits )
+		int firstDistrictSlotID = GameData.GameValues.MaxPlayerUnits;
+		if ( a_SlotID >= firstDistrictSlotID )
 		{
 			// Reverses GetUnitSlotID by integer division: slot 23 with 10 player units and 5 per
 			// district gives (23-10)/5 = 2.
-			return ( a_SlotID - maxPlayerSquadUnits ) / GameData.GetMaxUnitSlotsPerDistrict();
+			return ( a_SlotID - firstDistrictSlotID ) / GameData.GetMaxUnitSlotsPerDistrict();
 		}
 		return -1;
 	}
@@ -201,16 +201,15 @@ public static class BaseEditorFunctions
 		DistrictGrid.ETileType requiredType = isRoadblock ? DistrictGrid.ETileType.RoadTile : DistrictGrid.ETileType.BlockTile;	// roadblock can be placed on road tiles
 
 		// Verify that our structure fit in the explored zone
-		IntVector2 pointToEvaluate = a_Position;
 		// Only the upper edges are checked; the footprint extends right and up from a_Position.
-		for ( int i = pointToEvaluate.x; i < pointToEvaluate.x + a_StructureWidth; ++i )
+		for ( int i = a_Position.x; i < a_Position.x + a_StructureWidth; ++i )
 		{
 			if ( i >= a_DistrictGrid.Width )
 			{
 				return false;
 			}
 
-			for ( int j = pointToEvaluate.y; j < pointToEvaluate.y + a_StructureHeight; ++j )
+			for ( int j = a_Position.y; j < a_Position.y + a_StructureHeight; ++j )
 			{
 				if ( j >= a_DistrictGrid.Height )
 				{
