@@ -108,12 +108,11 @@ public sealed class AvailableMissionsList : MonoBehaviour
 
 				EMedalType medal = player.GetCampaignMissionMedal(missionDefinition);
 
-				GameObject newObject = m_MissionItemPrefab;
 				GameObject spawnedObject = null;
 
 				if(chapterPages[currentPageIndex] == null)
 				{
-					m_ScrollingPagesList.Add(newObject, out spawnedObject, true);
+					m_ScrollingPagesList.Add(m_MissionItemPrefab, out spawnedObject, true);
 					m_Pages.Add(m_ScrollingPagesList.CurrentPage);
 					// Seeds the page's selection with its first mission; unlocked missions below
 					// overwrite it, so it ends as the last unlocked mission on the page.
@@ -136,7 +135,7 @@ public sealed class AvailableMissionsList : MonoBehaviour
 						Debug.LogError("Not enough room on this page to fit the chapter");
 					}
 
-					m_ScrollingPagesList.Add(newObject, out spawnedObject, false);
+					m_ScrollingPagesList.Add(m_MissionItemPrefab, out spawnedObject, false);
 				}
 
 				if (missionUnlocked)
