@@ -39,9 +39,9 @@ public class DistrictUnlocker : MonoBehaviour
 		m_FirstUnlockableDistrictCenter = a_FirstUnlockableDistrictCenter;
 
 		//ignore z location of District
-		Vector3 newTransform = transform.localPosition;
+		Vector3 localPosition = transform.localPosition;
 		transform.parent = m_District.transform;
-		transform.localPosition = newTransform;
+		transform.localPosition = localPosition;
 
 		m_Button.OnButtonClicked += OnUnlockClicked;
 	}
