@@ -401,7 +401,7 @@ public class CoreGameTutorial : TutorialManager
 
 	private bool EvaluateAbilityTutorialSuccess()
 	{
-		bool isAnyAbilityRemorseless = false;
+		bool abilityDealtEnoughDamage = false;
 		
 		// Success requires any one of the three enemies to fall below 80 percent of its recorded
 		// health, e.g. under 160 of 200.
@@ -409,21 +409,21 @@ public class CoreGameTutorial : TutorialManager
 		    m_Squad.OtherEnemies[4].UnitShielding.Health < m_AbilityTutorialHealths[1] * 0.8f ||
 		    m_Squad.OtherEnemies[5].UnitShielding.Health < m_AbilityTutorialHealths[2] * 0.8f)
 		{
-			isAnyAbilityRemorseless = true;
+			abilityDealtEnoughDamage = true;
 		}
-		return isAnyAbilityRemorseless;
+		return abilityDealtEnoughDamage;
 	}
 
 	private bool EvaluateRPSTutorialSuccess()
 	{
-		bool isAnyAbilityRemorseless = false;
+		bool enemyDamagedEnough = false;
 		
 		if (m_Squad.OtherEnemies[0].UnitShielding.Health < m_AbilityTutorialHealths[0] * 0.8f)
 		{
-			isAnyAbilityRemorseless = true;
+			enemyDamagedEnough = true;
 		}
 
-		return isAnyAbilityRemorseless;
+		return enemyDamagedEnough;
 	}
 	
 	private bool EvaluateAbilityTutorialMessageRepeat()
@@ -444,20 +444,20 @@ public class CoreGameTutorial : TutorialManager
 		// player input.
 		if (currentTouchCount == 0)
 		{
-			bool noNewAbilicyActive = false;
+			bool abilityRecentlyUsed = false;
 			foreach (AbilityManager abilityManager in m_Squad.AbilityManagers)
 			{
 				// An ability manager below 0.2 energy is taken to have just been used, which
 				// resets the wait.
 				if (abilityManager.CurrentEnergy < 0.2f)
 				{
-					noNewAbilicyActive = true;
+					abilityRecentlyUsed = true;
 					m_AbilityTutorialRepeatTimer = 0f;
 					break;
 				}
 			}
 			
-			if (!noNewAbilicyActive)
+			if (!abilityRecentlyUsed)
 			{
 				m_AbilityTutorialRepeatTimer += Time.deltaTime;
 				if (m_AbilityTutorialRepeatTimer > m_AbilityTutorialRepeatWaitTimeSec)
@@ -558,7 +558,7 @@ public class CoreGameTutorial : TutorialManager
 			}
 	
 			// Index 4 is PreRPSWait in the step enum.
-			if (m_CurrentStepIndex == 4)
+			if (m_CurrentStepIndex == (int)ECoreGameTutorialStep.PreRPSWait)
 			{
 				m_Squad.TutorialDeselectUnit();
 			}
