@@ -126,15 +126,15 @@ public sealed class CreditsCounter : MonoBehaviour
 	private IEnumerator PlayDeductionAnimation(float a_CreditsLeftFraction)
 	{
 		// First make sure there's a proper delay before we start showing this to allow the credits cap increase to have effect first.
-		float statTime = 0.0f;
-		while (statTime < m_DeductionAnimationStartDelay)
+		float elapsedTime = 0.0f;
+		while (elapsedTime < m_DeductionAnimationStartDelay)
 		{
-			statTime += Time.deltaTime;
+			elapsedTime += Time.deltaTime;
 			yield return null;
 		}
 
 		// Then show it with the percentage deducted that we were given.
-		statTime = 0.0f;
+		elapsedTime = 0.0f;
 
 		// Figure out the new credit amount to use (we were assuming a decrease relative to the original credit amount up until now).
 		int creditsLeft = Mathf.RoundToInt(m_Credits.TargetValue * a_CreditsLeftFraction);
@@ -153,9 +153,9 @@ public sealed class CreditsCounter : MonoBehaviour
 		}
 
 		// Wait long enough for the UI animations to finish
-		while (statTime < m_DeductionAnimationDuration)
+		while (elapsedTime < m_DeductionAnimationDuration)
 		{
-			statTime += Time.deltaTime;
+			elapsedTime += Time.deltaTime;
 			yield return null;
 		}
 
