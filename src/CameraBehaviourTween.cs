@@ -40,9 +40,9 @@ public class CameraBehaviourTween {
 			m_Transform.position = m_PositionToFollow;
 			
 			// Test for arrival
-			float distance = m_PositionToFollow.SqrDistance(m_TargetPosition);
+			float sqrDistance = m_PositionToFollow.SqrDistance(m_TargetPosition);
 			
-			if ( distance < s_TweenEpsilon ) {
+			if ( sqrDistance < s_TweenEpsilon ) {
 				// Stop it. 
 				m_IsTweening = false;
 				// clamp it in place.
@@ -68,9 +68,9 @@ public class CameraBehaviourTween {
 	
 	static Vector3 GetCameraPosition( Vector3 a_LookAt, Quaternion a_CameraOrientation, float a_Height )
 	{
-		Vector3 rotation = -(a_CameraOrientation * Vector3.forward);
+		Vector3 backward = -(a_CameraOrientation * Vector3.forward);
 		// ScaleVectorToY is expected to scale the backward direction so its Y becomes a_Height.
-		return a_LookAt + rotation.ScaleVectorToY(a_Height); // move back from the look-at point along the view direction up to the given height
+		return a_LookAt + backward.ScaleVectorToY(a_Height); // move back from the look-at point along the view direction up to the given height
 	}
 	
 	public void TweenTo ( Vector3 a_LookAt, Quaternion a_Orientation, float a_Height, System.Action a_Callback = null ) {
