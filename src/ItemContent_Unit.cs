@@ -64,7 +64,7 @@ public sealed class ItemContent_Unit : ItemContent
             // Counts up while the next level's requirement is still within UnitPoints. For
             // example, with requirements 10, 25 and 50 for levels 2 to 4 and 30 points, the result
             // is level 3. If the curve never grows past UnitPoints, the loop does not stop.
-            for(var i=tUnitDefinition.m_UPReqCurve;i.EvaluateToInt(tLevel+1)<=UnitPoints;tLevel++)
+            for(var curve=tUnitDefinition.m_UPReqCurve;curve.EvaluateToInt(tLevel+1)<=UnitPoints;tLevel++)
             {
             }
         }
