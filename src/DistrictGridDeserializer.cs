@@ -30,7 +30,7 @@ public static class DistrictGridDeserializer
 		}
 		
 		// Width is taken from the first non-comment line; every other line must match it.
-		int gridWidth = lines[0].a_Symbols.Length;
+		int gridWidth = lines[0].Symbols.Length;
 		
 		if (gridWidth == 0){
 			Debug.LogError("GridSerializer.DeserializeFromCsvFile: Grid width cannot be 0");
@@ -39,7 +39,7 @@ public static class DistrictGridDeserializer
 
 		// Check width is the same for all lines
 		bool noError = 
-			Array.TrueForAll(lines, (ParsedCsvLine line) => line.a_Symbols.Length == gridWidth);
+			Array.TrueForAll(lines, (ParsedCsvLine line) => line.Symbols.Length == gridWidth);
 		
 		if(!noError) {
 			Debug.LogError("GridSerializer.DeserializeFromCsvFile: Grid width is not the same on each row");
@@ -53,7 +53,7 @@ public static class DistrictGridDeserializer
 		// Lines run top to bottom and become the second index, so Tiles[column, row] has row 0 at
 		// the top of the file.
 		for (int iLine = 0; iLine < lines.Length; iLine++){
-		var symbols = lines[iLine].a_Symbols;
+		var symbols = lines[iLine].Symbols;
 			
 			for (int iTile = 0; iTile < symbols.Length; iTile++) {
 				
@@ -81,7 +81,7 @@ public static class DistrictGridDeserializer
 
 	// Helper struct to hold our parsed CSV data
 	private struct ParsedCsvLine {
-		public string[] a_Symbols;
+		public string[] Symbols;
 	}
 
 	// Loads the CSV file from resources and parses it
@@ -119,7 +119,7 @@ public static class DistrictGridDeserializer
             
 			if(!string.IsNullOrEmpty(stripped)){
 				string[] symbols = stripped.TrimEnd(',').Split(',');
-				parsedLines[i] = new ParsedCsvLine() { a_Symbols = symbols };
+				parsedLines[i] = new ParsedCsvLine() { Symbols = symbols };
 				i++;
 			}
 		}
