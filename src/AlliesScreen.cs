@@ -586,12 +586,12 @@ public class AlliesScreen : ScreenBase
         ShowWaitingScreen();
 
         ServerAPI.Get().LoadInvites(
-            (List<Ally> m_Allies) =>
+            (List<Ally> a_Allies) =>
             {
                 HideWaitingScreen();
                 // Merges the server invites into the existing shared list instead of replacing it,
                 // so the grid keeps the same list instance.
-                UpdateAllyList.Update(m_AllyInvitesList, m_Allies);
+                UpdateAllyList.Update(m_AllyInvitesList, a_Allies);
                 LoadAllyAvatars(m_AllyInvitesList);
 
                 // Is the invites UI grid visible?
