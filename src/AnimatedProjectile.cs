@@ -29,16 +29,16 @@ public sealed class AnimatedProjectile : MonoBehaviour
 		m_Animation = GetComponent<Animation>();
 		// Needs at least one clip; with none, OnEnable indexes an empty array and throws.
 		m_AnimationStates = new AnimationState[m_Animation.GetClipCount()];
-		int num = 0;
-		foreach (AnimationState item in m_Animation)
+		int stateIndex = 0;
+		foreach (AnimationState state in m_Animation)
 		{
-			item.blendMode = AnimationBlendMode.Additive;
-			item.speed = m_AnimationSpeed;
-			item.wrapMode = WrapMode.Loop;
-			item.weight = 1f;
-			item.layer = 0;
-			m_AnimationStates[num] = item;
-			num++;
+			state.blendMode = AnimationBlendMode.Additive;
+			state.speed = m_AnimationSpeed;
+			state.wrapMode = WrapMode.Loop;
+			state.weight = 1f;
+			state.layer = 0;
+			m_AnimationStates[stateIndex] = state;
+			stateIndex++;
 		}
 	}
 
@@ -47,13 +47,13 @@ public sealed class AnimatedProjectile : MonoBehaviour
 		m_Animation.playAutomatically = false;
 		m_Animation.animatePhysics = false;
 		m_Animation.wrapMode = WrapMode.Loop;
-		AnimationState a_AnimationState = null;
+		AnimationState animationState = null;
 		switch (m_PlayMode)
 		{
 		case EPlayMode.Sequence:
 			// The index survives disable and enable, so a pooled projectile plays the next clip
 			// each time it is reused.
-			a_AnimationState = m_AnimationStates[m_CurrentAnimation];
+			animationState = m_AnimationStates[m_CurrentAnimation];
 			m_CurrentAnimation++;
 			if (m_CurrentAnimation >= m_AnimationStates.Length)
 			{
@@ -63,15 +63,15 @@ public sealed class AnimatedProjectile : MonoBehaviour
 		case EPlayMode.Random:
 		{
 			// The upper bound is exclusive, so every clip can be picked.
-			int num = Random.Range(0, m_AnimationStates.Length);
-			a_AnimationState = m_AnimationStates[num];
+			int randomIndex = Random.Range(0, m_AnimationStates.Length);
+			animationState = m_AnimationStates[randomIndex];
 			break;
 		}
 		default:
 			Debug.LogError("Unknown state in AnimatedProjectile!", this);
 			break;
 		}
-		PlayAnimation(a_AnimationState);
+		PlayAnimation(animationState);
 	}
 
 	private void PlayAnimation(AnimationState a_AnimationState)
