@@ -38,10 +38,10 @@ public class AverageVectorTracker
 		// This walks back from the newest sample and stops once the duration reaches
 		// a_PastSeconds, so the total can overshoot. For example, samples of 0.1 s each asked for
 		// 0.25 s add up three samples, 0.3 s.
-		for (uint num = m_VectorBuffer.Count; a_TotalDuration < a_PastSeconds && num > 0; num--)
+		for (uint sampleIndex = m_VectorBuffer.Count; a_TotalDuration < a_PastSeconds && sampleIndex > 0; sampleIndex--)
 		{
-			a_TotalDuration += m_TimeBuffer[num - 1];
-			a_TotalDistance += m_VectorBuffer[num - 1];
+			a_TotalDuration += m_TimeBuffer[sampleIndex - 1];
+			a_TotalDistance += m_VectorBuffer[sampleIndex - 1];
 		}
 	}
 }
