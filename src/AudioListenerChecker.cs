@@ -15,12 +15,12 @@ public class AudioListenerChecker : MonoBehaviour
   /// </summary>
   private static void Register(AudioListener a_Listener, bool a_Dominant)
   {
-    AudioListener temp = a_Dominant ? m_DominantAudioListener : m_NondominantAudioListener;
+    AudioListener currentListener = a_Dominant ? m_DominantAudioListener : m_NondominantAudioListener;
 
     // if there's a listener in the selected pile, disable it.
-    if (temp != null)
+    if (currentListener != null)
     {
-      temp.enabled = false;
+      currentListener.enabled = false;
     }
 
     if (a_Dominant)
@@ -50,13 +50,13 @@ public class AudioListenerChecker : MonoBehaviour
   /// </summary>
   private static void Unregister(AudioListener a_Listener, bool a_Dominant)
   {
-    AudioListener temp = a_Dominant ? m_DominantAudioListener : m_NondominantAudioListener;
+    AudioListener currentListener = a_Dominant ? m_DominantAudioListener : m_NondominantAudioListener;
 
     // if the registered guy is this guy
-    if (temp == a_Listener)
+    if (currentListener == a_Listener)
     {
       // disable the current guy
-      temp.enabled = false;
+      currentListener.enabled = false;
 
       if (a_Dominant)
       {

@@ -241,10 +241,10 @@ public sealed class InputManager : MonoBehaviour
 			// Handlers are called one by one in subscription order, and the first that returns
 			// true stops the rest; raising the event directly would call all of them and keep only
 			// the last result.
-			System.Delegate[] temp = BackPressed.GetInvocationList();
-			foreach(HandleInputDelegate d in temp)
+			System.Delegate[] handlers = BackPressed.GetInvocationList();
+			foreach(HandleInputDelegate handler in handlers)
 			{
-				if(d()){
+				if(handler()){
 					break;	
 				}
 			}
@@ -363,8 +363,8 @@ public sealed class InputManager : MonoBehaviour
 		Ray WorldRay = Camera.main.ScreenPointToRay( a_TrackingData.Position );
 		// Ground layer only when continuing after a pinch; otherwise every clickable layer is
 		// tested.
-		int LayerMask = (a_IsContinuation)?(1 << Layers.GetLayer(Layers.LayerName.ground)):m_ClickableLayers.value;
-		if( Physics.Raycast( WorldRay, out Hit, InputRaycastRange, LayerMask ) )
+		int layerMask = (a_IsContinuation)?(1 << Layers.GetLayer(Layers.LayerName.ground)):m_ClickableLayers.value;
+		if( Physics.Raycast( WorldRay, out Hit, InputRaycastRange, layerMask ) )
 		{
 			// something was touched, check first collider
 			Collider FirstCollider = Hit.collider;
