@@ -78,9 +78,9 @@ public class ChallengesScreen : ScreenBase
 		// leaves a null slot that the loop below dereferences.
 		int numCategories = Enum.GetNames(typeof(EChallengeCategory)).Length;
 		m_Tabs = new Tab[numCategories];
-		m_Tabs[0] = m_DailyTab;
-		m_Tabs[1] = m_WeeklyTab;
-		m_Tabs[2] = m_AllTimeTab;
+		m_Tabs[(int)EChallengeCategory.Daily] = m_DailyTab;
+		m_Tabs[(int)EChallengeCategory.Weekly] = m_WeeklyTab;
+		m_Tabs[(int)EChallengeCategory.AllTime] = m_AllTimeTab;
 
 		foreach (Tab tab in m_Tabs)
 		{
@@ -528,10 +528,10 @@ public class ChallengesScreen : ScreenBase
 				ItemContent_Credits item = a_Reward as ItemContent_Credits;
 				if (item != null)
 				{
-					int temp = m_ManualPlayerInfoBar.Credits + item.Amount;
+					int newCredits = m_ManualPlayerInfoBar.Credits + item.Amount;
 					// The displayed credits are capped at MaxCredits; for example 900 shown plus a
 					// reward of 300 with a cap of 1000 shows 1000.
-					m_ManualPlayerInfoBar.Credits = Mathf.Min(temp, Player.Get().MaxCredits);
+					m_ManualPlayerInfoBar.Credits = Mathf.Min(newCredits, Player.Get().MaxCredits);
 					m_ManualPlayerInfoBar.Update(false);
 				}
 				break;
