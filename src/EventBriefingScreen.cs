@@ -71,8 +71,8 @@ public class EventBriefingScreen : ScreenBase
 	{
 		base.Awake();
 
-		// `a` caches the array length for the loop bound.
-		for (int a = m_SquadUnitButtons.Length, i = 0; i < a; i ++)
+		// `buttonCount` caches the array length for the loop bound.
+		for (int buttonCount = m_SquadUnitButtons.Length, i = 0; i < buttonCount; i ++)
 		{
 			// Copy function param for C++ fallback lambda expression
 			int squadIndex = i;
@@ -98,7 +98,7 @@ public class EventBriefingScreen : ScreenBase
 	{
 		// At most three squad slots are filled, matching the three squad units passed to the
 		// mission in OnPlay.
-		for(int a = m_SquadUnitButtons.Length, i = 0; i < a && i < 3; i++)
+		for(int buttonCount = m_SquadUnitButtons.Length, i = 0; i < buttonCount && i < BaseEditorFunctions.NumSquadSlots; i++)
 		{
 			int unitSlot = BaseEditorFunctions.GetUnitSlotForSquadIndex(i);
 			m_SquadUnitButtons[i].SetUnit(m_AvailableUnits[unitSlot]);
@@ -283,18 +283,18 @@ public class EventBriefingScreen : ScreenBase
 			bool hasAssistingAlly = (assistingAlly != null);
 			// Three squad units always go in; an assisting ally adds a fourth, which is always
 			// placed last.
-			int numUnits = 3;
+			int numUnits = BaseEditorFunctions.NumSquadSlots;
 			if (hasAssistingAlly) numUnits ++;
 
-			AvailableUnit[] mission2Units = new AvailableUnit[numUnits];
-			for (int missionControllerSlot = 0; missionControllerSlot < 3; ++missionControllerSlot)
+			AvailableUnit[] missionUnits = new AvailableUnit[numUnits];
+			for (int squadIndex = 0; squadIndex < BaseEditorFunctions.NumSquadSlots; ++squadIndex)
 			{
-				mission2Units[missionControllerSlot] = m_AvailableUnits[BaseEditorFunctions.GetUnitSlotForSquadIndex(missionControllerSlot)];
+				missionUnits[squadIndex] = m_AvailableUnits[BaseEditorFunctions.GetUnitSlotForSquadIndex(squadIndex)];
 			}
 
 			if (hasAssistingAlly)
 			{
-				mission2Units[numUnits - 1] = assistingAlly.AssistingUnit;
+				missionUnits[numUnits - 1] = assistingAlly.AssistingUnit;
 			}
 
 			System.Action<ServerAPI.EErrorCode> OnError = (ServerAPI.EErrorCode a_ErrorCode) =>
@@ -313,7 +313,7 @@ public class EventBriefingScreen : ScreenBase
 				PopupManager.Get().EnergyPopup,
 				PopupManager.Get().OkPopup,
 				ArsenalWarningPopup,
-				mission2Units,
+				missionUnits,
 				assistingAlly,
 				m_BossEvent,
 				m_EventStage,
