@@ -109,9 +109,9 @@ public sealed class BossManager : MonoBehaviour
 		a_Squad.OnGameEnd += OnGameOver;
 		if (m_MinionSpawners != null)
 		{
-			Array.ForEach(m_MinionSpawners, delegate(MinionSpawner a)
+			Array.ForEach(m_MinionSpawners, delegate(MinionSpawner spawner)
 			{
-				a.Begin(MinionDied);
+				spawner.Begin(MinionDied);
 			});
 		}
 		m_BossUnit.UnitShielding.EventUnitDied += delegate
@@ -131,9 +131,9 @@ public sealed class BossManager : MonoBehaviour
 		}
 		if (m_MinionSpawners != null)
 		{
-			Array.ForEach(m_MinionSpawners, delegate(MinionSpawner a)
+			Array.ForEach(m_MinionSpawners, delegate(MinionSpawner spawner)
 			{
-				a.End(a_KillUnits);
+				spawner.End(a_KillUnits);
 			});
 		}
 	}
