@@ -116,8 +116,8 @@ internal static class ErrorUtils
                     m_CurrentPopupHasPriorityOverTimeout = true;
                     popup.ActivateWithTitle(GetErrorTitle(a_ErrorStatus), message, m_GoToStore, () => 
                     {
-                        string google = "com.belsalin.basebusters";
-                        Application.OpenURL("market://details?id=" + google);
+                        string packageName = "com.belsalin.basebusters";
+                        Application.OpenURL("market://details?id=" + packageName);
 
                         LoadLevelUtil.RestartApplication();
                     } );
