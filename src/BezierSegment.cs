@@ -50,8 +50,8 @@ public class BezierSegment : MonoBehaviour
     }
 
     void Start() {
-        // Without both handles the curve is never subdivided, and tAtLength and SyncPart2 would
-        // then read a null list.
+        // Without both handles the curve is never subdivided, and tAtLength and
+        // AlignTransformToCurve would then read a null list.
         if (m_endPoint0 && m_endPoint1) {
             if (m_segmentCount < 1) 
                 m_segmentCount = 32;
@@ -155,7 +155,7 @@ public class BezierSegment : MonoBehaviour
         Vector3 lastPoint = m_points[0];
         float lenSum = 0;
         for (uint i = 0; i <= segmentCount; i++) {
-            float t = ((float)i) / ((float)segmentCount);
+            float t = ((float)i) / segmentCount;
             Vector3 curPoint = getPoint(t);
             bbox_insert(curPoint);
             float lenCur = Vector3.Distance(lastPoint, curPoint);
@@ -167,7 +167,7 @@ public class BezierSegment : MonoBehaviour
         m_length = lenSum;
         // A piece of the polyline is treated as linear in t, so the result is only approximate for
         // coarse subdivisions.
-        tLength = 1.0f / ((float)segmentCount);
+        tLength = 1.0f / segmentCount;
     }
 
     float tAtLength(float _len) {
@@ -230,16 +230,16 @@ public class BezierSegment : MonoBehaviour
             m_points[0] = m_endPoint0.transform.position;
             // Handle control points are stored as offsets from the handle, so they are turned into
             // world positions here.
-            m_points[1] = ((BezierHandle)m_endPoint0.GetComponent(typeof(BezierHandle))).m_controlPoint0 + m_points[0];
+            m_points[1] = m_endPoint0.GetComponent<BezierHandle>().m_controlPoint0 + m_points[0];
         }
 
         if (m_endPoint1 != null) {
             m_points[3] = m_endPoint1.transform.position;
-            m_points[2] = ((BezierHandle)m_endPoint1.GetComponent(typeof(BezierHandle))).m_controlPoint1 + m_points[3];
+            m_points[2] = m_endPoint1.GetComponent<BezierHandle>().m_controlPoint1 + m_points[3];
         }
     }
 
-    void SyncPart2() {
+    void AlignTransformToCurve() {
         // Fallback placement is the chord midpoint, used when there is no subdivision.
         Vector3 centerPosition = (m_points[0] + m_points[3]) / 2;
         Vector3 centerDirection = m_points[3] - m_points[0];
@@ -255,13 +255,13 @@ public class BezierSegment : MonoBehaviour
     }
 
     /// <summary>
-    /// Order matters. Endpoints must be synced before subdividing, and SyncPart2 uses the new
-    /// arc-length table.
+    /// Order matters. Endpoints must be synced before subdividing, and AlignTransformToCurve uses
+    /// the new arc-length table.
     /// </summary>
     public void reset() {
         SyncEndpoints();
         subdivideBezier(m_segmentCount);
-        SyncPart2();
+        AlignTransformToCurve();
     }
 
     public void draw(DrawLineSegmentCallbackType drawCb) {
@@ -269,7 +269,7 @@ public class BezierSegment : MonoBehaviour
         reset();
         Vector3 lastPoint = m_points[0];
         for (uint segment = 0; segment < m_segmentCount; segment++) {
-            float t = ((float)segment) / ((float)m_segmentCount);
+            float t = ((float)segment) / m_segmentCount;
             Vector3 newPoint = getPoint(t);
             drawCb(lastPoint, newPoint);
             lastPoint = newPoint;
