@@ -106,7 +106,7 @@ public class BezierPath : MonoBehaviour
 					Vector3 dir = currSeg.getPointBezierTangent(t);
 
 					//Adjust camera offset
-					float overall_t = (float)((-Mathf.Cos(Mathf.PI * (t)) + 1) / 2f);
+					float overall_t = (-Mathf.Cos(Mathf.PI * (t)) + 1) / 2f;
 					Vector3 cameraOffset = Vector3.Lerp(currSeg.m_endPoint0.GetComponent<BezierHandle>().m_CameraOffset, currSeg.m_endPoint1.GetComponent<BezierHandle>().m_CameraOffset, overall_t);
 					return new BezierFrame(pos, dir, cameraOffset);
 				}
