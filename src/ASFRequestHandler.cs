@@ -160,7 +160,7 @@ public class ASFRequestHandler
 		{
 			// A null input still posts an encoded empty object so the body and its signature are
 			// never empty.
-			object input = a_ASFRequest.Input == null ? (System.Object)new object() : a_ASFRequest.Input;
+			object input = a_ASFRequest.Input == null ? new object() : a_ASFRequest.Input;
 			postData = m_Codec.Encode(input, m_Codec.DefaultStreamType);
 			headers.Add("Content-Type", m_Codec.DefaultStreamType);
 
