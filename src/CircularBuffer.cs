@@ -55,7 +55,7 @@ public class CircularBuffer<T> : IEnumerable {
 
 	IEnumerator IEnumerable.GetEnumerator()
 	{
-		return (IEnumerator) GetEnumerator();
+		return GetEnumerator();
 	}
 	
 	public T this[uint i] {
