@@ -218,7 +218,7 @@ public class EvolutionScreen : ScreenBase
 			SelectUnitScreen selectScreen = OwnerMenu.GetScreen<SelectUnitScreen>();
 			// Only units sharing the base unit's ID are shown. The base unit and the current
 			// material are marked unavailable through GetEvolutionAvailabilityState.
-			selectScreen.OpenSelectUnitScreen(m_AvailableUnits, m_BaseUnit.m_SlotID, (Action<int>)OnMaterialUnitChosen, GetEvolutionAvailabilityState,
+			selectScreen.OpenSelectUnitScreen(m_AvailableUnits, m_BaseUnit.m_SlotID, OnMaterialUnitChosen, GetEvolutionAvailabilityState,
 				string.Empty, SelectUnitScreen.ESortingType.AscendingRarityAndLevel,
 				a_ShowFilterDelegate: HasBaseUnitID);
 			OwnerMenu.GoToScreen(selectScreen);
