@@ -1928,8 +1928,7 @@ public static class GameData
 			
 		if (a_SpecialEvent != null)
 		{
-			string overrideStr = a_SpecialEvent.m_XPMission;
-			result = OverridePercentage(result, overrideStr);
+			result = OverridePercentage(result, a_SpecialEvent.m_XPMission);
 		}
 		
 		return result;
@@ -1968,8 +1967,7 @@ public static class GameData
 		
 		if (a_SpecialEvent != null)
 		{
-			string overrideStr = a_SpecialEvent.m_XPPVP;
-			result = OverridePercentage(result, overrideStr);
+			result = OverridePercentage(result, a_SpecialEvent.m_XPPVP);
 		}
 		
 		return result;
@@ -1980,8 +1978,7 @@ public static class GameData
 		int result = a_Victory ? a_BossEventStage.m_XPVictory : a_BossEventStage.m_XPDefeat;
 		if (a_SpecialEvent != null)
 		{
-			string overrideStr = a_SpecialEvent.m_XPEvent;
-			result = OverridePercentage(result, overrideStr);
+			result = OverridePercentage(result, a_SpecialEvent.m_XPEvent);
 		}
 		
 		return result;
@@ -2040,14 +2037,12 @@ public static class GameData
 	public static Faction GetFactionForID(int a_FactionID)
 	{
 		// Returns null when no faction matches.
-		Faction result = Array.Find(Factions,  f=>f.m_FactionID == a_FactionID );
-		return result;
+		return Array.Find(Factions,  f=>f.m_FactionID == a_FactionID );
 	}
 
 	public static bool FindUnitDefinitionForUnitID( int a_UnitID, out UnitDefinition a_UnitDefinition )
 	{
-		bool success = m_UnitDefinitionMap.TryGetValue( a_UnitID, out a_UnitDefinition );
-		return success;
+		return m_UnitDefinitionMap.TryGetValue( a_UnitID, out a_UnitDefinition );
 	}
 
 	public static bool FindStructureDefinition(EStructureType a_StructureType, int a_Level, out StructureDefinition a_StructureDefinition)
@@ -2057,8 +2052,7 @@ public static class GameData
 
 	public static bool FindValidStructureDefinition(EStructureType a_StructureType, int a_Level, out StructureDefinition a_StructureDefinition)
 	{
-		bool success = FindStructureDefinition(a_StructureType, a_Level, out a_StructureDefinition);
-		return success;
+		return FindStructureDefinition(a_StructureType, a_Level, out a_StructureDefinition);
 	}
 	
 	public static int GetCostForUpgrade( int a_DistrictID, StructurePlacement a_ExistingStructure )
@@ -2104,18 +2098,16 @@ public static class GameData
 
 	public static int GetRandomUnitID()
 	{
-		UnitDefinition def = GetRandomUnitDef();
-		return def.m_UnitID;
+		return GetRandomUnitDef().m_UnitID;
 	}
 
 	public static BannerDefinition[] GetBannerDefinitions(string a_AdKind, DateTime a_DateTime)
 	{
 		// Both ends of a banner's window are inclusive, and the AdKind must match exactly, case
 		// included.
-		BannerDefinition[] result = Array.FindAll(BannerDefinitions, 
-		                                          def=> def.m_AdKind == a_AdKind && 
-		                                          def.StartUTC <= a_DateTime && a_DateTime <=def.EndUTC);
-		return result;
+		return Array.FindAll(BannerDefinitions, 
+		                     def=> def.m_AdKind == a_AdKind && 
+		                     def.StartUTC <= a_DateTime && a_DateTime <=def.EndUTC);
 	}
 	
 	public static bool FindRouteForRouteID(int a_RouteID, out Route a_Route)
@@ -2659,14 +2651,12 @@ public static class GameData
 	public static string GetStructureLevelIcon(int a_StructureLevel)
 	{
 		string result = string.Empty;
-		bool foundLevel = false;
 		// An unknown level gives an empty string.
 		foreach(StructureLevel sl in StructureLevels)
 		{
 			if(sl.m_Level == a_StructureLevel)
 			{
 				result = sl.m_LevelIcon;
-				foundLevel = true;
 				break;
 			}
 		}
@@ -3171,14 +3161,12 @@ public static class GameData
 	{
 		// Applied to 100, the result is the event's percentage itself, for example 150, which fits
 		// bonus labels.
-		int result = OverrideSpecialEventCredits(a_MissionType, DefaultBonusValueForSpecialEvent, a_SpecialEvent);
-		return result;
+		return OverrideSpecialEventCredits(a_MissionType, DefaultBonusValueForSpecialEvent, a_SpecialEvent);
 	}
 	
 	public static int GetSpecialEventXPBonus(EMissionType a_MissionType, SpecialEvent a_SpecialEvent)
 	{
-		int result = OverrideSpecialEventXP(a_MissionType, DefaultBonusValueForSpecialEvent, a_SpecialEvent);
-		return result;
+		return OverrideSpecialEventXP(a_MissionType, DefaultBonusValueForSpecialEvent, a_SpecialEvent);
 	}
 
 	public static string GetSpecialEventGachaOverride(EMissionType a_MissionType, SpecialEvent a_SpecialEvent)
