@@ -81,7 +81,7 @@ public class CampaignPlayableMission : PlayableMission
     private string MainSceneName()
     {
         string outSceneName;
-        bool gotScene = GameData.GetSceneNameForRouteID(m_Definition.RouteID, out outSceneName);
+        GameData.GetSceneNameForRouteID(m_Definition.RouteID, out outSceneName);
         return outSceneName;
     }
 

@@ -67,7 +67,7 @@ public class EventPlayableMission : PlayableMission
     private string MainSceneName()
     {
         string outSceneName;
-        bool gotScene = GameData.GetSceneNameForRouteID(m_BossEvent.m_RouteID, out outSceneName);
+        GameData.GetSceneNameForRouteID(m_BossEvent.m_RouteID, out outSceneName);
         return outSceneName;
     }
 }
