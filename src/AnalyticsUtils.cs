@@ -17,7 +17,7 @@ public static class AnalyticsUtils
         AnalyticsBaseStrengthStats stats = new AnalyticsBaseStrengthStats();
 
         // The mission squad
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < BaseEditorFunctions.NumSquadSlots; i++)
         {
             // Squad slots are read without a null check, so all three must hold a unit or this
             // throws.
@@ -146,8 +146,7 @@ public static class AnalyticsUtils
     public static void AddEconUnitParameters(Dictionary<string, string> a_EventParams, EAnalyticsEconType a_EconType, ItemContent_Unit a_Unit)
     {
         GameData.UnitDefinition unitDefinition;
-        bool foundUnit = GameData.FindUnitDefinitionForUnitID(a_Unit.UnitID, out unitDefinition);
-        if(foundUnit)
+        if(GameData.FindUnitDefinitionForUnitID(a_Unit.UnitID, out unitDefinition))
         {
             // Get level on unit based on UnitPoints
             int unitLevel = 1;
