@@ -53,7 +53,7 @@ public class DefenseResultInfo : MonoBehaviour
 		m_CreditsLabel.text = a_Result.Credits.ToString("N0");
 		m_TrophiesLabel.text = a_Result.Trophies.ToString();
 
-		int numUnits = Math.Min(Math.Min(m_UnitIcons.Length, m_UnitLevelLabels.Length), 3);
+		int numUnits = Math.Min(Math.Min(m_UnitIcons.Length, m_UnitLevelLabels.Length), BaseEditorFunctions.NumSquadSlots);
 		for (int index = 0; index < numUnits; ++index)
 		{
 			int unitClass = a_Result.Squad.GetUnitClass(index);
