@@ -35,9 +35,8 @@ public sealed class ItemSourceGift : ItemSource
 
     public override void ShowInfo(UILabel a_Label)
     {
-        UILabel tLabel = a_Label;
         // Sets the localization key first, so the giver's name is put into that key's text.
-        tLabel.localize.key = "Label_GiftNotification";
-        tLabel.localize.ReplacekeyWithString("Replace_GiverUser", m_UserName);
+        a_Label.localize.key = "Label_GiftNotification";
+        a_Label.localize.ReplacekeyWithString("Replace_GiverUser", m_UserName);
     }
 }
