@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// A projectile moved by code along a ballistic arc from where it is fired to LocalPositionTarget
+/// A projectile moved by code along a ballistic arc from where it is fired to TargetPosition
 /// (world space), taking m_MinimalAirTime plus m_ExtraAirTimePerHorizontalMeter per metre of
 /// horizontal distance; it hits (OnHit) on arrival. Turret leads moving targets with the same
 /// flight time.
@@ -23,7 +23,7 @@ public class BallisticKinematicProjectile : Projectile
 	private float m_FlightTime;
 
 	/// <summary>Where the projectile lands; set before it is fired.</summary>
-	public Vector3 LocalPositionTarget
+	public Vector3 TargetPosition
 	{
 		set { m_Target = value; }
 	}

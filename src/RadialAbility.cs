@@ -57,7 +57,7 @@ public sealed class RadialAbility : Ability
         {
             BallisticKinematicProjectile projectile     = rPoolable as BallisticKinematicProjectile;
             projectile.gameObject.layer                 = Layers.GetDroneCollisionLayer(m_Faction);
-            projectile.LocalPositionTarget              = a_Target;
+            projectile.TargetPosition                   = a_Target;
             projectile.Transform.position               = a_Origin;
             // The handler is added each time the pooled projectile is reused and never removed
             // here.

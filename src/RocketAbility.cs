@@ -148,7 +148,7 @@ public sealed class RocketAbility : Ability
             int damageLayers                    = Layers.GetSplashDamageLayers(m_Faction);
             BallisticKinematicProjectile projectile     = rocket as BallisticKinematicProjectile;
             projectile.GameObject.layer                 = Layers.GetDroneCollisionLayer(m_Faction);
-            projectile.LocalPositionTarget              = a_TargetLocation;
+            projectile.TargetPosition                   = a_TargetLocation;
             projectile.Transform.position               = a_Origin;
             // Every rocket deals the full m_Damage over a_Area around its own impact, so
             // overlapping blasts stack on one unit.

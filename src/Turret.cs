@@ -398,7 +398,7 @@ public sealed class Turret : MonoBehaviour
 				// Only ballistic kinematic projectiles lead a moving target.
 				Vector3 predictedTargetLocation = PredictUnitLocation(m_TargetPosition,a_Origin.position,m_TargetVelocity,kinematicProjectile);
 				
-				kinematicProjectile.LocalPositionTarget = predictedTargetLocation;
+				kinematicProjectile.TargetPosition = predictedTargetLocation;
 			}
 		}
 
