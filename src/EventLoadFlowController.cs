@@ -44,13 +44,13 @@ public class EventLoadFlowController : MissionLoadFlowControllerBase
     protected override void StartMission()
     {
         // "0" is passed as the ally user id when no ally is selected.
-        Player.Get().StartBossEvent(m_SelectedBossStage, GetSpecialEventID(), (m_Ally != null) ? m_Ally.UserID : "0", OnDataReady, OMissionStartError);
+        Player.Get().StartBossEvent(m_SelectedBossStage, GetSpecialEventID(), (m_Ally != null) ? m_Ally.UserID : "0", OnDataReady, OnMissionStartError);
     }
 
     /// <summary>
     /// The caller's error handler runs first, then the loading screen is hidden whatever the error.
     /// </summary>
-    private void OMissionStartError(ServerAPI.EErrorCode a_ErrorCode)
+    private void OnMissionStartError(ServerAPI.EErrorCode a_ErrorCode)
     {
         if (m_ErrorHandler != null)
         {
