@@ -212,8 +212,8 @@ public class AssetManager : MonoBehaviour
             // DLC packages are looked up by file name only, so two resource paths ending in the
             // same file name map to the same DLC asset and the same pending-request entry.
             string DLCAssetName = Path.GetFileName(assetNameToLoad);
-            DLCManager DLCManager = DLCManager.GetInstance();
-            if (DLCManager.HasDLCAsset(DLCAssetName))
+            DLCManager dlcManager = DLCManager.GetInstance();
+            if (dlcManager.HasDLCAsset(DLCAssetName))
             {
             	loadStarted = true;
                 
@@ -226,7 +226,7 @@ public class AssetManager : MonoBehaviour
                     requests.AddRequest(a_Callback);
                     m_AssetAsyncRequests.Add( DLCAssetName, requests );
                         
-                    DLCManager.LoadAsset(
+                    dlcManager.LoadAsset(
                         DLCAssetName,
                         delegate(AssetBundle a_Bundle)
                         {
