@@ -878,9 +878,9 @@ public class Player
 
 		//TRY SERVER OPERATION
 		//----------------------------------------
-		bool isTutorialCompleted = !IsTutorialCompleted();
+		bool isTutorialPending = !IsTutorialCompleted();
 
-		if (isTutorialCompleted)
+		if (isTutorialPending)
 		{
 			tryServerCommand(null, null, null, null);
 		}
@@ -1049,7 +1049,7 @@ public class Player
 
 		// True while the main tutorial is still unfinished; in that case the attack is settled
 		// through ServerAPIUtils with the update cache instead of the regular server call.
-		bool isTutorialCompleted = !IsTutorialCompleted();
+		bool isTutorialPending = !IsTutorialCompleted();
 
 		int creditsCollected = a_UnitCredits;
 		// The special event override is applied before the loss percentage, so the loss cut
@@ -1095,7 +1095,7 @@ public class Player
 
 		//TRY SERVER OPERATION
 		//----------------------------------------
-		if (isTutorialCompleted)
+		if (isTutorialPending)
 		{
 			ServerAPIUtils.FinishCampaignAttack(a_Mission.MissionID, a_HasWon, a_EnemiesTotal, a_EnemiesKilled,
 				freeSlots, a_Aborted, a_Mission.MissionType == GameData.EMissionType.TUTORIAL, m_PlayerUpdateCache,
@@ -1127,7 +1127,7 @@ public class Player
 
 		// True while the main tutorial is still unfinished; the tutorial branch passes fixed
 		// opponent values rather than the real opponent and credit figures.
-		bool isTutorialCompleted = !IsTutorialCompleted();
+		bool isTutorialPending = !IsTutorialCompleted();
 
 		int creditsCollected = a_StructureCredits + a_UnitCredits + a_StolenCreditsFoundries + a_StolenCreditsHQ;
 		creditsCollected = GameData.OverrideSpecialEventCredits(GameData.EMissionType.PVP, creditsCollected, a_Mission.SpecialEvent);
@@ -1178,7 +1178,7 @@ public class Player
 
 		//TRY SERVER OPERATION
 		//----------------------------------------
-		if (isTutorialCompleted)
+		if (isTutorialPending)
 		{
 			ServerAPIUtils.FinishPVPAttack(1, 0, a_HasWon, a_EnemiesTotal, a_EnemiesKilled,
 				freeSlots, a_Aborted, m_PlayerUpdateCache, serverSuccessCommand);
@@ -1365,8 +1365,8 @@ public class Player
 
         	// True while the main tutorial is unfinished, which routes the update through
         	// ServerAPIUtils with the local update cache.
-        	bool isTutorialCompleted = !IsTutorialCompleted();
-        	if (isTutorialCompleted)
+        	bool isTutorialPending = !IsTutorialCompleted();
+        	if (isTutorialPending)
         	{
 		        ServerAPIUtils.RequiredUpdateBase(baseUpdateInput, m_PlayerUpdateCache, true, success);
         	}
@@ -1422,8 +1422,8 @@ public class Player
 
 			// True while the main tutorial is unfinished; then the success handler runs at once
 			// with null server currency and null challenge updates.
-			bool isTutorialCompleted = !IsTutorialCompleted();
-			if (isTutorialCompleted)
+			bool isTutorialPending = !IsTutorialCompleted();
+			if (isTutorialPending)
 			{
 				success(null, null);
 			}
@@ -1669,8 +1669,8 @@ public class Player
 
 		// True while the main tutorial is unfinished, which unlocks the district through
 		// ServerAPIUtils and the update cache.
-		bool isTutorialCompleted = !IsTutorialCompleted();
-		if (isTutorialCompleted)
+		bool isTutorialPending = !IsTutorialCompleted();
+		if (isTutorialPending)
 		{
 			ServerAPIUtils.UnlockDistrict(districtId, m_PlayerUpdateCache, serverSuccessCommand);
 		}
@@ -2135,9 +2135,9 @@ public class Player
 	{
 		// True while the main tutorial is unfinished; the tutorial path never passes the mission
 		// or special event IDs on.
-		bool isTutorialCompleted = !IsTutorialCompleted();
+		bool isTutorialPending = !IsTutorialCompleted();
 
-		if (isTutorialCompleted)
+		if (isTutorialPending)
 		{
 			ServerAPIUtils.StartCampaignAttack(m_PlayerUpdateCache, a_Callback);
 		}
@@ -2152,9 +2152,9 @@ public class Player
 	{
 		// True while the main tutorial is unfinished; the tutorial path ignores the special event
 		// ID and the error callback.
-		bool isTutorialCompleted = !IsTutorialCompleted();
+		bool isTutorialPending = !IsTutorialCompleted();
 
-		if (isTutorialCompleted)
+		if (isTutorialPending)
 		{
 			ServerAPIUtils.StartPVPAttack(a_Opponent, m_PlayerUpdateCache, a_Callback);
 		}
