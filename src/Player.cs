@@ -326,8 +326,7 @@ public class Player
 			int seconds = m_PlayerUpdateCache.GetEnergySeconds();
 			// At max the target is max itself, so the countdown is zero or negative.
 			int nextEnergyLevel = Energy >= GameData.GameValues.MaxEnergy ? GameData.GameValues.MaxEnergy : Energy + 1;
-			int result = (nextEnergyLevel * GameData.GameValues.SecondsPerEnergy) - seconds;
-			return result;
+			return (nextEnergyLevel * GameData.GameValues.SecondsPerEnergy) - seconds;
 		}
 	}
 
@@ -497,8 +496,7 @@ public class Player
 	{
 		if(a_SquadIndex >= 0 && a_SquadIndex < SquadSize)
 		{
-			int slotID = BaseEditorFunctions.GetUnitSlotForSquadIndex(a_SquadIndex);
-			return slotID;
+			return BaseEditorFunctions.GetUnitSlotForSquadIndex(a_SquadIndex);
 		}
 
 		return -1;
@@ -2397,12 +2395,11 @@ public class Player
 
 	private Opponent GetOpponent(System.Collections.Generic.List<Opponent> a_List)
 	{
-		int count = a_List.Count;
 		if (a_List.Count > 0)
 		{
 			// The last entry is served, matching MatchmakingOpponentUsed, which removes the last
 			// match.
-			return a_List[count-1];
+			return a_List[a_List.Count-1];
 		}
 
 		return null;
