@@ -254,18 +254,18 @@ public static class ServerAPIUtils
         // Integer percentage: 7 kills of 9 gives 77. Zero enemies gives 0, which means bronze.
         int killedPercentage = ((a_EnemiesTotal == 0) ? 0 : ((a_EnemiesKilled * 100) / a_EnemiesTotal));
 
-        Int32 bronzeTreshold;
-        Int32 silverTreshold;
-        GameData.GetMedalTreshold(a_MissionType, out bronzeTreshold, out silverTreshold);
+        Int32 silverThreshold;
+        Int32 goldThreshold;
+        GameData.GetMedalTreshold(a_MissionType, out silverThreshold, out goldThreshold);
 
-        // The silver threshold gives gold and the bronze threshold gives silver; below both, the
+        // The gold threshold gives gold and the silver threshold gives silver; below both, the
         // result is bronze.
-        if (killedPercentage >= silverTreshold)
+        if (killedPercentage >= goldThreshold)
         {
             return EMedalType.Gold;
         }
 
-        if (killedPercentage >= bronzeTreshold)
+        if (killedPercentage >= silverThreshold)
         {
             return EMedalType.Silver;
         }
