@@ -205,11 +205,11 @@ public static class ServerAPIUtils
     public static void UnlockDistrict(Int32 a_DistrictId, PlayerUpdateCache a_PlayerUpdateCache, Action<RankUpData, ChallengeUpdates> a_Success)
     {
         // District 1 always grants 200 XP; other districts convert their cost with the steel-to-XP
-        // percentage. The value is XP, despite the name.
-        Int32 cost =  a_DistrictId == 1? 200 :  MathFunctions.GetPercent(GameData.DistrictsMetaData[a_DistrictId].m_Cost , GameData.GameValues.SteelToXPPercentage);
+        // percentage.
+        Int32 gainedXP =  a_DistrictId == 1? 200 :  MathFunctions.GetPercent(GameData.DistrictsMetaData[a_DistrictId].m_Cost , GameData.GameValues.SteelToXPPercentage);
 
         RankUpData newRankInfo;
-        CalculateRankXPCoinsAndUpdateEnergy(a_PlayerUpdateCache, cost, out newRankInfo);
+        CalculateRankXPCoinsAndUpdateEnergy(a_PlayerUpdateCache, gainedXP, out newRankInfo);
 
         if (a_Success != null)
         {
