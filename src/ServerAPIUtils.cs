@@ -60,7 +60,7 @@ public static class ServerAPIUtils
             List<ItemContent> GachaRewards = new List<ItemContent>();
 
             GameData.MissionDefinition missionDef;
-            var foundMission = GameData.FindMissionForID(a_MissionID, out missionDef);
+            GameData.FindMissionForID(a_MissionID, out missionDef);
             EMedalType medal = ServerAPIUtils.GetMedal(GameData.EMissionType.CAMPAIGN, a_EnemiesKilled, a_EnemiesTotal);
 
             // An aborted mission gives no XP, whatever the win flag says.
@@ -299,7 +299,7 @@ public static class ServerAPIUtils
         }
 
         // One gold per rank gained.
-        int rewardCoins = (currentRank - Player.Get().Rank) * 1;
+        int rewardCoins = currentRank - Player.Get().Rank;
 
         a_RankUpData = new RankUpData(currentRank, currentRankXP, rewardCoins);
     }
