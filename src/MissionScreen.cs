@@ -621,17 +621,17 @@ public class MissionScreen : ScreenBase
 		int totalCredits = MathFunctions.GetPercent(tutorialPlayerData.m_Credits, GameData.GameValues.PVPHQStealPercentage);
 		int foundryCredits = 0;
 		int totalUnitCredits = 0;
-		foreach (var districts in tutorialPlayerData.m_Districts)
+		foreach (var district in tutorialPlayerData.m_Districts)
 		{
 			// District 0 is skipped here; its structures are only read for the turrets that match
 			// other districts' IDs.
-			if (districts.m_DistrictID > 0)
+			if (district.m_DistrictID > 0)
 			{
 
 				int baseTurretCredits = 0;
 				foreach (var baseStruct in tutorialPlayerData.m_Districts[0].m_Structures)
 				{
-					if (baseStruct.StructureType == GameData.EStructureType.Turret && baseStruct.Index == districts.m_DistrictID)
+					if (baseStruct.StructureType == GameData.EStructureType.Turret && baseStruct.Index == district.m_DistrictID)
 					{
 						GameData.StructureDefinition baseTurretDef = null;
 						GameData.FindValidStructureDefinition(baseStruct.StructureType, baseStruct.Level, out baseTurretDef);
@@ -639,13 +639,13 @@ public class MissionScreen : ScreenBase
 					}
 				}
 
-				for (int i = 0; i < districts.m_Structures.Count; ++i)
+				for (int i = 0; i < district.m_Structures.Count; ++i)
 				{
-					var district = districts.m_Structures[i];
+					var placement = district.m_Structures[i];
 					GameData.StructureDefinition definition;
-					GameData.FindValidStructureDefinition(district.StructureType, district.Level, out definition);
+					GameData.FindValidStructureDefinition(placement.StructureType, placement.Level, out definition);
 
-					if (district.StructureType == GameData.EStructureType.Silo)
+					if (placement.StructureType == GameData.EStructureType.Silo)
 					{
 						// Each silo adds a fixed percentage of 200, and its reward is at least the
 						// combined reward of that district's base turrets.
