@@ -37,12 +37,10 @@ public class RankUpPopup : Popup
 			AudioController.SetCategoryVolume("Music", Vol / 2f);
 		}
 		AudioController.Play( m_AudioItemName );
-		// The local names are swapped relative to their labels: LbOldRank points at the new-rank
-		// label.
-		UILocalize LbOldRank = m_NewRankLabel.localize;
-		UILocalize LbPreRank = m_OldRankLabel.localize;
-		LbOldRank.ReplacekeyWithString("Replace_PlayerRank",a_NewRank.ToString());
-		LbPreRank.ReplacekeyWithString("Replace_PlayerRank",a_OldRank.ToString());
+		UILocalize newRankText = m_NewRankLabel.localize;
+		UILocalize oldRankText = m_OldRankLabel.localize;
+		newRankText.ReplacekeyWithString("Replace_PlayerRank",a_NewRank.ToString());
+		oldRankText.ReplacekeyWithString("Replace_PlayerRank",a_OldRank.ToString());
 
 		m_OnOk = a_OnOk;
 	}
