@@ -19,7 +19,7 @@ public class RankUpPopup : Popup
 
 	protected override void Awake()
 	{
-		UIEventListener.Get(m_OKButton).onClick += OnOnClicked;
+		UIEventListener.Get(m_OKButton).onClick += OnOkClicked;
 		base.Awake();
 	}
 
@@ -56,7 +56,7 @@ public class RankUpPopup : Popup
 		m_OnOk = null;
 	}
 
-	void OnOnClicked(GameObject a_Button)
+	void OnOkClicked(GameObject a_Button)
 	{
 		OnBackPressed();
 	}
