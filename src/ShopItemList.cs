@@ -117,11 +117,11 @@ public sealed class ShopItemList : UITabControl
     /// <param name="a_DateTime">Time in UTC to use as the current time.</param>
     public void SetItemList(GameData.ShopItem[] a_ItemList, DateTime a_DateTime)
     {
-        // True when the lists differ, despite the name. The grid is rebuilt only when the item set
+        // True when the lists differ. The grid is rebuilt only when the item set
         // or some item's availability changed; otherwise the existing entries are refreshed in
         // place, which keeps the scroll position.
-        bool arrayEqual = !IsArrayEqual(m_Items, a_ItemList);
-        if (arrayEqual || !IsAvailabilityEqual(m_Items, m_LastUpdateTime, a_ItemList, a_DateTime))
+        bool itemsChanged = !IsArrayEqual(m_Items, a_ItemList);
+        if (itemsChanged || !IsAvailabilityEqual(m_Items, m_LastUpdateTime, a_ItemList, a_DateTime))
         {
             m_Items = a_ItemList;
             m_LastUpdateTime = a_DateTime;
