@@ -70,14 +70,14 @@ public class PinchTrackingData
 	// returns true if both fingers are still touching.
 	public bool	UpdateTracking()
 	{
-		bool IsFinished = false;
+		bool isStillPinching = false;
 		// This branch runs only if m_IsMouseInput is true; StartTracking always sets it to false.
 		if( m_IsMouseInput )
 		{
 			if( Input.GetMouseButton(1) )
 			{
 				SetEmulatedPosition( Input.mousePosition, m_StartingMousePosition );
-				IsFinished = true;
+				isStillPinching = true;
 			}
 		}
 		else
@@ -102,10 +102,10 @@ public class PinchTrackingData
 
 			// Both stored fingers must still be down. One lifted finger ends the pinch, even if
 			// other fingers remain.
-			IsFinished = Index1 >= 0 && Index2 >= 0;
+			isStillPinching = Index1 >= 0 && Index2 >= 0;
 		}
 
-		return IsFinished;
+		return isStillPinching;
 	}
 
 	private void	SetEmulatedPosition( Vector3 a_MousePosition, Vector3 a_ReferencePosition )

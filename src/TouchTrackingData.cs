@@ -54,15 +54,14 @@ public class TouchTrackingData
 	// returns true if finger is still touching.
 	public bool	UpdateTracking()
 	{
-		bool NotTouchingAnymore = false;
+		bool isStillTouching = false;
 		if( m_IsMouseInput )
 		{
 			if( Input.GetMouseButton(0) )
 			{
 				m_Position.x = Input.mousePosition.x;
 				m_Position.y = Input.mousePosition.y;
-				// Despite its name, this flag is true while the input is still down.
-				NotTouchingAnymore = true;
+				isStillTouching = true;
 			}
 		}
 		else
@@ -74,11 +73,11 @@ public class TouchTrackingData
 				if( CurrentTouch.fingerId == m_FingerId )
 				{
 					m_Position = CurrentTouch.position;
-					NotTouchingAnymore = true;
+					isStillTouching = true;
 					break;
 				}
 			}
 		}
-		return NotTouchingAnymore;
+		return isStillTouching;
 	}
 }
