@@ -39,7 +39,7 @@ public class TouchTrackingData
 		}
 		else if( Input.GetMouseButton(0) )
 		{
-			m_FingerId = -1;	// invalid
+			m_FingerId = m_InvalidFingerId;
 			m_Position.x = Input.mousePosition.x;
 			m_Position.y = Input.mousePosition.y;
 			m_IsMouseInput = true;
