@@ -739,7 +739,7 @@ public class RemoteServerAPI : ServerAPI
                                 // A lost mission keeps only AttackLostCreditsPercentage of the
                                 // unit credits, and that share is what is subtracted from the
                                 // credit gain.
-                                var offsetDefense = a_HasWon ? a_UnitCredits : MathFunctions.GetPercent(a_UnitCredits, GameData.GameValues.AttackLostCreditsPercentage);
+                                var creditsFromAttack = a_HasWon ? a_UnitCredits : MathFunctions.GetPercent(a_UnitCredits, GameData.GameValues.AttackLostCreditsPercentage);
                                 bool didUnlockChapter = false;
                                 if (isChapterEnd)
                                 {
@@ -754,7 +754,7 @@ public class RemoteServerAPI : ServerAPI
                                 ItemSource itemSource = new ItemSourceGacha(ItemSourceGacha.EGachaType.Attack);
 
                                 var rankUp = CreateRankUpData(playerData, syncedPlayerData);
-                                var currencyContent = CreateCurrencyRewards(playerData, syncedPlayerData, itemSource, offsetDefense, rankUp.RewardGold);
+                                var currencyContent = CreateCurrencyRewards(playerData, syncedPlayerData, itemSource, creditsFromAttack, rankUp.RewardGold);
                                 var missionUnitContent = CreateUnitRewards(playerData, syncedPlayerData, itemSource);
                                 var missionData = new FinishMissionData(rankUp, missionUnitContent, null, CalculateChallengeUpdatesFromPlayerData(playerData, syncedPlayerData));
 
@@ -887,10 +887,10 @@ public class RemoteServerAPI : ServerAPI
 
                                 ItemSource itemSource = new ItemSourceGacha(ItemSourceGacha.EGachaType.Attack);
                                 var rankUp = CreateRankUpData(playerData, syncedPlayerData);
-                                var raidData = CreateUnitRewards(playerData, syncedPlayerData, itemSource);
-                                var currencySource = CreateCurrencyRewards(playerData, syncedPlayerData, itemSource, actualStolen, rankUp.RewardGold);
-                                raidData.AddRange(currencySource);
-                                var finishInfo = new FinishMissionData(rankUp, raidData, null, CalculateChallengeUpdatesFromPlayerData(playerData, syncedPlayerData));
+                                var rewards = CreateUnitRewards(playerData, syncedPlayerData, itemSource);
+                                var currencyRewards = CreateCurrencyRewards(playerData, syncedPlayerData, itemSource, actualStolen, rankUp.RewardGold);
+                                rewards.AddRange(currencyRewards);
+                                var finishInfo = new FinishMissionData(rankUp, rewards, null, CalculateChallengeUpdatesFromPlayerData(playerData, syncedPlayerData));
                                 var trophies = syncedPlayerData.m_Trophies;
                                 a_Callback(finishInfo, trophies);
                             });
@@ -934,9 +934,9 @@ public class RemoteServerAPI : ServerAPI
                 m_PlayerUpdateCache.UpdateNews(a_Result.News);
                 m_PlayerUpdateCache.UpdateEnergy(a_Result.EnergySec);
 
-                PlayerData attackingPlayer = new PlayerData(-1, a_Opponent.UserName, a_Opponent.Rank, -1, false, null);
-                attackingPlayer.m_Trophies = a_Opponent.Trophies;
-                attackingPlayer.m_Credits = a_Result.Credits;
+                PlayerData opponentData = new PlayerData(-1, a_Opponent.UserName, a_Opponent.Rank, -1, false, null);
+                opponentData.m_Trophies = a_Opponent.Trophies;
+                opponentData.m_Credits = a_Result.Credits;
 
                 // An unknown opponent unit reports failure and stops building the opponent.
                 foreach (var unitResult in a_Result.Units)
@@ -949,17 +949,17 @@ public class RemoteServerAPI : ServerAPI
                     }
                     else
                     {
-                        attackingPlayer.m_AvailableUnits[unitResult.Index] = avUnit;
+                        opponentData.m_AvailableUnits[unitResult.Index] = avUnit;
                     }
                 }
-                attackingPlayer.m_NumUnitsOwned = a_Result.Units.Length;
-                attackingPlayer.m_DestructiblePresetIDs = new List<int>(a_Result.Presets);
+                opponentData.m_NumUnitsOwned = a_Result.Units.Length;
+                opponentData.m_DestructiblePresetIDs = new List<int>(a_Result.Presets);
 
                 RaidDistricts initialState = new RaidDistricts();
 
                 for (int i = 0; i < a_Result.Districts.Length; i++)
                 {
-                    attackingPlayer.m_Districts.Add(ConvertToDistrictData(a_Result.Districts[i], i, attackingPlayer.GetDestructiblePresetID(i), a_Result.Turrets));
+                    opponentData.m_Districts.Add(ConvertToDistrictData(a_Result.Districts[i], i, opponentData.GetDestructiblePresetID(i), a_Result.Turrets));
 
                     GeneratorCredits generatorCredits = new GeneratorCredits();
 
@@ -971,7 +971,7 @@ public class RemoteServerAPI : ServerAPI
                     initialState.DistrictGenerators.Add(generatorCredits);
                 }
 
-                a_SuccessCallback(attackingPlayer, initialState);
+                a_SuccessCallback(opponentData, initialState);
             }, 
             (a_ServerError) =>
             {
