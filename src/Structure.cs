@@ -137,11 +137,11 @@ public class Structure : MonoBehaviour
                 m_DestroyedModelInstance = (GameObject)Instantiate(DestroyedPrefab);
 
                 Transform destroyedNode = m_DestroyedModelInstance.transform;
-                Transform model = transform;
+                Transform structureTransform = transform;
 
-                destroyedNode.parent = model.parent;
-                destroyedNode.localPosition = model.localPosition;
-                destroyedNode.localScale = model.localScale;
+                destroyedNode.parent = structureTransform.parent;
+                destroyedNode.localPosition = structureTransform.localPosition;
+                destroyedNode.localScale = structureTransform.localScale;
 
                 AnimatedHierarchy animHierarchy = m_DestroyedModelInstance.GetComponent<AnimatedHierarchy>();
 
