@@ -1463,15 +1463,15 @@ public sealed class Squad : MonoBehaviour
 		// are ignored.
 		if(a_Structure.DistrictID > 0)
 		{
-			int structureIndex = a_Structure.DistrictID - 1;
+			int districtIndex = a_Structure.DistrictID - 1;
 			GameData.EStructureType structureType = a_Structure.Definition.m_StructureType;
 			if(structureType == GameData.EStructureType.Silo)
 			{
-				m_DistrictAttackInfo[structureIndex] = DistrictAttackInfoBitField.WriteFoundryState(m_DistrictAttackInfo[structureIndex], a_BuildingState);
+				m_DistrictAttackInfo[districtIndex] = DistrictAttackInfoBitField.WriteFoundryState(m_DistrictAttackInfo[districtIndex], a_BuildingState);
 			}
 			else if(structureType == GameData.EStructureType.Generator)
 			{
-				m_DistrictAttackInfo[structureIndex] = DistrictAttackInfoBitField.WritePowerPlantState(m_DistrictAttackInfo[structureIndex], a_BuildingState);
+				m_DistrictAttackInfo[districtIndex] = DistrictAttackInfoBitField.WritePowerPlantState(m_DistrictAttackInfo[districtIndex], a_BuildingState);
 			}
 		}
 	}
