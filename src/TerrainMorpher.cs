@@ -118,7 +118,7 @@ public sealed class TerrainMorpher
 		int floorXMax = floorXMin + a_Dimensions.x;
 		int floorZMax = floorZMin + a_Dimensions.y;
 
-		IntVector2 structure;
+		IntVector2 cell;
 		IntVector2 corner;
 		// Inclusive bounds cover every corner of the footprint, e.g. a 2x2 at (4,4) touches
 		// corners 4..6 on each axis.
@@ -140,10 +140,10 @@ public sealed class TerrainMorpher
 					{
 						for (int j = floorZ - 1; j <= floorZ; ++j)
 						{
-							structure.x = i;
-							structure.y = j;
+							cell.x = i;
+							cell.y = j;
 
-							Structure neighbourStructure = m_District.GetStructureAtPosition(structure);
+							Structure neighbourStructure = m_District.GetStructureAtPosition(cell);
 							if (neighbourStructure != null && !IsExcludedFromMorphing(neighbourStructure))
 							{
 								++num_morph;
