@@ -621,6 +621,6 @@ public sealed class Turret : MonoBehaviour
 	/// <summary>
 	/// Matches both WeaponBehaviour.Fire and DefaultFire, so either can fire a muzzle.
 	/// </summary>
-	private delegate void FireMethodSignature(WeaponBehaviour.SpawnProjectileMethod a_GetProjectile, Transform m_Origin);
+	private delegate void FireMethodSignature(WeaponBehaviour.SpawnProjectileMethod a_GetProjectile, Transform a_Origin);
 	#endregion
 }
