@@ -319,7 +319,7 @@ public class PlayerBase : MonoBehaviour
 	/// </summary>
 	private static List<int> GetDestructibleIndexList(DestructiblePreset a_Preset, List<int> a_RemovedDestructibleIndices)
 	{
-		List<int> destructableStructures = new List<int>();
+		List<int> destructibleIndices = new List<int>();
 		
 		//add presets
         if (a_Preset != null)
@@ -327,11 +327,11 @@ public class PlayerBase : MonoBehaviour
             for (int index = 0; index < a_Preset.Placements.Count; ++index)
             {
                 if (!a_RemovedDestructibleIndices.Contains(index)) {
-					destructableStructures.Add(index);
+					destructibleIndices.Add(index);
                 }
             }
         }
 
-		return destructableStructures;
+		return destructibleIndices;
 	}
 }
