@@ -110,9 +110,7 @@ public class PlayerBase : MonoBehaviour
 	{
         // The headquarters level equals the unlocked district count, so the prefab array needs one
         // entry per possible count.
-        int index = a_DistrictsUnlocked;
-
-		GameObject prefab = m_HeadQuarterLevelPrefabs[index];
+		GameObject prefab = m_HeadQuarterLevelPrefabs[a_DistrictsUnlocked];
         m_HeadQuarters = Instantiate(prefab) as GameObject;
 		m_HeadQuarters.transform.parent = m_HQSocket.transform;
 		m_HeadQuarters.transform.localPosition = Vector3.zero;
