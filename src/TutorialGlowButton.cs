@@ -22,7 +22,7 @@ public class TutorialGlowButton : MonoBehaviour
     {
         // Stays true only when every listed guide is completed; an empty list hides the object on
         // the first frame.
-        bool shouldDestroy = true;
+        bool shouldHide = true;
 
         // Without a Player instance nothing can be checked, so the object is hidden.
         Player player;
@@ -34,7 +34,7 @@ public class TutorialGlowButton : MonoBehaviour
             {
                 if (!player.IsGuideCompleted(guideToGlowFor))
                 {
-                    shouldDestroy = false;
+                    shouldHide = false;
 
                     bool shouldGlow = false;
 
@@ -74,7 +74,7 @@ public class TutorialGlowButton : MonoBehaviour
             }
         }
 
-        if (shouldDestroy)
+        if (shouldHide)
         {
             gameObject.SetActive(false);
         }
