@@ -21,7 +21,7 @@ public sealed class TickableCounter
     public int CurrentValue   { get { return m_CurrentValue; } }
     public int TargetValue    { get { return m_TargetValue;  } }
 
-    public TickableCounter(float a_TickingDuration, int a_StartingCredits, string a_TickingAudioName, string a_LoopEndAudioName, bool a_LoopingSound, Action a_TickingStopped = null)
+    public TickableCounter(float a_TickingDuration, int a_StartingValue, string a_TickingAudioName, string a_LoopEndAudioName, bool a_LoopingSound, Action a_TickingStopped = null)
     {
         m_TickingStopped = a_TickingStopped;
         m_TickingDuration = a_TickingDuration;
@@ -29,7 +29,7 @@ public sealed class TickableCounter
         m_LoopEndAudioName = a_LoopEndAudioName;
         m_LoopingSound = a_LoopingSound;
 
-        SetValue(a_StartingCredits, true);
+        SetValue(a_StartingValue, true);
     }
 
     public void AddAmount(int a_NewAmount, bool a_Snap)
