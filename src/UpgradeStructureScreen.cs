@@ -129,16 +129,14 @@ public class UpgradeStructureScreen : ScreenBase
 				// cost status does not matter.
 				m_TargetStructureInfo.SetStructure(m_TargetDefinition, -1, (m_MissingCredits <= 0) ? StructureInfo.ESoftCurrencyStatus.DontCare : StructureInfo.ESoftCurrencyStatus.InsufficientSoftCurrency);
 			}
-			// flag shows the attack and defense panel, flag2 the defense-only panel and flag3 the
-			// defense and capacity panel. At most one is set, and UnitSlot sets none, so all three
-			// panels are hidden.
-			bool flag = false;
-			bool flag2 = false;
-			bool flag3 = false;
+			// At most one of the three panels is shown; for UnitSlot all three stay hidden.
+			bool showDefenseAttack = false;
+			bool showDefenseOnly = false;
+			bool showDefenseCapacity = false;
 			switch (m_BaseDefinition.m_StructureType)
 			{
 			case GameData.EStructureType.Silo:
-				flag3 = true;
+				showDefenseCapacity = true;
 				if (m_DefenseCapacityStatDefense != null)
 				{
 					// Values are target minus base, so an upgrade from 400 to 550 hit points shows
@@ -153,7 +151,7 @@ public class UpgradeStructureScreen : ScreenBase
 				}
 				break;
 			case GameData.EStructureType.Roadblock:
-				flag = true;
+				showDefenseAttack = true;
 				if (m_DefenseAttackStatAttack != null)
 				{
 					m_DefenseAttackStatAttack.localize.ReplacekeyWithString("Replace_DiffAttack", UICommon.GetUIAttackValue(m_TargetDefinition.m_Damage - m_BaseDefinition.m_Damage).ToString());
@@ -164,7 +162,7 @@ public class UpgradeStructureScreen : ScreenBase
 				}
 				break;
 			case GameData.EStructureType.Turret:
-				flag = true;
+				showDefenseAttack = true;
 				if (m_DefenseAttackStatAttack != null)
 				{
 					m_DefenseAttackStatAttack.localize.ReplacekeyWithString("Replace_DiffAttack", UICommon.GetUIAttackValue(m_TargetDefinition.m_Damage - m_BaseDefinition.m_Damage).ToString());
@@ -176,7 +174,7 @@ public class UpgradeStructureScreen : ScreenBase
 				break;
 			case GameData.EStructureType.Generator:
 			case GameData.EStructureType.Wall:
-				flag2 = true;
+				showDefenseOnly = true;
 				if (m_DefenseOnlyStatDefense != null)
 				{
 					m_DefenseOnlyStatDefense.localize.ReplacekeyWithString("Replace_DiffDefense", UICommon.GetUIDefenseValue(m_TargetDefinition.m_HitPoints - m_BaseDefinition.m_HitPoints).ToString());
@@ -190,29 +188,29 @@ public class UpgradeStructureScreen : ScreenBase
 			}
 			if (m_DefenseAttackNode != null)
 			{
-				m_DefenseAttackNode.SetActive(flag);
+				m_DefenseAttackNode.SetActive(showDefenseAttack);
 			}
 			if (m_DefenseOnlyNode != null)
 			{
-				m_DefenseOnlyNode.SetActive(flag2);
+				m_DefenseOnlyNode.SetActive(showDefenseOnly);
 			}
 			if (m_DefenseCapacityNode != null)
 			{
-				m_DefenseCapacityNode.SetActive(flag3);
+				m_DefenseCapacityNode.SetActive(showDefenseCapacity);
 			}
 			if (m_UpgradeButton != null)
 			{
-				Button3D component = m_UpgradeButton.GetComponent<Button3D>();
-				if (component != null)
+				Button3D button3D = m_UpgradeButton.GetComponent<Button3D>();
+				if (button3D != null)
 				{
 					int unlockRank = m_TargetDefinition.m_UnlockRank;
 					// The rank check decides between two layouts: the cost with its icon, or the
 					// rank-required notice with the button disabled.
-					bool flag4 = unlockRank <= Player.Get().Rank;
-					m_RankTooLowNode.gameObject.SetActive(!flag4);
-					UICommon.SetWidgetVisible(m_CostIcon, flag4);
-					UICommon.SetButtonEnabled(m_UpgradeButton, flag4);
-					if (flag4)
+					bool isRankHighEnough = unlockRank <= Player.Get().Rank;
+					m_RankTooLowNode.gameObject.SetActive(!isRankHighEnough);
+					UICommon.SetWidgetVisible(m_CostIcon, isRankHighEnough);
+					UICommon.SetButtonEnabled(m_UpgradeButton, isRankHighEnough);
+					if (isRankHighEnough)
 					{
 						int costForDistrict = m_TargetDefinition.GetCostForDistrict(m_District);
 						// The label turns the not-enough color when the district cost exceeds
