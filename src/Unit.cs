@@ -364,15 +364,15 @@ public sealed class Unit : MonoBehaviour
 	/// </summary>
 	public void AttachModel(GameObject a_Model)
 	{
-		Transform transform = a_Model.transform;
-		transform.parent = base.transform;
-		transform.localPosition = Vector3.zero;
-		transform.localRotation = Quaternion.identity;
+		Transform modelTransform = a_Model.transform;
+		modelTransform.parent = base.transform;
+		modelTransform.localPosition = Vector3.zero;
+		modelTransform.localRotation = Quaternion.identity;
 		m_ChildRenderers = a_Model.GetComponentsInChildren<Renderer>();
 		m_MainCollider = a_Model.GetComponentInChildren<Collider>();
 		m_AllColliders = a_Model.GetComponentsInChildren<Collider>();
 		m_VisibilityChecker = a_Model.GetComponentInChildren<CheckFrustum>();
-		m_Model = transform;
+		m_Model = modelTransform;
 	}
 
 	private void UpdateColliderLayers()
