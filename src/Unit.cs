@@ -292,7 +292,7 @@ public sealed class Unit : MonoBehaviour
 		get
 		{
 			Vector3 result;
-			if ((bool)m_ReticuleNode)
+			if (m_ReticuleNode)
 			{
 				result = m_ReticuleNode.position;
 			}
@@ -339,7 +339,7 @@ public sealed class Unit : MonoBehaviour
 		{
 			m_AllColliders = m_GameObject.GetComponentsInChildren<Collider>();
 		}
-		if ((bool)m_SelectionVisuals)
+		if (m_SelectionVisuals)
 		{
 			// Requires AvailableUnit to be assigned before Start whenever selection visuals exist.
 			m_SelectionVisuals.Init(m_AvailableUnit.m_UnitDefinition.m_Class.m_ClassIndex);
@@ -348,7 +348,7 @@ public sealed class Unit : MonoBehaviour
 
 	public void SetShield(Shield a_Shield)
 	{
-		if ((bool)m_Shield)
+		if (m_Shield)
 		{
 			Debug.LogError("Unit: Attempting to set shield when one is already set", this);
 		}
@@ -384,8 +384,7 @@ public sealed class Unit : MonoBehaviour
 		}
 		if (m_AllColliders != null)
 		{
-			Collider[] allColliders = m_AllColliders;
-			foreach (Collider collider in allColliders)
+			foreach (Collider collider in m_AllColliders)
 			{
 				collider.gameObject.layer = unitLayer;
 			}
@@ -395,8 +394,7 @@ public sealed class Unit : MonoBehaviour
 	private void UpdateRenderLayers()
 	{
 		int unitLayer = Layers.GetUnitLayer(m_Faction);
-		Renderer[] childRenderers = m_ChildRenderers;
-		foreach (Renderer renderer in childRenderers)
+		foreach (Renderer renderer in m_ChildRenderers)
 		{
 			renderer.gameObject.layer = unitLayer;
 		}
@@ -447,7 +445,7 @@ public sealed class Unit : MonoBehaviour
 	{
 		// Heals a fraction of max health, truncated. Example: MaxHealth 150 with the 0.5 default
 		// adds 75; MaxHealth 5 adds 2.
-		m_UnitShielding.Health += (int)((float)m_UnitShielding.MaxHealth * m_HealAmount);
+		m_UnitShielding.Health += (int)(m_UnitShielding.MaxHealth * m_HealAmount);
 		if (m_UnitShielding.HealthBar != null)
 		{
 			m_UnitShielding.HealthBar.OnUnitHeal();
@@ -460,7 +458,7 @@ public sealed class Unit : MonoBehaviour
 
 	public void SetSelectionVisuals(bool a_Visible)
 	{
-		if ((bool)m_SelectionVisuals)
+		if (m_SelectionVisuals)
 		{
 			m_SelectionVisuals.ShowSelectionVisuals(a_Visible);
 		}
