@@ -52,9 +52,8 @@ public class LocalServerAPI : ServerAPI
 	/// </summary>
 	private static int GetRandomUnitLevel(GameData.UnitDefinition a_Def)
 	{
-		int a = GameData.MaxLevelForRarity[a_Def.m_Rarity - 1];
-		int b = UnityEngine.Random.Range(1, a);
-		return b;
+		int maxLevel = GameData.MaxLevelForRarity[a_Def.m_Rarity - 1];
+		return UnityEngine.Random.Range(1, maxLevel);
 	}
 
 	protected override void OnDestroy()
@@ -182,7 +181,7 @@ public class LocalServerAPI : ServerAPI
 	public override void StartEvent(int a_StageId, int a_SpecialEventID, string a_AllyID, Action<ChallengeUpdates> a_Callback, Action<ServerAPI.EErrorCode> a_Failure)
 	{
 		// Stays 0 (no energy cost) unless a boss stage is active and its stage definition exists.
-		int a_EnergySeconds = 0;
+		int energySeconds = 0;
 		System.DateTime utcNow = System.DateTime.UtcNow;
 		int currentBossStage = Player.Get().GetCurrentBossStage(utcNow);
 		if (currentBossStage > 0)
@@ -193,11 +192,11 @@ public class LocalServerAPI : ServerAPI
 				GameData.BossEventStage eventStage = activeBossEvent.GetEventStage(currentBossStage);
 				if (eventStage != null)
 				{
-					a_EnergySeconds = eventStage.m_RequiredEnergy;
+					energySeconds = eventStage.m_RequiredEnergy;
 				}
 			}
 		}
-		ServerAPIUtils.UpdateEnergySeconds(a_EnergySeconds, this.m_PlayerUpdateCache);
+		ServerAPIUtils.UpdateEnergySeconds(energySeconds, this.m_PlayerUpdateCache);
 		a_Callback(null);
 	}
 
@@ -226,10 +225,10 @@ public class LocalServerAPI : ServerAPI
 	{
 		// The asset list is always empty; only the base URI of the locally exported DLC folder is
 		// real.
-		List<string> List = new List<string>();
+		List<string> assetFiles = new List<string>();
 		string localExportedDLCPath = DLCConstants.LocalExportedDLCPath;
 		string absoluteUri = new Uri(localExportedDLCPath).AbsoluteUri;
-		a_Callback(List, absoluteUri);
+		a_Callback(assetFiles, absoluteUri);
 	}
 
 	public override void FuseUnits(BaseUpdateInput a_Input, int a_BaseUnitSlotId, long a_BaseUnitBitField, int[] a_MaterialUnitSlotIds, Action<AvailableUnit, CurrencyData, CurrencyData, ChallengeUpdates> a_Success)
@@ -262,9 +261,9 @@ public class LocalServerAPI : ServerAPI
 		// only IDs handed out by this class are expected here.
 		Ally ally = Array.Find<Ally>(LocalServerAPI.s_FakeUserData, (Ally a) => a.UserID == a_DefenderUserID);
 		// The reported trophy total is the current count plus 5.
-		int a_TrophiesWon = Player.Get().Trophies + 5;
+		int trophyTotal = Player.Get().Trophies + 5;
 		// A negative a_KilledDistrict is passed on as the third flag.
-		ServerAPIUtils.FinishPVPAttack(ally.Rank, a_TrophiesWon, a_KilledDistrict < 0, a_EnemiesTotal, a_EnemiesKilled, a_FreeUnitIndices, a_Aborted, this.m_PlayerUpdateCache, a_Callback);
+		ServerAPIUtils.FinishPVPAttack(ally.Rank, trophyTotal, a_KilledDistrict < 0, a_EnemiesTotal, a_EnemiesKilled, a_FreeUnitIndices, a_Aborted, this.m_PlayerUpdateCache, a_Callback);
 		this.Save();
 	}
 
@@ -279,12 +278,12 @@ public class LocalServerAPI : ServerAPI
 		GameData.BossEvent activeBossEvent = GameData.GetActiveBossEvent(utcNow);
 		// activeBossEvent is used without a null check, so a non-aborted finish expects a boss
 		// event to be active at this moment.
-		int a_XpToAdd = (!a_Aborted) ? GameData.GetEventXP(activeBossEvent.GetEventStage(a_StageId), a_HasWon, null) : 0;
-		RankUpData a_RankData;
-		ServerAPIUtils.CalculateRankXPCoinsAndUpdateEnergy(this.m_PlayerUpdateCache, a_XpToAdd, out a_RankData);
+		int xpToAdd = (!a_Aborted) ? GameData.GetEventXP(activeBossEvent.GetEventStage(a_StageId), a_HasWon, null) : 0;
+		RankUpData rankData;
+		ServerAPIUtils.CalculateRankXPCoinsAndUpdateEnergy(this.m_PlayerUpdateCache, xpToAdd, out rankData);
 		if (a_Success != null)
 		{
-			a_Success(new FinishMissionData(a_RankData, list, null, null));
+			a_Success(new FinishMissionData(rankData, list, null, null));
 		}
 		this.Save();
 	}
@@ -376,12 +375,12 @@ public class LocalServerAPI : ServerAPI
 		Ally acceptedAlly = Array.Find<Ally>(LocalServerAPI.s_FakeUserData, (Ally a) => a.UserID == a_UserID);
 		// A fake acceptance is only scheduled for a known fake user who is not already an ally,
 		// which keeps duplicates out of m_FakeAllies. Success is reported either way.
-		bool flag = acceptedAlly != null && LocalServerAPI.m_FakeAllies.Find((Ally a) => a.UserID == a_UserID) == null;
+		bool acceptanceDue = acceptedAlly != null && LocalServerAPI.m_FakeAllies.Find((Ally a) => a.UserID == a_UserID) == null;
 		if (a_Success != null)
 		{
 			a_Success();
 		}
-		if (flag)
+		if (acceptanceDue)
 		{
 			CoroutineExecutor.Get().StartCoroutine(this.FakeAccept_Coroutine(acceptedAlly));
 		}
@@ -441,8 +440,8 @@ public class LocalServerAPI : ServerAPI
 	public override void ClaimChallengeRewards(int[] a_ChallengeIndices, int[] a_FreeUnitIndices, Action<List<ItemContent>, RankUpData, int[], ChallengeUpdates> a_Success)
 	{
 		List<ItemContent> list = new List<ItemContent>();
-		int i = 0;
-		int num = 0;
+		int freeIndex = 0;
+		int totalXp = 0;
 		// Even positions (0, 2, 4...) each give 500 XP; odd positions each give a gacha unit while
 		// free indices remain, and give nothing after that. Example: 5 challenges and 1 free index
 		// give 1500 XP and one unit.
@@ -451,17 +450,17 @@ public class LocalServerAPI : ServerAPI
 			if (j % 2 == 0)
 			{
 				list.Add(new ItemContent_Xp(500, new ItemSourceGacha(ItemSourceGacha.EGachaType.Challenge)));
-				num += 500;
+				totalXp += 500;
 			}
-			else if (i < a_FreeUnitIndices.Length)
+			else if (freeIndex < a_FreeUnitIndices.Length)
 			{
-				list.Add(ServerAPIUtils.CreateRandomGachaItem(1, a_FreeUnitIndices[i], ItemSourceGacha.EGachaType.Challenge));
-				i++;
+				list.Add(ServerAPIUtils.CreateRandomGachaItem(1, a_FreeUnitIndices[freeIndex], ItemSourceGacha.EGachaType.Challenge));
+				freeIndex++;
 			}
 		}
-		RankUpData a_RankData;
-		ServerAPIUtils.CalculateRankXPCoinsAndUpdateEnergy(this.m_PlayerUpdateCache, num, out a_RankData);
-		a_Success(list, a_RankData, a_ChallengeIndices, null);
+		RankUpData rankData;
+		ServerAPIUtils.CalculateRankXPCoinsAndUpdateEnergy(this.m_PlayerUpdateCache, totalXp, out rankData);
+		a_Success(list, rankData, a_ChallengeIndices, null);
 	}
 
 	private System.Collections.IEnumerator FakeAccept_Coroutine(Ally a_InvitedAlly)
@@ -632,12 +631,12 @@ public class LocalServerAPI : ServerAPI
 		{
 			int districtId = j + 1;
 			List<int> possibleDestructiblePresetIDsForDistrict = GameData.GetPossibleDestructiblePresetIDsForDistrict(districtId);
-			int num = -1;
+			int presetID = -1;
 			if (possibleDestructiblePresetIDsForDistrict.Count > 0)
 			{
-				num = possibleDestructiblePresetIDsForDistrict[UnityEngine.Random.Range(0, possibleDestructiblePresetIDsForDistrict.Count)];
+				presetID = possibleDestructiblePresetIDsForDistrict[UnityEngine.Random.Range(0, possibleDestructiblePresetIDsForDistrict.Count)];
 			}
-			playerData.m_DestructiblePresetIDs.Add(num);
+			playerData.m_DestructiblePresetIDs.Add(presetID);
 		}
 		LocalServerAPI.SetInitialDistrictData(playerData);
 		return playerData;
