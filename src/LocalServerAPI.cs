@@ -82,7 +82,7 @@ public class LocalServerAPI : ServerAPI
 				// Deadlines are reset on every login to 10 and 30 minutes ahead, so challenge
 				// timers never carry over between sessions.
 				challengeProgress.SetDeadlines(epochTime + 600, epochTime + 1800, 600, 1800);
-				AnalyticsManager.Get().InitialiseAnalytics(-1, false);
+				AnalyticsManager.Get().InitialiseAnalytics(s_DummyUserID, false);
 				// The player data goes to the caller first; the cache updates after it are applied
 				// to the player it has just received.
 				callbackInvoked = true;
