@@ -656,26 +656,26 @@ public static class UICommon
 	/// </summary>
 	public static char ValidateGunstormUsername(string a_CurrentPlayerName, string a_CurrentText, char a_NextCharacter, out UICommon.EUsernameIncompatibility a_Reason)
 	{
-		int a_Modifier = 1;
+		int modifier = 1;
 
 		if (a_NextCharacter == 8)
 		{
-			a_Modifier = -1;
+			modifier = -1;
 		}
 		else if (!UICommon.supportedCharacters.Exists((Range range) => range.IsWithin((int)a_NextCharacter)))
 		{
-			a_Modifier = 0;
+			modifier = 0;
 		}
 
 		string str = a_CurrentText;
 
 		if (str != null)
 		{
-			if (a_Modifier == 1)
+			if (modifier == 1)
 			{
 				str += a_NextCharacter;
 			}
-			else if (a_Modifier == -1 && str.Length > 0)
+			else if (modifier == -1 && str.Length > 0)
 			{
 				str = str.Substring(0, str.Length - 1);
 			}
@@ -688,10 +688,10 @@ public static class UICommon
 		if (a_Reason == UICommon.EUsernameIncompatibility.TooLong)
 		{
             a_Reason = UICommon.EUsernameIncompatibility.Valid;
-			a_Modifier = 0;
+			modifier = 0;
 		}
 
-		return a_Modifier == 0 ? '\0' : a_NextCharacter;
+		return modifier == 0 ? '\0' : a_NextCharacter;
 	}
 
 	public static UICommon.EUsernameIncompatibility ValidateGunstormUsername(string a_CurrentPlayerName, string a_NewPlayerName)
