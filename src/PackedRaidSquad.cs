@@ -46,20 +46,20 @@ public class PackedRaidSquad
 
 	public static PackedRaidSquad CreateDummySquad(int[] a_Classes, int[] a_Rarities, int[] a_Levels)
 	{
-		long num = 0L;
+		long squadBitField = 0L;
 		// Exactly three units; each array must hold at least three entries. Classes and rarities
 		// above 15, or levels above 255, do not fit their fields.
 		for (int i = 0; i < 3; i++)
 		{
-			long num2 = 0L;
-			num2 = BitwiseHelpers.SetBitPackValueInBitRange(num2, 0, 4, a_Classes[i]);
-			num2 = BitwiseHelpers.SetBitPackValueInBitRange(num2, 4, 4, a_Rarities[i]);
-			num2 = BitwiseHelpers.SetBitPackValueInBitRange(num2, 8, 8, a_Levels[i]);
+			long unitBits = 0L;
+			unitBits = BitwiseHelpers.SetBitPackValueInBitRange(unitBits, 0, 4, a_Classes[i]);
+			unitBits = BitwiseHelpers.SetBitPackValueInBitRange(unitBits, 4, 4, a_Rarities[i]);
+			unitBits = BitwiseHelpers.SetBitPackValueInBitRange(unitBits, 8, 8, a_Levels[i]);
 			// Masking the shift with 63 keeps the amount within a long's range; for i = 0..2 it
 			// gives 0, 16 and 32.
-			num |= num2 << (i * 16 & 63);
+			squadBitField |= unitBits << (i * 16 & 63);
 		}
-		return new PackedRaidSquad(num);
+		return new PackedRaidSquad(squadBitField);
 	}
 
 	public static PackedRaidSquad CreateDummySquad()
