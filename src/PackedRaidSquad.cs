@@ -23,25 +23,25 @@ public class PackedRaidSquad
 
 	public int GetUnitClass(int a_UnitIndex)
 	{
-		return (int)BitwiseHelpers.GetBitPackValueInBitRange(this.GetUnitBits(a_UnitIndex), 0, 4);
+		return (int)BitwiseHelpers.GetBitPackValueInBitRange(this.GetUnitBits(a_UnitIndex), OffsetForClass, BitsForClass);
 	}
 
 	public int GetUnitRarity(int a_UnitIndex)
 	{
 		// The stored rarity is one higher than the value returned, so a stored 1 reads back as 0.
-		int value = (int)BitwiseHelpers.GetBitPackValueInBitRange(this.GetUnitBits(a_UnitIndex), 4, 4);
+		int value = (int)BitwiseHelpers.GetBitPackValueInBitRange(this.GetUnitBits(a_UnitIndex), OffsetForRarity, BitsForRarity);
 		return value - 1;
 	}
 
 	public int GetUnitLevel(int a_UnitIndex)
 	{
-		return (int)BitwiseHelpers.GetBitPackValueInBitRange(this.GetUnitBits(a_UnitIndex), 8, 8);
+		return (int)BitwiseHelpers.GetBitPackValueInBitRange(this.GetUnitBits(a_UnitIndex), OffsetForLevel, BitsForLevel);
 	}
 
 	private long GetUnitBits(int a_UnitIndex)
 	{
 		// Unit index i occupies bits 16*i..16*i+15; for example, unit 2 is shifted right by 32.
-		return this.m_SquadBitField >> a_UnitIndex * 16 & 65535L;
+		return this.m_SquadBitField >> a_UnitIndex * BitsPerUnit & MaskForUnit;
 	}
 
 	public static PackedRaidSquad CreateDummySquad(int[] a_Classes, int[] a_Rarities, int[] a_Levels)
@@ -52,12 +52,12 @@ public class PackedRaidSquad
 		for (int i = 0; i < 3; i++)
 		{
 			long unitBits = 0L;
-			unitBits = BitwiseHelpers.SetBitPackValueInBitRange(unitBits, 0, 4, a_Classes[i]);
-			unitBits = BitwiseHelpers.SetBitPackValueInBitRange(unitBits, 4, 4, a_Rarities[i]);
-			unitBits = BitwiseHelpers.SetBitPackValueInBitRange(unitBits, 8, 8, a_Levels[i]);
+			unitBits = BitwiseHelpers.SetBitPackValueInBitRange(unitBits, OffsetForClass, BitsForClass, a_Classes[i]);
+			unitBits = BitwiseHelpers.SetBitPackValueInBitRange(unitBits, OffsetForRarity, BitsForRarity, a_Rarities[i]);
+			unitBits = BitwiseHelpers.SetBitPackValueInBitRange(unitBits, OffsetForLevel, BitsForLevel, a_Levels[i]);
 			// Masking the shift with 63 keeps the amount within a long's range; for i = 0..2 it
 			// gives 0, 16 and 32.
-			squadBitField |= unitBits << (i * 16 & 63);
+			squadBitField |= unitBits << (i * BitsPerUnit & 63);
 		}
 		return new PackedRaidSquad(squadBitField);
 	}
