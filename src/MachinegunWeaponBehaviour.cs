@@ -44,9 +44,9 @@ public sealed class MachinegunWeaponBehaviour : WeaponBehaviour
 		for (int i = 0; i < a_Source.Length; i++)
 		{
 			// The upper bound of the integer Range is excluded, so for i = 0 this returns 0.
-			int num = Random.Range(0, i);
-			a_ShuffledResult[i] = a_ShuffledResult[num];
-			a_ShuffledResult[num] = a_Source[i];
+			int swapIndex = Random.Range(0, i);
+			a_ShuffledResult[i] = a_ShuffledResult[swapIndex];
+			a_ShuffledResult[swapIndex] = a_Source[i];
 		}
 	}
 
