@@ -53,7 +53,7 @@ public sealed class MachinegunWeaponBehaviour : WeaponBehaviour
 	private IEnumerator StartBurst(SpawnProjectileMethod a_ProjectileSpawner, float a_DelayBetweenShots, Transform a_Origin)
 	{
 		// Example: 40 degrees over 3 shots gives 20 degree slices starting at -20: -20, 0 and +20.
-		float sliceAngle = m_SpreadInDegrees / (float)(m_NumberOfShots - 1);
+		float sliceAngle = m_SpreadInDegrees / (m_NumberOfShots - 1);
 		float startAngle = (0f - m_SpreadInDegrees) / 2f;
 		for (int i = 0; i < m_NumberOfShots; i++)
 		{
@@ -69,14 +69,14 @@ public sealed class MachinegunWeaponBehaviour : WeaponBehaviour
 				yield return null;
 			}
 			Projectile projectile = a_ProjectileSpawner(a_Origin);
-			if ((bool)projectile)
+			if (projectile)
 			{
 				Vector3 euler = projectile.Transform.rotation.eulerAngles;
-				euler.y += startAngle + sliceAngle * (float)m_ShuffledSliceIndices[i];
+				euler.y += startAngle + sliceAngle * m_ShuffledSliceIndices[i];
 				projectile.Transform.rotation = Quaternion.Euler(euler);
 				// Rounded up, so the total can exceed the original damage. Example: 10 damage over
 				// 3 shots gives 4 each, 12 in all.
-				projectile.Damage = Mathf.CeilToInt((float)projectile.Damage / (float)m_NumberOfShots);
+				projectile.Damage = Mathf.CeilToInt((float)projectile.Damage / m_NumberOfShots);
 				projectile.Enable();
 			}
 			yield return new WaitForSeconds(a_DelayBetweenShots);

@@ -20,15 +20,15 @@ public sealed class SpreadWeaponBehaviour : WeaponBehaviour
 		}
 		// Dividing by shots minus one puts the first and last shots exactly on the edges of the
 		// spread.
-		float sliceAngle = m_SpreadInDegrees / (float)(m_NumberOfShots - 1);
+		float sliceAngle = m_SpreadInDegrees / (m_NumberOfShots - 1);
 		float startAngle = (0f - m_SpreadInDegrees) / 2f;
 		for (int i = 0; i < m_NumberOfShots; i++)
 		{
 			Projectile projectile = a_ProjectileSpawner(a_Origin);
-			if ((bool)projectile)
+			if (projectile)
 			{
 				Vector3 euler = projectile.Transform.rotation.eulerAngles;
-				euler.y += startAngle + sliceAngle * (float)i;
+				euler.y += startAngle + sliceAngle * i;
 				projectile.Transform.rotation = Quaternion.Euler(euler);
 				projectile.Enable();
 			}
