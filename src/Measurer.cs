@@ -39,9 +39,9 @@ public class Measurer : MonoBehaviour
             {
                 StreamWriter writer = File.CreateText("/sdcard/gunstorm_fps.txt");
                 writer.AutoFlush = false;
-                foreach (float blah in frames)
+                foreach (float frameDelta in frames)
                 {
-                    writer.WriteLine(blah);
+                    writer.WriteLine(frameDelta);
                 }
                 writer.Flush();
                 writer.Close();
