@@ -39,16 +39,15 @@ public class PageIndicator : MonoBehaviour
 		// indicator.
 		set
 		{
-			int val = value;
-			if (m_PagesCount != val)
+			if (m_PagesCount != value)
 			{
 				foreach (UISprite sprite in m_Sprites)
 				{
 					Object.Destroy(sprite.gameObject);
 				}
 				m_Sprites.Clear();
-				m_PagesCount = val;
-				if (val > 1)
+				m_PagesCount = value;
+				if (value > 1)
 				{
 					CreateSprites(m_PagesCount);
 				}
