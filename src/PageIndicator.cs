@@ -149,11 +149,11 @@ public class PageIndicator : MonoBehaviour
 	/// </summary>
 	private void RefreshIndicatorState()
 	{
-		bool flag = m_PagesCount > 1;
+		bool hasSeveralPages = m_PagesCount > 1;
 		if (m_Indicator != null)
 		{
-			m_Indicator.gameObject.SetActive(flag);
-			if (flag)
+			m_Indicator.gameObject.SetActive(hasSeveralPages);
+			if (hasSeveralPages)
 			{
 				m_Indicator.cachedTransform.position = CenterOfSprite(m_Sprites[m_ActivePage]);
 			}
