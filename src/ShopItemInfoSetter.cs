@@ -14,11 +14,11 @@ public class ShopItemInfoSetter : MonoBehaviour
 	{
 		GameData.ShopItem ReferencedItem = null;
 		// Linear search; the first item with a matching ID wins.
-		foreach (GameData.ShopItem I in GameData.ShopItems)
+		foreach (GameData.ShopItem shopItem in GameData.ShopItems)
 		{
-			if (I.m_ItemID == m_ShopItemID)
+			if (shopItem.m_ItemID == m_ShopItemID)
 			{
-				ReferencedItem = I;
+				ReferencedItem = shopItem;
 				break;
 			}
 		}
