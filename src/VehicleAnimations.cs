@@ -136,18 +136,18 @@ public class VehicleAnimations : MonoBehaviour
 			m_CachedAnimation.clip = m_MovementAnimation;
 			m_CachedAnimation.Play();
 			// Every state's speed is scaled, including the highlight and hint layers.
-			foreach (AnimationState item in m_CachedAnimation)
+			foreach (AnimationState state in m_CachedAnimation)
 			{
-				item.speed = a_Speed;
+				state.speed = a_Speed;
 			}
 		}
 		else if (m_IdleAnimation != null)
 		{
 			m_CachedAnimation.clip = m_IdleAnimation;
 			m_CachedAnimation.Play();
-			foreach (AnimationState item2 in m_CachedAnimation)
+			foreach (AnimationState state in m_CachedAnimation)
 			{
-				item2.speed = 1f;
+				state.speed = 1f;
 			}
 		}
 		else
