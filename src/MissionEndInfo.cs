@@ -41,12 +41,12 @@ public class MissionEndInfo : MonoBehaviour
     /// </summary>
     public void Init()
     {
-        ComponentEnablerPool ceGo;
-        if (ComponentEnablerPool.TryGetInstance(out ceGo))
+        ComponentEnablerPool componentEnablerPool;
+        if (ComponentEnablerPool.TryGetInstance(out componentEnablerPool))
         {
             // The id must name an AnimatedHierarchy. Any other component type makes the cast yield
             // null, and the next line then fails.
-            m_ScreenIntroAnimatedHierarchy = ceGo.GetComponentEnabler(m_AnimatedHierarchyObjectId) as AnimatedHierarchy;
+            m_ScreenIntroAnimatedHierarchy = componentEnablerPool.GetComponentEnabler(m_AnimatedHierarchyObjectId) as AnimatedHierarchy;
             m_ScreenIntroAnimation = m_ScreenIntroAnimatedHierarchy.gameObject.GetComponent<Animation>();
 
             Transform animatedTransform = m_ScreenIntroAnimatedHierarchy.gameObject.transform;
