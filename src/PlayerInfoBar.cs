@@ -225,7 +225,7 @@ public class PlayerInfoBar : IgnoreTimeScale
 			}
 			// Waits about 1 second of real time between refreshes, unaffected by pause.
 			float timer = 0f;
-			while (timer < 1f)
+			while (timer < m_EnergyUpdateDelta)
 			{
 				timer += realTimeDelta;
 				yield return null;
@@ -258,7 +258,7 @@ public class PlayerInfoBar : IgnoreTimeScale
 			}
 			// Checked every half second of real time so the seconds display does not lag.
 			float timer = 0f;
-			while (timer < 0.5f)
+			while (timer < m_EnergyCountDownDelta)
 			{
 				timer += realTimeDelta;
 				yield return null;
