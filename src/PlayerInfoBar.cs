@@ -195,14 +195,12 @@ public class PlayerInfoBar : IgnoreTimeScale
 				int newEnergy = player.Energy;
 				// Fill fraction, e.g. 3 of max 10 gives 0.3; a value over the maximum gives more
 				// than 1.
-				float energyFraction = (float)newEnergy / (float)GameData.GameValues.MaxEnergy;
-				UIFilledSprite[] energyBars = m_EnergyBars;
-				foreach (UIFilledSprite bar in energyBars)
+				float energyFraction = (float)newEnergy / GameData.GameValues.MaxEnergy;
+				foreach (UIFilledSprite bar in m_EnergyBars)
 				{
 					bar.fillAmount = energyFraction;
 				}
-				Transform[] energyBarScaleTransforms = m_EnergyBarScaleTransforms;
-				foreach (Transform scaleTransform in energyBarScaleTransforms)
+				foreach (Transform scaleTransform in m_EnergyBarScaleTransforms)
 				{
 					Vector3 localScale = scaleTransform.localScale;
 					localScale.x = energyFraction;
@@ -212,8 +210,7 @@ public class PlayerInfoBar : IgnoreTimeScale
 				if (newEnergy != oldEnergy)
 				{
 					oldEnergy = newEnergy;
-					UITweenTargetColor[] energyBarTweens = m_EnergyBarTweens;
-					foreach (UITweenTargetColor tweenColor in energyBarTweens)
+					foreach (UITweenTargetColor tweenColor in m_EnergyBarTweens)
 					{
 						if (tweenColor != null)
 						{
