@@ -10,7 +10,7 @@ public static class StructureBitField
     private const int BitSizeIndex = 8;
 
     private const int BitOffsetType = 8;
-    private const int BitOffsetLevel = 8 + BitSizeType;
+    private const int BitOffsetLevel = BitOffsetType + BitSizeType;
     private const int BitOffsetIndex = 0;
 
     public static int ReadStructureType(uint bitField)
