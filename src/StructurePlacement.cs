@@ -42,7 +42,7 @@ public struct StructurePlacement
         set
         {
             // A negative coordinate or y of 100 or more would unpack to a different cell.
-            m_Pos = ( uint )( value.x * 100 + value.y );
+            m_Pos = ( uint )( value.x * MaxStructurePosVal + value.y );
         }
     }
     [XmlIgnore]
