@@ -371,7 +371,7 @@ public sealed class Mission : MonoBehaviour
 		}
 
 		// Load the gameplay scene
-		yield return Application.LoadLevelAdditiveAsync("attack_gameplay");
+		yield return Application.LoadLevelAdditiveAsync(LoadLevelUtil.AttackGameplaySceneName);
 
 		m_DynamicSceneObjectRoots = GameObject.FindGameObjectsWithTag(DynamicSceneRootTag);
 		GameObject dynamicRoot = new GameObject("Dynamic Object Root");
