@@ -73,9 +73,8 @@ public class MinionSpawner : MonoBehaviour
 			XmlSerializer serializer = new XmlSerializer(typeof(SpawnerDescription));
 			m_Description = (SpawnerDescription)serializer.Deserialize(new StringReader(spawnerXML.text));
 		}
-		catch (Exception ex)
+		catch (Exception e)
 		{
-			Exception e = ex;
 			Debug.LogError(string.Format("MinionSpawner.Init(): Invalid spawner description: {0}", e.Message));
 		}
 	}
