@@ -248,13 +248,12 @@ public sealed class PlayerData
         // Reads exactly TotalNumPlayerUnitSlots entries, so the source array must be at least that
         // long.
         int len = GameData.TotalNumPlayerUnitSlots;
-        AvailableUnit[] units = a_SourceUnits;
         m_NumUnitsOwned = 0;
         for(int unitIndex = 0; unitIndex < len; unitIndex++)
         {
-            if(units[unitIndex] != null)
+            if(a_SourceUnits[unitIndex] != null)
             {
-                m_AvailableUnits[unitIndex] = new AvailableUnit(units[unitIndex]);
+                m_AvailableUnits[unitIndex] = new AvailableUnit(a_SourceUnits[unitIndex]);
                 m_NumUnitsOwned++;
             }
             else
@@ -311,8 +310,7 @@ public sealed class PlayerData
 
     private AvailableUnit GetUnit(int a_UnitSlot)
     {
-        AvailableUnit unit = m_AvailableUnits[a_UnitSlot];
-        return unit;
+        return m_AvailableUnits[a_UnitSlot];
     }
 
     private void SetUnit(int a_UnitSlot, AvailableUnit a_Unit)
@@ -491,8 +489,7 @@ public sealed class PlayerData
     {
         // The district id is used directly as an index into m_Districts, so districts must be
         // stored in id order starting at 0.
-        DistrictData district = m_Districts[a_DistrictID];
-        return district;
+        return m_Districts[a_DistrictID];
     }
 
     public void RemoveUnit(int a_UnitSlotID)
@@ -545,8 +542,7 @@ public sealed class PlayerData
     {
         List<AvailableUnit> materials = new List<AvailableUnit>(a_SlotIds.Length);
 
-        int num = a_SlotIds.Length;
-        for(int slotIndex = 0; slotIndex < num; slotIndex++)
+        for(int slotIndex = 0; slotIndex < a_SlotIds.Length; slotIndex++)
         {
             materials.Add(GetUnit(a_SlotIds[slotIndex]));
         }
