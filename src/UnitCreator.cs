@@ -170,7 +170,6 @@ public static class UnitCreator
 	private static Unit CreateUnitBase(AvailableUnit a_AvailableUnit, GameObject a_UnitModel, GameObject a_Parent, Unit.EFaction a_Faction, bool a_IsDynamic, bool a_IsBoss)
 	{
 		GameData.UnitDefinition unitDefinition = a_AvailableUnit.m_UnitDefinition;
-		GameObject model = a_UnitModel;
 
 		string path = null;
 		if (!a_IsBoss)
@@ -198,7 +197,7 @@ public static class UnitCreator
 		unitShielding.SetInitialHealth(a_AvailableUnit.Health);
 
 		Unit unit = unitTransform.GetComponent<Unit>();
-		unit.AttachModel(model);
+		unit.AttachModel(a_UnitModel);
 		unit.Speed = unitDefinition.m_Class.m_Speed;
 		unit.Faction = a_Faction;
 		unit.AvailableUnit = a_AvailableUnit;
@@ -266,11 +265,10 @@ public static class UnitCreator
 
 	private static EnemyShieldManager AddEnemyShieldManager(Unit a_Unit, GameObject a_ShieldPrefab)
 	{
-		EnemyShieldManager enemyShieldManager = null;
 		GameObject shieldObject = (GameObject)Object.Instantiate(a_ShieldPrefab);
 		shieldObject.transform.parent = a_Unit.transform;
 		shieldObject.transform.localPosition = Vector3.zero;
-		enemyShieldManager = shieldObject.GetComponent<EnemyShieldManager>();
+		EnemyShieldManager enemyShieldManager = shieldObject.GetComponent<EnemyShieldManager>();
 		enemyShieldManager.Init(a_Unit);
 
 		return enemyShieldManager;
@@ -279,9 +277,8 @@ public static class UnitCreator
 	private static TurretManager InitUnitWeaponry(Unit a_Unit, GameObject a_UnitModel)
 	{
 		GameData.UnitDefinition unitDefinition = a_Unit.AvailableUnit.m_UnitDefinition;
-		Unit unit = a_Unit;
-		AIController aiController = unit.AIController;
-		Unit.EFaction faction = unit.Faction;		
+		AIController aiController = a_Unit.AIController;
+		Unit.EFaction faction = a_Unit.Faction;		
 		if (faction == Unit.EFaction.PLAYER)
 		{
 			aiController.TargetingBehaviour = new ManualTargetingBehaviour(TargetingBehaviour.ETargetRequirement.AvoidWorldCollision, PlayerAutoTargetingBehaviour);
@@ -294,7 +291,7 @@ public static class UnitCreator
 		}
 		// The AI controller is centred on the unit so targeting and turret range measure from its
 		// middle.
-		aiController.transform.position = unit.CenterOfObject;
+		aiController.transform.position = a_Unit.CenterOfObject;
 		
 		GameObject weaponPrefab = (GameObject)Resources.Load(unitDefinition.m_Weapon, typeof(GameObject));
 		if (weaponPrefab == null)
