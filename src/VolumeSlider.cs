@@ -38,8 +38,7 @@ public class VolumeSlider : MonoBehaviour
 	/// </summary>
 	private void OnSliderChanged(float a_Val)
 	{
-		string[] soundCategories = m_SoundCategories;
-		foreach (string category in soundCategories)
+		foreach (string category in m_SoundCategories)
 		{
 			AudioController.SetCategoryVolume(category, a_Val);
 			PlayerPrefs.SetFloat(category + "Volume", a_Val);
