@@ -61,7 +61,7 @@ public static class LeaderboardUtils
 
 				Social.ReportScore(valueToReport + 1, leaderboard.id, delegate(bool a_Success)
 				{
-					// If fails, there is nothing we can do yet RW-16426
+					// If fails, there is nothing we can do yet
 
 					s_IsIncrementingLeaderboard = false;
 				});
