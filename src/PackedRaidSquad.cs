@@ -23,43 +23,43 @@ public class PackedRaidSquad
 
 	public int GetUnitClass(int a_UnitIndex)
 	{
-		return (int)BitwiseHelpers.GetBitPackValueInBitRange(this.GetUnitBits(a_UnitIndex), 0, 4);
+		return (int)BitwiseHelpers.GetBitPackValueInBitRange(this.GetUnitBits(a_UnitIndex), OffsetForClass, BitsForClass);
 	}
 
 	public int GetUnitRarity(int a_UnitIndex)
 	{
 		// The stored rarity is one higher than the value returned, so a stored 1 reads back as 0.
-		int value = (int)BitwiseHelpers.GetBitPackValueInBitRange(this.GetUnitBits(a_UnitIndex), 4, 4);
+		int value = (int)BitwiseHelpers.GetBitPackValueInBitRange(this.GetUnitBits(a_UnitIndex), OffsetForRarity, BitsForRarity);
 		return value - 1;
 	}
 
 	public int GetUnitLevel(int a_UnitIndex)
 	{
-		return (int)BitwiseHelpers.GetBitPackValueInBitRange(this.GetUnitBits(a_UnitIndex), 8, 8);
+		return (int)BitwiseHelpers.GetBitPackValueInBitRange(this.GetUnitBits(a_UnitIndex), OffsetForLevel, BitsForLevel);
 	}
 
 	private long GetUnitBits(int a_UnitIndex)
 	{
 		// Unit index i occupies bits 16*i..16*i+15; for example, unit 2 is shifted right by 32.
-		return this.m_SquadBitField >> a_UnitIndex * 16 & 65535L;
+		return this.m_SquadBitField >> a_UnitIndex * BitsPerUnit & MaskForUnit;
 	}
 
 	public static PackedRaidSquad CreateDummySquad(int[] a_Classes, int[] a_Rarities, int[] a_Levels)
 	{
-		long num = 0L;
+		long squadBitField = 0L;
 		// Exactly three units; each array must hold at least three entries. Classes and rarities
 		// above 15, or levels above 255, do not fit their fields.
 		for (int i = 0; i < 3; i++)
 		{
-			long num2 = 0L;
-			num2 = BitwiseHelpers.SetBitPackValueInBitRange(num2, 0, 4, a_Classes[i]);
-			num2 = BitwiseHelpers.SetBitPackValueInBitRange(num2, 4, 4, a_Rarities[i]);
-			num2 = BitwiseHelpers.SetBitPackValueInBitRange(num2, 8, 8, a_Levels[i]);
+			long unitBits = 0L;
+			unitBits = BitwiseHelpers.SetBitPackValueInBitRange(unitBits, OffsetForClass, BitsForClass, a_Classes[i]);
+			unitBits = BitwiseHelpers.SetBitPackValueInBitRange(unitBits, OffsetForRarity, BitsForRarity, a_Rarities[i]);
+			unitBits = BitwiseHelpers.SetBitPackValueInBitRange(unitBits, OffsetForLevel, BitsForLevel, a_Levels[i]);
 			// Masking the shift with 63 keeps the amount within a long's range; for i = 0..2 it
 			// gives 0, 16 and 32.
-			num |= num2 << (i * 16 & 63);
+			squadBitField |= unitBits << (i * BitsPerUnit & 63);
 		}
-		return new PackedRaidSquad(num);
+		return new PackedRaidSquad(squadBitField);
 	}
 
 	public static PackedRaidSquad CreateDummySquad()

@@ -39,16 +39,15 @@ public class PageIndicator : MonoBehaviour
 		// indicator.
 		set
 		{
-			int val = value;
-			if (m_PagesCount != val)
+			if (m_PagesCount != value)
 			{
 				foreach (UISprite sprite in m_Sprites)
 				{
 					Object.Destroy(sprite.gameObject);
 				}
 				m_Sprites.Clear();
-				m_PagesCount = val;
-				if (val > 1)
+				m_PagesCount = value;
+				if (value > 1)
 				{
 					CreateSprites(m_PagesCount);
 				}
@@ -150,11 +149,11 @@ public class PageIndicator : MonoBehaviour
 	/// </summary>
 	private void RefreshIndicatorState()
 	{
-		bool flag = m_PagesCount > 1;
+		bool hasSeveralPages = m_PagesCount > 1;
 		if (m_Indicator != null)
 		{
-			m_Indicator.gameObject.SetActive(flag);
-			if (flag)
+			m_Indicator.gameObject.SetActive(hasSeveralPages);
+			if (hasSeveralPages)
 			{
 				m_Indicator.cachedTransform.position = CenterOfSprite(m_Sprites[m_ActivePage]);
 			}

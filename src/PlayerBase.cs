@@ -110,9 +110,7 @@ public class PlayerBase : MonoBehaviour
 	{
         // The headquarters level equals the unlocked district count, so the prefab array needs one
         // entry per possible count.
-        int index = a_DistrictsUnlocked;
-
-		GameObject prefab = m_HeadQuarterLevelPrefabs[index];
+		GameObject prefab = m_HeadQuarterLevelPrefabs[a_DistrictsUnlocked];
         m_HeadQuarters = Instantiate(prefab) as GameObject;
 		m_HeadQuarters.transform.parent = m_HQSocket.transform;
 		m_HeadQuarters.transform.localPosition = Vector3.zero;
@@ -319,7 +317,7 @@ public class PlayerBase : MonoBehaviour
 	/// </summary>
 	private static List<int> GetDestructibleIndexList(DestructiblePreset a_Preset, List<int> a_RemovedDestructibleIndices)
 	{
-		List<int> destructableStructures = new List<int>();
+		List<int> destructibleIndices = new List<int>();
 		
 		//add presets
         if (a_Preset != null)
@@ -327,11 +325,11 @@ public class PlayerBase : MonoBehaviour
             for (int index = 0; index < a_Preset.Placements.Count; ++index)
             {
                 if (!a_RemovedDestructibleIndices.Contains(index)) {
-					destructableStructures.Add(index);
+					destructibleIndices.Add(index);
                 }
             }
         }
 
-		return destructableStructures;
+		return destructibleIndices;
 	}
 }

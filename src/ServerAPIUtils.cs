@@ -60,7 +60,7 @@ public static class ServerAPIUtils
             List<ItemContent> GachaRewards = new List<ItemContent>();
 
             GameData.MissionDefinition missionDef;
-            var foundMission = GameData.FindMissionForID(a_MissionID, out missionDef);
+            GameData.FindMissionForID(a_MissionID, out missionDef);
             EMedalType medal = ServerAPIUtils.GetMedal(GameData.EMissionType.CAMPAIGN, a_EnemiesKilled, a_EnemiesTotal);
 
             // An aborted mission gives no XP, whatever the win flag says.
@@ -205,11 +205,11 @@ public static class ServerAPIUtils
     public static void UnlockDistrict(Int32 a_DistrictId, PlayerUpdateCache a_PlayerUpdateCache, Action<RankUpData, ChallengeUpdates> a_Success)
     {
         // District 1 always grants 200 XP; other districts convert their cost with the steel-to-XP
-        // percentage. The value is XP, despite the name.
-        Int32 cost =  a_DistrictId == 1? 200 :  MathFunctions.GetPercent(GameData.DistrictsMetaData[a_DistrictId].m_Cost , GameData.GameValues.SteelToXPPercentage);
+        // percentage.
+        Int32 gainedXP =  a_DistrictId == 1? 200 :  MathFunctions.GetPercent(GameData.DistrictsMetaData[a_DistrictId].m_Cost , GameData.GameValues.SteelToXPPercentage);
 
         RankUpData newRankInfo;
-        CalculateRankXPCoinsAndUpdateEnergy(a_PlayerUpdateCache, cost, out newRankInfo);
+        CalculateRankXPCoinsAndUpdateEnergy(a_PlayerUpdateCache, gainedXP, out newRankInfo);
 
         if (a_Success != null)
         {
@@ -254,18 +254,18 @@ public static class ServerAPIUtils
         // Integer percentage: 7 kills of 9 gives 77. Zero enemies gives 0, which means bronze.
         int killedPercentage = ((a_EnemiesTotal == 0) ? 0 : ((a_EnemiesKilled * 100) / a_EnemiesTotal));
 
-        Int32 bronzeTreshold;
-        Int32 silverTreshold;
-        GameData.GetMedalTreshold(a_MissionType, out bronzeTreshold, out silverTreshold);
+        Int32 silverThreshold;
+        Int32 goldThreshold;
+        GameData.GetMedalTreshold(a_MissionType, out silverThreshold, out goldThreshold);
 
-        // The silver threshold gives gold and the bronze threshold gives silver; below both, the
+        // The gold threshold gives gold and the silver threshold gives silver; below both, the
         // result is bronze.
-        if (killedPercentage >= silverTreshold)
+        if (killedPercentage >= goldThreshold)
         {
             return EMedalType.Gold;
         }
 
-        if (killedPercentage >= bronzeTreshold)
+        if (killedPercentage >= silverThreshold)
         {
             return EMedalType.Silver;
         }
@@ -299,7 +299,7 @@ public static class ServerAPIUtils
         }
 
         // One gold per rank gained.
-        int rewardCoins = (currentRank - Player.Get().Rank) * 1;
+        int rewardCoins = currentRank - Player.Get().Rank;
 
         a_RankUpData = new RankUpData(currentRank, currentRankXP, rewardCoins);
     }
