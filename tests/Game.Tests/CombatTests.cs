@@ -18,6 +18,14 @@ public class CombatTests : GameTestBase
 		return slot.SpawnedUnit;
 	}
 
+	/// <summary>Logs in offline and spawns the enemy of mission 1's slot 1 (a rockets unit).</summary>
+	private static Unit SpawnMissionOneEnemy()
+	{
+		AvailableUnit enemy;
+		Assert.True(MissionScenes.HoldMission(LogInOffline(), 1).GetAvailableUnitOnSlot(1, out enemy));
+		return SpawnEnemy(enemy);
+	}
+
 	private static System.Collections.IEnumerator Spawn(UnitSlot a_Slot, AvailableUnit a_Unit, System.Action a_Done)
 	{
 		yield return a_Slot.StartCoroutine(a_Slot.Init(a_Unit));
@@ -108,10 +116,8 @@ public class CombatTests : GameTestBase
 	[Fact]
 	public void DamageGoesThroughTheShieldScalesByAttackTypeAndKillsOnce()
 	{
-		Player player = LogInOffline();
-		AvailableUnit enemy;
-		Assert.True(MissionScenes.HoldMission(player, 1).GetAvailableUnitOnSlot(1, out enemy));
-		UnitShielding health = SpawnEnemy(enemy).UnitShielding;
+		Unit enemy = SpawnMissionOneEnemy();
+		UnitShielding health = enemy.UnitShielding;
 		int deaths = 0;
 		health.EventUnitDied += a_Unit => deaths++;
 		int hp = health.MaxHealth;
@@ -126,7 +132,7 @@ public class CombatTests : GameTestBase
 		Assert.Equal(hp -= 30, health.Health);
 		health.IsShielded = false;
 
-		GameData.EShieldingType armour = enemy.m_UnitDefinition.m_Class.m_ShieldingType;
+		GameData.EShieldingType armour = enemy.AvailableUnit.m_UnitDefinition.m_Class.m_ShieldingType;
 		float multiplier = GameData.GetDamageMultiplier(GameData.EAttackType.TRACKED_ABILITY, armour);
 		health.ReceiveDamage(20, GameData.EAttackType.TRACKED_ABILITY);
 		Assert.Equal(hp -= Mathf.RoundToInt(20 * multiplier), health.Health);
@@ -151,11 +157,7 @@ public class CombatTests : GameTestBase
 	[Fact]
 	public void AnEnemyOnScreenWhenRegisteredCountsAsVisibleUntilItDies()
 	{
-		Player player = LogInOffline();
-		CampaignPlayableMission mission = MissionScenes.HoldMission(player, 1);
-		AvailableUnit enemy;
-		Assert.True(mission.GetAvailableUnitOnSlot(1, out enemy));
-		Unit unit = SpawnEnemy(enemy);
+		Unit unit = SpawnMissionOneEnemy();
 		// With no main camera, CheckFrustum counts the unit as on screen.
 		Assert.True(unit.VisibilityChecker.Visible);
 

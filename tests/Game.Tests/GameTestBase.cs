@@ -43,10 +43,8 @@ public abstract class GameTestBase : IDisposable
 		Directory.Delete(m_DataPath, true);
 	}
 
-	/// <summary>
-	/// Logs in on the offline server with the shipped game data and returns the player.
-	/// </summary>
-	protected static Player LogInOffline()
+	/// <summary>The offline server and the player, as the start makes them, not yet logged in.</summary>
+	protected static void StartOffline()
 	{
 		GameObject startup = new GameObject("Startup");
 		ServerInitialiser initialiser = startup.AddComponent<ServerInitialiser>();
@@ -55,6 +53,14 @@ public abstract class GameTestBase : IDisposable
 
 		ServerAPI.CreateInstance(initialiser);
 		Player.CreateInstance();
+	}
+
+	/// <summary>
+	/// Logs in on the offline server with the shipped game data and returns the player.
+	/// </summary>
+	protected static Player LogInOffline()
+	{
+		StartOffline();
 		bool loggedIn = false;
 		ServerAPI.EErrorCode? error = null;
 		Player.Get().LogIn(null, () => loggedIn = true, a_Error => error = a_Error);

@@ -93,12 +93,7 @@ public class SaveTests : GameTestBase
 		player.SaveToLocalXML(ServerAPI.Get().ServerID);
 		Restart();
 
-		GameObject startup = new GameObject("Startup");
-		ServerInitialiser initialiser = startup.AddComponent<ServerInitialiser>();
-		initialiser.UseLocalPlayerData = true;
-		AddDLCManager();
-		ServerAPI.CreateInstance(initialiser);
-		Player.CreateInstance();
+		StartOffline();
 		int logins = 0;
 		// The first step after the login fails, as a scene load or a popup may.
 		Player.Get().LogIn(null, () => { logins++; throw new InvalidOperationException("after login"); }, null);
