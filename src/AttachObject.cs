@@ -30,13 +30,12 @@ public sealed class AttachObject : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs only once, even if the earlier call logged an error and returned.
+    /// Runs only once; a call that found no prefab and logged an error leaves it to a later call.
     /// </summary>
     public void Apply()
     {
         if (!m_Applied)
         {
-            m_Applied = true;
             m_Transform = transform;
 
             if (m_GameObjectPrefab == null)
@@ -44,6 +43,7 @@ public sealed class AttachObject : MonoBehaviour
                 Debug.LogError("No prefab object attached!", this);
                 return;
             }
+            m_Applied = true;
 
             // An empty socket name means the prefab is attached to this object itself.
             if (m_SocketName.Equals(string.Empty))
@@ -119,7 +119,12 @@ public sealed class AttachObject : MonoBehaviour
 
         Transform[] sockets = FindTransformsRecursively(a_ParentTransform, a_SocketName);
 
-        // Throws when no transform has this name, because the array is then empty.
+        // No transform has this name: no socket, and an empty path as GetPathFromTransform gives.
+        if (sockets.Length == 0)
+        {
+            a_SocketPath = string.Empty;
+            return null;
+        }
         Transform result = sockets[0];
         a_SocketPath = GetPathFromTransform(a_ParentTransform, result);
 

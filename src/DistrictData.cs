@@ -82,9 +82,11 @@ public sealed class DistrictData
 			foreach (KeyValuePair<uint, SteelGenerator> idGeneratorPair in m_SteelGenerators)
 			{
 				double steelSeconds;
-				// When the player clock is not valid, steelSeconds comes back as 0 and the
-				// generator is saved as empty.
-				idGeneratorPair.Value.TryGetSteelSeconds(out steelSeconds);
+				if (!idGeneratorPair.Value.TryGetSteelSeconds(out steelSeconds))
+				{
+					// Fall back to the system clock when the player clock is invalid, as the setter does
+					steelSeconds = (System.DateTime.UtcNow - idGeneratorPair.Value.GenerationStartTime).TotalSeconds;
+				}
 
 				serializedGenerators[index++] = new SerializedSteelGenerator
 				(

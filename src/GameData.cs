@@ -2953,6 +2953,8 @@ public static class GameData
 				if(bossUnitDef == null)
 				{
 					Debug.LogError("Unable to find unit definition for boss with unit ID " + stage.m_BossUnitID);
+					// The stage stays unbound, like the stages after a gap.
+					continue;
 				}
 				stage.m_BossEvent = bossEvent;
 				stage.m_BossUnitDefinition = bossUnitDef;

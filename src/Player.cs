@@ -2425,7 +2425,7 @@ public class Player
 					//Copy To Prevent Closure Bug
 					Ally bossAssistingAllyCopy = bossAssistingAlly;
 					Ally allyCopy = ally; 
-					if (allyCopy.Avatar == null)
+					if (allyCopy.Avatar.Texture == null)
 					{
 						ServerAPI.Get().GetUserAvatar(allyCopy.UserID, (Texture2D a_Avatar) =>
 							{

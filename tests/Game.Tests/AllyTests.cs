@@ -48,6 +48,8 @@ public class AllyTests : GameTestBase
 		UpdateAllies(player);
 		Ally ally = Assert.Single(player.Allies);
 		Assert.Equal("Blake", ally.Name);
+		// The list's update asks for the new ally's avatar.
+		RunUntil(() => ally.Avatar.Texture != null, 90);
 		Assert.NotNull(ally.AssistingUnit);
 		Assert.True(ally.IsAvailableToAssist(player.NowUTC));
 		Assert.False(player.CanBeInvited(found.UserID));

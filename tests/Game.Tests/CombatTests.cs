@@ -114,6 +114,17 @@ public class CombatTests : GameTestBase
 	}
 
 	[Fact]
+	public void AProjectileWithoutAnImpactSocketStillWatchesTheScreenEdge()
+	{
+		GameObject shot = new GameObject("Shot");
+		shot.AddComponent<DamageDirect>();
+		CheckFrustum frustum = shot.AddComponent<CheckFrustum>();
+		// Awake looks up the missing socket_impact; the impact then falls back to the projectile's own transform.
+		Assert.DoesNotContain("Exception", CaptureLog(() => shot.AddComponent<RaycastProjectile>()));
+		Assert.NotNull(Get<System.Action<bool>>(frustum, "VisibilityChangedEvent"));
+	}
+
+	[Fact]
 	public void DamageGoesThroughTheShieldScalesByAttackTypeAndKillsOnce()
 	{
 		Unit enemy = SpawnMissionOneEnemy();

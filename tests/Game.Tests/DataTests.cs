@@ -55,6 +55,20 @@ public class DataTests : GameTestBase
 	}
 
 	[Fact]
+	public void ABossStageWithAnUnknownBossUnitIsLeftUnboundAndTheLoadFinishes()
+	{
+		// Stage 3 of the shipped boss table names unit 909, which has no boss definition.
+		byte[] boss = ((TextAsset)Resources.Load("Data/Boss")).bytes;
+		string text = System.Text.Encoding.UTF8.GetString(boss).Replace("<BossUnitID>902<", "<BossUnitID>909<");
+		System.Text.Encoding.UTF8.GetBytes(text).CopyTo(boss, 0);
+
+		LoadGameData();
+		GameData.BossEvent bossEvent = GameData.GetActiveBossEvent(new DateTime(2026, 1, 1));
+		Assert.NotNull(bossEvent.GetEventStage(2).m_BossUnitDefinition);
+		Assert.Null(bossEvent.GetEventStage(3).m_BossUnitDefinition);
+	}
+
+	[Fact]
 	public void RuleLookUpsFollowTheShippedData()
 	{
 		LoadGameData();

@@ -46,6 +46,10 @@ public class SteelTests : HQTestBase
 		district.CreateAndAddSteelGenerator(placement.m_StructureID, now.AddDays(-10), now);
 		Assert.True(district.GetSteelGenerator(placement.m_StructureID).TryGetSteelSeconds(out left));
 		Assert.Equal(silo.m_Capacity * silo.m_SecondsPerSteel, left, 3);
+
+		// Saved with the player clock not valid (no player, as on a restart), the silo keeps its seconds by the system clock.
+		Player.DestroyInstance();
+		Assert.InRange(Assert.Single(district.SteelGeneratorsArray).m_SteelSeconds, silo.m_Capacity * silo.m_SecondsPerSteel - 60, silo.m_Capacity * silo.m_SecondsPerSteel + 60);
 	}
 
 	[Fact]

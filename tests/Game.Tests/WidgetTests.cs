@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>
 /// Paged lists, tabs and small widgets (ScrollingPagesList with ElementPage and PageIndicator, UITabControl with
-/// UITabPage) and animations and effects (AnimationSequence with its sounds, SpriteAnimator).
+/// UITabPage) and animations and effects (AnimationSequence with its sounds, SpriteAnimator, AttachObject).
 /// </summary>
 public class WidgetTests : UiTestBase
 {
@@ -168,6 +168,18 @@ public class WidgetTests : UiTestBase
 		Set(entry, "m_StartTime", a_Start);
 		Set(entry, "m_AudioItemName", a_Sound);
 		return entry;
+	}
+
+	[Fact]
+	public void AnAttachObjectAddedAtRunTimeAttachesItsPrefabWhenApplied()
+	{
+		GameObject holder = new GameObject("Holder");
+		// AddComponent runs Awake, and so Apply, before the prefab can be set.
+		AttachObject attach = holder.AddComponent<AttachObject>();
+		attach.m_SocketName = string.Empty;
+		attach.m_GameObjectPrefab = new GameObject("Effect");
+		attach.Apply();
+		Assert.Same(holder.transform, attach.GetGameObjectPrefabInstance().transform.parent);
 	}
 
 	[Fact]
